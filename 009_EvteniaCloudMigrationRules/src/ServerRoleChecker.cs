@@ -1,0 +1,37 @@
+using Evtenia.CloudMigration.Common;
+
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Evtenia.CloudMigration.Rules
+{
+    public class ServerRoleChecker : IRuleSetChecker
+    {
+        /// <summary>
+        /// Returns one descriptor for each endpoint server role that has a matching rule in the
+        /// ServerRoles rule set; roles without a rule, or a missing rule set, give nothing. A role
+        /// repeated on the endpoint gives a repeated descriptor.
+        /// </summary>
+        public IList<RuleDescriptor> Check(CloudReadinessCriteria criteria, SecEndpoint endpoint)
+        {
+            return endpoint.ServerRoles.
+                            Select(role => new
+                                           {
+                                               role,
+                                               matchingRuleSet = criteria.GetRuleSetById(RuleSet.ServerRoles)
+                                           }).
+                            Select(r => new
+                                        {
+                                            r,
+                                            matchingRule = criteria.GetRule(RuleSet.ServerRoles, (int) r.role)
+                                        }).
+                            Where(r => r.r.matchingRuleSet != null && r.matchingRule != null).
+                            Select(r => new RuleDescriptor(RuleSet.ServerRoles,
+                                                           r.r.matchingRuleSet.Name,
+                                                           r.matchingRule.EnumValue,
+                                                           r.matchingRule.Name,
+                                                           r.matchingRule.Severity.ToSeverityEnum())).
+                            ToList();
+        }
+    }
+}
