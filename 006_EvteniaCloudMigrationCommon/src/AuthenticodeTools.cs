@@ -53,8 +53,8 @@ namespace Evtenia.CloudMigration.Common
 
             using (WintrustFileInfo fileInfo = new WintrustFileInfo(fileName, Guid.Empty))
             {
-                // RevocationCheckWholeChain is added only when localRevocationCheckOnly is true.
-                TrustProviderFlags flags = TrustProviderFlags.Safer | (localRevocationCheckOnly ? TrustProviderFlags.RevocationCheckWholeChain : 0);
+                // RevocationCheckChain is added only when localRevocationCheckOnly is true.
+                TrustProviderFlags flags = TrustProviderFlags.Safer | (localRevocationCheckOnly ? TrustProviderFlags.RevocationCheckChain : 0);
                 WintrustData data = new WintrustData(fileInfo, flags);
 
                 IntPtr ptrActionGuid = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)));

@@ -88,7 +88,13 @@ namespace Evtenia.CloudMigration.Common
         /// Migration Agent did not progress far enough to record any result.
         /// The Tool "Tsunami" always reads its own exit code. Therefore more than 1 byte is used.
         /// </summary>
-        NotRun = 9999
+        NotRun = 9999,
+
+        /// <summary>
+        /// The migration agent executable is not signed by the expected certificate, so it was not run.
+        /// Set by the tool itself, never returned by the agent.
+        /// </summary>
+        MigrationAgentInvalidSigningCertificate = 10000
     }
 
     /// <summary>
@@ -196,7 +202,13 @@ namespace Evtenia.CloudMigration.Common
         /// This rule set inspects the Evtenia Management Endpoint attributes 
         /// looking for installed Evtenia Anti-Virus software versions for rollback.
         /// </summary>
-        UnsupportedSavVersionsForRollback = 104
+        UnsupportedSavVersionsForRollback = 104,
+
+        /// <summary>
+        /// This rule set holds the rules reported by the cloud migration (GERM) checks,
+        /// such as the naming rules listed in <see cref="GermRules"/>.
+        /// </summary>
+        GermRules = 105
     }
 
     /// <summary>
@@ -494,7 +506,17 @@ namespace Evtenia.CloudMigration.Common
         /// <summary>
         /// Info about RMS availability.
         /// </summary>
-        RemoteSumAlerting = 10
+        RemoteSumAlerting = 10,
+
+        /// <summary>
+        /// Unique identifier of this installation, created once.
+        /// </summary>
+        EndpointId = 12,
+
+        /// <summary>
+        /// Any other data; the database key is given by the caller.
+        /// </summary>
+        Other = 13
     }
 
     /// <summary>
@@ -794,5 +816,242 @@ namespace Evtenia.CloudMigration.Common
         /// Latest version
         /// </summary>
         Latest = 2
+    }
+    /// <summary>
+    /// Migration state of an endpoint.
+    /// </summary>
+    /// <remarks>
+    /// Note: the values are stored in the database column MigrationState.
+    /// </remarks>
+    public enum EndpointMigrationState
+    {
+        /// <summary>
+        /// No migration requested
+        /// </summary>
+        NotMigrating = 0,
+
+        /// <summary>
+        /// Selected for migration, waiting for the endpoint to pick up the package
+        /// </summary>
+        Pending = 1,
+
+        /// <summary>
+        /// Migration running on the endpoint
+        /// </summary>
+        Migrating = 2,
+
+        /// <summary>
+        /// Migrated and managed by Central
+        /// </summary>
+        Migrated = 3,
+
+        /// <summary>
+        /// Migrated, but Central reports errors
+        /// </summary>
+        MigratedWithErrors = 4,
+
+        /// <summary>
+        /// Available in Central, but Central reports critical errors
+        /// </summary>
+        CloudAvailableWithErrors = 5,
+
+        /// <summary>
+        /// Pending for too long while the endpoint is online
+        /// </summary>
+        PendingTimeout = 6,
+
+        /// <summary>
+        /// Pending for too long while the endpoint is offline
+        /// </summary>
+        PendingTimeoutOffline = 7,
+
+        /// <summary>
+        /// Migrating for too long
+        /// </summary>
+        MigratingTimeout = 8,
+
+        /// <summary>
+        /// Migration rolled back on the endpoint
+        /// </summary>
+        RolledBack = 9,
+
+        /// <summary>
+        /// Migration rejected by the endpoint
+        /// </summary>
+        Rejected = 10,
+
+        /// <summary>
+        /// The endpoint reported an error
+        /// </summary>
+        EndpointError = 11
+    }
+
+    /// <summary>
+    /// Endpoint features
+    /// </summary>
+    /// <remarks>
+    /// Note: the values are the Central feature numbers
+    /// </remarks>
+    public enum EndpointFeature
+    {
+        /// <summary>
+        /// Invalid or Unknown
+        /// </summary>
+        Unknown = -1,
+
+        /// <summary>
+        /// No feature
+        /// </summary>
+        Nil = 0,
+
+        /// <summary>
+        /// Anti-Virus
+        /// </summary>
+        AntiVirus = 1,
+
+        /// <summary>
+        /// Update
+        /// </summary>
+        Update = 2,
+
+        /// <summary>
+        /// Tamper Protection
+        /// </summary>
+        TamperProtection = 3,
+
+        /// <summary>
+        /// Patch
+        /// </summary>
+        Patch = 4,
+
+        /// <summary>
+        /// Firewall
+        /// </summary>
+        Firewall = 5
+    }
+
+    /// <summary>
+    /// Level of update location (CID) rules applied
+    /// </summary>
+    public enum CidRuleLevel
+    {
+        /// <summary>
+        /// All update locations
+        /// </summary>
+        AllLocations = 0,
+
+        /// <summary>
+        /// Local update locations on the local host
+        /// </summary>
+        LocalLocationsOnLocalHost = 1,
+
+        /// <summary>
+        /// Default local share on the local host
+        /// </summary>
+        DefaultLocalShareOnLocalHost = 2,
+
+        /// <summary>
+        /// No CID
+        /// </summary>
+        Cidfree = 3
+    }
+
+    /// <summary>
+    /// How an object is treated by filtering
+    /// </summary>
+    public enum FilterBehaviour
+    {
+        /// <summary>
+        /// The filter criteria decide
+        /// </summary>
+        Filtered = 0,
+
+        /// <summary>
+        /// Always shown
+        /// </summary>
+        Show = 1,
+
+        /// <summary>
+        /// Always hidden
+        /// </summary>
+        Hide = 2
+    }
+
+    /// <summary>
+    /// Rule used to match a SEC endpoint with a cloud endpoint
+    /// </summary>
+    public enum EndpointMatchingRule
+    {
+        /// <summary>
+        /// By identity tag (cloud machine id)
+        /// </summary>
+        ByIdentityTag = 0,
+
+        /// <summary>
+        /// By name and domain name
+        /// </summary>
+        ByNameAndDomain = 1
+    }
+
+    /// <summary>
+    /// Rule codes of the <see cref="RuleSet.GermRules"/> rule set
+    /// </summary>
+    public enum GermRules
+    {
+        /// <summary>
+        /// Invalid or Unknown
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// Endpoint name contents not supported
+        /// </summary>
+        NamingContents = 1,
+
+        /// <summary>
+        /// Endpoint naming attribute not supported
+        /// </summary>
+        NamingAttribute = 2
+    }
+
+    /// <summary>
+    /// Update rule codes
+    /// </summary>
+    public enum Update
+    {
+        /// <summary>
+        /// Invalid or Unknown
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// Primary update location not supported
+        /// </summary>
+        UnsupportedPrimaryUpdateLocation = 1,
+
+        /// <summary>
+        /// Primary update location differs from the expected one
+        /// </summary>
+        PrimaryUpdateLocationMismatch = 2
+    }
+
+    /// <summary>
+    /// Assemblies holding embedded resources
+    /// </summary>
+    [SuppressMessage(
+        "StyleCop.CSharp.NamingRules",
+        "SA1300:ElementMustBeginWithUpperCaseLetter",
+        Justification = "Assembly name.")]
+    public enum CmtAssembly
+    {
+        /// <summary>
+        /// Evtenia.CloudMigration.Rules
+        /// </summary>
+        Rules,
+
+        /// <summary>
+        /// cmtgui (the GUI)
+        /// </summary>
+        cmtgui
     }
 }
