@@ -16,7 +16,7 @@ namespace Evtenia.CloudMigration.Common
         /// <param name="failureRemedy">What remediation is required</param>
         public RuleTextResource(int ruleSetId, string ruleSetName, string ruleName, string failureDescription, string failureRemedy)
         {
-            this.RuleSetId = ruleSetId;
+            this.RuleSetId = ruleSetId.ToString();
             this.RuleSetName = ruleSetName;
             this.RuleName = ruleName;
             this.FailureDescription = failureDescription;
@@ -39,8 +39,8 @@ namespace Evtenia.CloudMigration.Common
             this.RuleSeverity = ruleSeverity.ToString();
         }
 
-        /// <summary>Gets the rule set id.</summary>
-        public int RuleSetId { get; }
+        /// <summary>Gets the rule set id as text, the key of the blocked reasons feedback.</summary>
+        public string RuleSetId { get; }
 
         /// <summary>Gets the rule set name.</summary>
         public string RuleSetName { get; }

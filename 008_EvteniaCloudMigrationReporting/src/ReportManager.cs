@@ -74,7 +74,7 @@ namespace Evtenia.CloudMigration.Reporting
                 return;
             }
 
-            PersistedContents dataFeed = dataPersistence.LoadPersistedData(PersistedDataType.DataFeedVersion);
+            PersistedContents dataFeed = dataPersistence.LoadPersistedData(PersistedDataType.RulesXml);
             if (dataFeed == null
                 && currentEvent != FeedbackEvent.ExecutionBegin
                 && currentEvent != FeedbackEvent.ExecutionEnd)
@@ -271,7 +271,7 @@ namespace Evtenia.CloudMigration.Reporting
             string content = SentSerializableData.Serialize();
 
             PersistedContents contentToSave = new PersistedContents(content, string.Empty, string.Empty);
-            dataPersistence.SavePersistedData(PersistedDataType.ComputerStatusData, contentToSave, PersistedDataType.ComputerStatusData.ToString());
+            dataPersistence.SavePersistedData(PersistedDataType.FeedbackRecords, contentToSave, PersistedDataType.FeedbackRecords.ToString());
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace Evtenia.CloudMigration.Reporting
         {
             Logger.Debug("Loading persisted computer status data.");
 
-            PersistedContents persistedContents = dataPersistence.LoadPersistedData(PersistedDataType.ComputerStatusData, PersistedDataType.ComputerStatusData.ToString());
+            PersistedContents persistedContents = dataPersistence.LoadPersistedData(PersistedDataType.FeedbackRecords, PersistedDataType.FeedbackRecords.ToString());
 
             if (persistedContents == null)
             {

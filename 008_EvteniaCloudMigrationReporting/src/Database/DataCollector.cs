@@ -131,7 +131,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
             {
                 // Passing NotMigrated with no migration ability adds these only to the total,
                 // never to the ready or migrated counts.
-                AccumulateOsCount(currentOsCodes, osIdCount.Item1.ToString(), osIdCount.Item2, EndpointMigrationState.NotMigrated);
+                AccumulateOsCount(currentOsCodes, osIdCount.Item1.ToString(), osIdCount.Item2, EndpointMigrationState.NotMigrating);
             }
 
             Logger.Debug("Getting operating system codes finished.");
@@ -230,7 +230,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
                 // Only not-migrated computers that are not cloud ready count as blocked; a null
                 // migration ability is skipped here rather than counted.
-                if (endpoint.Sec.MigrationState == EndpointMigrationState.NotMigrated
+                if (endpoint.Sec.MigrationState == EndpointMigrationState.NotMigrating
                     && 
                     endpoint.MigrationAbility != null
                     &&
@@ -245,8 +245,8 @@ namespace Evtenia.CloudMigration.Reporting.Database
                         var getTheCriticalRemediations =
                             endpoint.RuleDescriptionAndRemediations.ToList().Where(
                                     (remediation) =>
-                                        remediation.RuleSeverity == RuleSeverity.migrationBlocking.ToString("G") ||
-                                        remediation.RuleSeverity == RuleSeverity.migrationBlockingWithOverride.ToString("G")
+                                        remediation.RuleSeverity == RuleSeverity.Unfixable.ToString("G") ||
+                                        remediation.RuleSeverity == RuleSeverity.Fixable.ToString("G")
                                 )
                                 .Select((remediation) => remediation.RuleSetId);
                         // The same rule should not appear multiple times on a computer, but the list is made unique here
@@ -343,7 +343,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
         /// GetOsCodes default optional parameters
         private static void AccumulateOsCount(IDictionary<string, EndpointsStatusTotalForOS> currentOsCodes, string osCodeStr, int numberOfComputers,
-            EndpointMigrationState migrationState = EndpointMigrationState.NotMigrated, IMigrationAbility migrationAbility = null)
+            EndpointMigrationState migrationState = EndpointMigrationState.NotMigrating, IMigrationAbility migrationAbility = null)
         {
             if (!currentOsCodes.Keys.Contains(osCodeStr))
             {
@@ -352,7 +352,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
             currentOsCodes[osCodeStr].TotalCount += numberOfComputers;
 
-            if (migrationState == EndpointMigrationState.NotMigrated && null!=migrationAbility && migrationAbility.IsCloudReady())
+            if (migrationState == EndpointMigrationState.NotMigrating && null!=migrationAbility && migrationAbility.IsCloudReady())
             {
                 currentOsCodes[osCodeStr].ReadyCount += numberOfComputers;
                 return;
@@ -417,8 +417,8 @@ namespace Evtenia.CloudMigration.Reporting.Database
         {
             // if state is Cloud Migrated or the cloud reported errors there's no dormancy
             if (endpoint.Sec.MigrationState == EndpointMigrationState.Migrated ||
-                endpoint.Sec.MigrationState == EndpointMigrationState.CloudHasCriticalErrors ||
-                endpoint.Sec.MigrationState == EndpointMigrationState.CloudHasErrors)
+                endpoint.Sec.MigrationState == EndpointMigrationState.CloudAvailableWithErrors ||
+                endpoint.Sec.MigrationState == EndpointMigrationState.MigratedWithErrors)
             {
                 return false;
             }
@@ -484,7 +484,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
             PersistedContents cachedRules;
             try
             {
-                cachedRules = dataPersistence.LoadPersistedData(PersistedDataType.Rules, null);
+                cachedRules = dataPersistence.LoadPersistedData(PersistedDataType.RulesXml, null);
             }
             catch (Exception e)
             {
@@ -550,7 +550,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
                 switch (checkedEndpoint.Sec.MigrationState)
                 {
-                    case EndpointMigrationState.NotMigrated:
+                    case EndpointMigrationState.NotMigrating:
                         // Unlike the blocked reasons check, MigrationAbility is not null-checked
                         // here, so a null value throws and CollectData stops at this step.
                         if (checkedEndpoint.MigrationAbility.IsCloudReady())
@@ -563,34 +563,34 @@ namespace Evtenia.CloudMigration.Reporting.Database
                         }
 
                         break;
-                    case EndpointMigrationState.InvestigationNeededOnline:
+                    case EndpointMigrationState.PendingTimeout:
                         timedOutOnline++;
                         investigationNeeded++;
                         break;
-                    case EndpointMigrationState.InvestigationNeededOffline:
+                    case EndpointMigrationState.PendingTimeoutOffline:
                         timedOutOffline++;
                         investigationNeeded++;
                         break;
-                    case EndpointMigrationState.InvestigationNeededMigrating:
+                    case EndpointMigrationState.MigratingTimeout:
                         timedOutMigrating++;
                         investigationNeeded++;
                         break;
-                    case EndpointMigrationState.InvestigationNeeded:
+                    case EndpointMigrationState.RolledBack:
                         investigationNeeded++;
                         break;
                     case EndpointMigrationState.Migrating:
                         migrating++;
                         break;
-                    case EndpointMigrationState.PendingCloudMigration:
+                    case EndpointMigrationState.Pending:
                         pending++;
                         break;
                     case EndpointMigrationState.Migrated:
                         cloudMigratedCount++;
                         break;
-                    case EndpointMigrationState.CloudHasErrors:
+                    case EndpointMigrationState.MigratedWithErrors:
                         withCloudErrors++;
                         break;
-                    case EndpointMigrationState.CloudHasCriticalErrors:
+                    case EndpointMigrationState.CloudAvailableWithErrors:
                         withCloudCriticalErrors++;
                         break;
                     // Unlisted states are left out of every count except the dormant check above.
