@@ -19,6 +19,7 @@ namespace Evtenia.CloudMigration.Cloud
         CertificateValidationError,
         Cancelled,
         NoLicenseError,
-        TooManyRequests
+        TooManyRequests,
+        InvalidDownloadedRules
     }
 }

@@ -157,7 +157,8 @@ namespace Evtenia.CloudMigration.Cloud
         {
             // Seconds since the Unix epoch, truncated to int; e.g. 1970-01-02 00:00 gives
             // since=86400. Kind is not considered, so a local time is treated as if it were UTC.
-            var seconds = (int)since.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            // DateTime.MinValue (full fetch) gives since=0, which asks for all endpoints.
+            var seconds = since == DateTime.MinValue ? 0 : (int)since.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
             var endpointDataUrl = new UriBuilder(apiUrl)
             {
@@ -295,7 +296,7 @@ namespace Evtenia.CloudMigration.Cloud
             var ipAddress = string.Empty;
             string macAddress = string.Empty;
             var os = string.Empty;
-            var platformEnum = Platforms.Unknown;
+            var platformEnum = Common.PlatformGroup.Unknown;
             var release = string.Empty;
             string evteniaId = machineId;
             string endpointCloudId = conciergeId;

@@ -46,7 +46,8 @@ namespace Evtenia.CloudMigration.Cloud
             {CloudRequestStatus.CertificateValidationError, false},
             {CloudRequestStatus.Cancelled, false},
             {CloudRequestStatus.NoLicenseError, false },
-            { CloudRequestStatus.TooManyRequests, false}
+            { CloudRequestStatus.TooManyRequests, false},
+            { CloudRequestStatus.InvalidDownloadedRules, false}
         };
         internal enum VerificationFailureReason
         {

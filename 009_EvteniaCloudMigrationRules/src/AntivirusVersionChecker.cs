@@ -40,7 +40,7 @@ namespace Evtenia.CloudMigration.Rules
             SecEndpoint endpoint,
             ICollection<RuleDescriptor> result)
         {
-            string minimmumSavVersion = criteria.GetRuleValue(RuleSet.MinimumSavVersion, (int)ruleToCheck);
+            string minimmumSavVersion = criteria.GetRuleValue(RuleSet.UnsupportedSavVersions, (int)ruleToCheck);
             // With no rule for this platform, or no such rule set, there is no limit and nothing
             // is reported.
             if (null == minimmumSavVersion)
@@ -54,10 +54,10 @@ namespace Evtenia.CloudMigration.Rules
                 return;
             }
 
-            CloudReadinessCriteriaRuleSet savVersionRuleSet = criteria.GetRuleSetById(RuleSet.MinimumSavVersion);
-            CloudReadinessCriteriaRuleSetRule savVersionRule = criteria.GetRule(RuleSet.MinimumSavVersion, (int)ruleToCheck);
+            CloudReadinessCriteriaRuleSet savVersionRuleSet = criteria.GetRuleSetById(RuleSet.UnsupportedSavVersions);
+            CloudReadinessCriteriaRuleSetRule savVersionRule = criteria.GetRule(RuleSet.UnsupportedSavVersions, (int)ruleToCheck);
 
-            result.Add(new RuleDescriptor(RuleSet.MinimumSavVersion, savVersionRuleSet.Name, savVersionRule.EnumValue, savVersionRule.Name, ParseHelpers.ToSeverityEnum(savVersionRule.Severity)));
+            result.Add(new RuleDescriptor(RuleSet.UnsupportedSavVersions, savVersionRuleSet.Name, savVersionRule.EnumValue, savVersionRule.Name, ParseHelpers.ToSeverityEnum(savVersionRule.Severity)));
         }
         
         /// <summary>

@@ -52,7 +52,7 @@ namespace Evtenia.CloudMigration.Rules
             ICollection<RuleDescriptor> result)
         {
             string savMaximumVersion = criteria.GetRuleValue(
-                RuleSet.MaximumSavVersionForRollback,
+                RuleSet.UnsupportedSavVersionsForRollback,
                 (int)ruleToCheck);
 
             // No rule for this platform means no rollback constraint applies.
@@ -72,16 +72,16 @@ namespace Evtenia.CloudMigration.Rules
             }
 
             CloudReadinessCriteriaRuleSet versionConstraintRuleSet =
-                criteria.GetRuleSetById(RuleSet.MaximumSavVersionForRollback);
+                criteria.GetRuleSetById(RuleSet.UnsupportedSavVersionsForRollback);
 
             // The byte cast truncates platform codes above 255 before the int lookup.
             CloudReadinessCriteriaRuleSetRule savVersionRule = criteria.GetRule(
-                RuleSet.MaximumSavVersionForRollback,
+                RuleSet.UnsupportedSavVersionsForRollback,
                 (byte)(int)ruleToCheck);
 
             result.Add(
                 new RuleDescriptor(
-                    RuleSet.MaximumSavVersionForRollback,
+                    RuleSet.UnsupportedSavVersionsForRollback,
                     versionConstraintRuleSet.Name,
                     savVersionRule.EnumValue,
                     savVersionRule.Name,

@@ -30,7 +30,7 @@ namespace Evtenia.CloudMigration.Rules
             // individual error csl can be empty or several comma seperated values.
             IEnumerable<int> endpointErrorList = ParseEndpointErrorList(endpoint.MigrationErrors);
 
-            CloudReadinessCriteriaRuleSet ruleSet = criteria.GetRuleSetById(RuleSet.EndpointError);
+            CloudReadinessCriteriaRuleSet ruleSet = criteria.GetRuleSetById(RuleSet.EnpointErrors);
 
             // Without an endpoint-error rule set nothing is reported, even for known codes.
             if (null == ruleSet)
@@ -45,7 +45,7 @@ namespace Evtenia.CloudMigration.Rules
                 var name = "Cloud bootstrapper error code: " + error;
                 var ruleSeverity = RuleSeverity.Warning;
 
-                CloudReadinessCriteriaRuleSetRule errorRule = criteria.GetRule(RuleSet.EndpointError, error);
+                CloudReadinessCriteriaRuleSetRule errorRule = criteria.GetRule(RuleSet.EnpointErrors, error);
 
                 if (null != errorRule)
                 {
@@ -55,7 +55,7 @@ namespace Evtenia.CloudMigration.Rules
                 }
 
                 // Duplicate codes in the list each produce their own violation.
-                result.Add(new RuleDescriptor(RuleSet.EndpointError, ruleSet.Name, enumValue, name, ruleSeverity));
+                result.Add(new RuleDescriptor(RuleSet.EnpointErrors, ruleSet.Name, enumValue, name, ruleSeverity));
             }
 
             return result;

@@ -26,7 +26,7 @@ namespace Evtenia.CloudMigration.Rules
             // skip this rule set entirely.
             if (!endpoint.ServerRoles.Any())
             {
-                var coreAgentFeaturesRuleSet = criteria.GetRuleSetById(RuleSet.EnabledCoreAgentFeatures);
+                var coreAgentFeaturesRuleSet = criteria.GetRuleSetById(RuleSet.RequiredFeatures);
                 if (coreAgentFeaturesRuleSet != null)
                 {
                     // Each rule's EnumValue is read as an EndpointFeature, and a rule is reported
@@ -35,9 +35,9 @@ namespace Evtenia.CloudMigration.Rules
                         .Rules
                         .Select(r => (EndpointFeature) r.EnumValue)
                         .ToList()
-                        .Select(requiredFeature => new {requiredFeature, matchingRule = criteria.GetRule(RuleSet.EnabledCoreAgentFeatures, (int)requiredFeature) })
+                        .Select(requiredFeature => new {requiredFeature, matchingRule = criteria.GetRule(RuleSet.RequiredFeatures, (int)requiredFeature) })
                         .Where(r => r.matchingRule != null && !endpoint.InstalledFeatures.Contains(r.requiredFeature))
-                        .Select(r => new RuleDescriptor(RuleSet.EnabledCoreAgentFeatures, coreAgentFeaturesRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
+                        .Select(r => new RuleDescriptor(RuleSet.RequiredFeatures, coreAgentFeaturesRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
                         .ToList();
 
                     errors.AddRange(requiredFeatures);
@@ -46,17 +46,17 @@ namespace Evtenia.CloudMigration.Rules
             
             // Any active feature that has a Requirement rule is reported; the rule's presence
             // alone marks a failure.
-            var requirementErrors = endpoint.ActiveFeatures.Select(feature => new {feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.Requirement) })
-                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.Requirement, (int)r.feature)})
-                .Where(r => r.matchingRuleSet != null && r.matchingRule != null).Select(r => new RuleDescriptor(RuleSet.Requirement, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
+            var requirementErrors = endpoint.ActiveFeatures.Select(feature => new {feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.UnsupportedActiveFeatures) })
+                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.UnsupportedActiveFeatures, (int)r.feature)})
+                .Where(r => r.matchingRuleSet != null && r.matchingRule != null).Select(r => new RuleDescriptor(RuleSet.UnsupportedActiveFeatures, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
                 .ToList();
 
             // The feature is cast to byte here, not int, so rule lookups for this set use the byte
             // value of the feature.
             var installedExcludedFeatures = endpoint.InstalledFeatures
-                .Select(feature => new {feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.InstalledExcludedFeature)})
-                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.InstalledExcludedFeature, (byte)r.feature)})
-                .Where(r => r.matchingRuleSet != null && r.matchingRule != null).Select(r => new RuleDescriptor(RuleSet.InstalledExcludedFeature, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
+                .Select(feature => new {feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.UnsupportedInstalledFeatures)})
+                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.UnsupportedInstalledFeatures, (byte)r.feature)})
+                .Where(r => r.matchingRuleSet != null && r.matchingRule != null).Select(r => new RuleDescriptor(RuleSet.UnsupportedInstalledFeatures, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
                 .ToList();
 
             // Union removes duplicates by RuleDescriptor equality, so when no excluded features
@@ -81,10 +81,10 @@ namespace Evtenia.CloudMigration.Rules
             // An active feature fails here only when it has a cloud-managed rule and is absent
             // from the cloud feature list.
             var unsupportedFeaturesDataLoaded = endpoint.ActiveFeatures
-                .Select(feature => new { feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.EnabledCloudManagedFeature) })
-                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.EnabledCloudManagedFeature, (int)r.feature) })
+                .Select(feature => new { feature, matchingRuleSet = criteria.GetRuleSetById(RuleSet.UnlicensedFeatures) })
+                .Select(r => new { r.feature, r.matchingRuleSet, matchingRule = criteria.GetRule(RuleSet.UnlicensedFeatures, (int)r.feature) })
                 .Where(r => r.matchingRuleSet != null && r.matchingRule != null && !cloudAvailableFeatures.Contains(r.feature))
-                .Select(r => new RuleDescriptor(RuleSet.EnabledCloudManagedFeature, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
+                .Select(r => new RuleDescriptor(RuleSet.UnlicensedFeatures, r.matchingRuleSet.Name, r.matchingRule.EnumValue, r.matchingRule.Name, r.matchingRule.Severity.ToSeverityEnum()))
                 .ToList();
 
 

@@ -11,15 +11,15 @@ namespace Evtenia.CloudMigration.Rules
         /// </summary>
         public IList<RuleDescriptor> Check(CloudReadinessCriteria criteria, SecEndpoint endpoint)
         {
-            var ruleSet = criteria.GetRuleSetById(RuleSet.Miscellaneous);
-            var rule = criteria.GetRule(RuleSet.Miscellaneous, 1);
+            var ruleSet = criteria.GetRuleSetById(RuleSet.MiscellaneousRules);
+            var rule = criteria.GetRule(RuleSet.MiscellaneousRules, 1);
             
             var miscellaneousErrors = new List<RuleDescriptor>();
             if (ruleSet != null && rule != null)
             {
                 if (endpoint.ExcludedByAdministrator)
                 {
-                    miscellaneousErrors.Add(new RuleDescriptor(RuleSet.Miscellaneous, ruleSet.Name, rule.EnumValue, rule.Name, rule.Severity.ToSeverityEnum()));
+                    miscellaneousErrors.Add(new RuleDescriptor(RuleSet.MiscellaneousRules, ruleSet.Name, rule.EnumValue, rule.Name, rule.Severity.ToSeverityEnum()));
                 }
             }
             

@@ -13,14 +13,14 @@ namespace Evtenia.CloudMigration.Rules
         public IList<RuleDescriptor> Check(CloudReadinessCriteria criteria, SecEndpoint endpoint)
         {
             var errors = new List<RuleDescriptor>();
-            var platformRuleset = criteria.GetRuleSetById(RuleSet.Platform);
+            var platformRuleset = criteria.GetRuleSetById(RuleSet.UnsupportedPlatforms);
             // A platform code of 0 never produces a platform error, even when a rule exists for 0,
             // and sends the endpoint to the OS check.
             int platformCode = MtcUtility.GuessPlatform(endpoint.SavLine);
-            var platformRule = criteria.GetRule(RuleSet.Platform, platformCode);
+            var platformRule = criteria.GetRule(RuleSet.UnsupportedPlatforms, platformCode);
             if (platformRuleset != null && platformRule != null && platformCode != 0)
             {
-                errors.Add(new RuleDescriptor(RuleSet.Platform, platformRuleset.Name, platformRule.EnumValue, platformRule.Name, platformRule.Severity.ToSeverityEnum()));
+                errors.Add(new RuleDescriptor(RuleSet.UnsupportedPlatforms, platformRuleset.Name, platformRule.EnumValue, platformRule.Name, platformRule.Severity.ToSeverityEnum()));
             }
             else
             {
@@ -33,12 +33,12 @@ namespace Evtenia.CloudMigration.Rules
         private static IEnumerable<RuleDescriptor> CheckOperatingSystem(CloudReadinessCriteria criteria, SecEndpoint endpoint)
         {
             var errors = new List<RuleDescriptor>();
-            var operatingSystemRuleset = criteria.GetRuleSetById(RuleSet.OperatingSystem);
+            var operatingSystemRuleset = criteria.GetRuleSetById(RuleSet.UnsupportedOperatingSystems);
             // The OS code is cast to byte before lookup, so only its low byte selects the rule.
-            var operatingSystemRule = criteria.GetRule(RuleSet.OperatingSystem, (byte)endpoint.OperatingSystemCode);
+            var operatingSystemRule = criteria.GetRule(RuleSet.UnsupportedOperatingSystems, (byte)endpoint.OperatingSystemCode);
             if (operatingSystemRuleset != null && operatingSystemRule != null)
             {
-                errors.Add(new RuleDescriptor(RuleSet.OperatingSystem, operatingSystemRuleset.Name, operatingSystemRule.EnumValue, operatingSystemRule.Name, operatingSystemRule.Severity.ToSeverityEnum()));
+                errors.Add(new RuleDescriptor(RuleSet.UnsupportedOperatingSystems, operatingSystemRuleset.Name, operatingSystemRule.EnumValue, operatingSystemRule.Name, operatingSystemRule.Severity.ToSeverityEnum()));
             }
 
             return errors;

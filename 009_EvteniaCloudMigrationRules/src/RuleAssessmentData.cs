@@ -63,7 +63,7 @@ namespace Evtenia.CloudMigration.Rules
         {
             Logger.Debug("Parsing rules xml...");
 
-            string xsd = resourceLoader.LoadStringResource(CmtAssembly.Rules, StringResource.MtcSchema);
+            string xsd = resourceLoader.LoadStringResource(CmtAssembly.Rules, StringResource.CriteriaSchemaXsd);
 
             // The XML is checked against the schema loaded from resources before it is turned into
             // criteria, so content that fails the schema throws here.
@@ -87,7 +87,7 @@ namespace Evtenia.CloudMigration.Rules
         {
             Logger.Debug("Retrieving the default rules...");
 
-            string rulesXml = resourceLoader.LoadStringResource(CmtAssembly.Rules, StringResource.MtcRules);
+            string rulesXml = resourceLoader.LoadStringResource(CmtAssembly.Rules, StringResource.DefaultCriteriaXml);
 
             try
             {
@@ -111,7 +111,7 @@ namespace Evtenia.CloudMigration.Rules
         {
             Logger.Debug("Retrieving persisted rules...");
 
-            PersistedContents storedRules = dataProvider.LoadPersistedData(PersistedDataType.Rules);
+            PersistedContents storedRules = dataProvider.LoadPersistedData(PersistedDataType.RulesXml);
 
             if (storedRules == null)
             {
@@ -201,7 +201,7 @@ namespace Evtenia.CloudMigration.Rules
             Logger.Debug("Persisting the new update rules.");
 
 
-            DataPersistence.SavePersistedData(PersistedDataType.Rules,
+            DataPersistence.SavePersistedData(PersistedDataType.RulesXml,
                                               new PersistedContents(rulesXml,
                                                                     downloadedRulesVersion,
                                                                     Checksum(rulesXml)));
@@ -319,7 +319,7 @@ namespace Evtenia.CloudMigration.Rules
         {
             PersistedContents data = ReadDefaultRulesFromFile(ResourceLoader);
 
-            DataPersistence.SavePersistedData(PersistedDataType.Rules, data);
+            DataPersistence.SavePersistedData(PersistedDataType.RulesXml, data);
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace Evtenia.CloudMigration.Rules
 
             PersistedContents workstationRebootOption = DataPersistence.
                                                         LoadPersistedData(PersistedDataType.
-                                                                              WorkstationRebootOption);
+                                                                              ForceWorkstationReboot);
             WorkstationRebootOption = workstationRebootOption != null?
                                       (RebootOption) Enum.Parse(typeof(RebootOption),
                                                                 workstationRebootOption.Content):
@@ -340,7 +340,7 @@ namespace Evtenia.CloudMigration.Rules
 
             PersistedContents serverRebootOption = DataPersistence.
                                                    LoadPersistedData(PersistedDataType.
-                                                                         ServerRebootOption);
+                                                                         ForceServerReboot);
             ServerRebootOption = serverRebootOption != null?
                                  (RebootOption) Enum.Parse(typeof(RebootOption), serverRebootOption.Content):
                                  RebootOption.Force;

@@ -18,15 +18,15 @@ namespace Evtenia.CloudMigration.Rules
                             Select(role => new
                                            {
                                                role,
-                                               matchingRuleSet = criteria.GetRuleSetById(RuleSet.ServerRoles)
+                                               matchingRuleSet = criteria.GetRuleSetById(RuleSet.UnsupportedServerRoles)
                                            }).
                             Select(r => new
                                         {
                                             r,
-                                            matchingRule = criteria.GetRule(RuleSet.ServerRoles, (int) r.role)
+                                            matchingRule = criteria.GetRule(RuleSet.UnsupportedServerRoles, (int) r.role)
                                         }).
                             Where(r => r.r.matchingRuleSet != null && r.matchingRule != null).
-                            Select(r => new RuleDescriptor(RuleSet.ServerRoles,
+                            Select(r => new RuleDescriptor(RuleSet.UnsupportedServerRoles,
                                                            r.r.matchingRuleSet.Name,
                                                            r.matchingRule.EnumValue,
                                                            r.matchingRule.Name,

@@ -39,21 +39,21 @@ namespace Evtenia.CloudMigration.Rules
                 return failures;
             }
 
-            var ruleSetMatch = criteria.GetRuleSetById(RuleSet.Update);
+            var ruleSetMatch = criteria.GetRuleSetById(RuleSet.UpdateLocations);
 
             if (ruleSetMatch == null)
             {
                 return failures;
             }
 
-            var primaryUpdateLocationRuleMatch = criteria.GetRule(RuleSet.Update, (int) Update.UnsupportedPrimaryUpdateLocation);
+            var primaryUpdateLocationRuleMatch = criteria.GetRule(RuleSet.UpdateLocations, (int) Update.UnsupportedPrimaryUpdateLocation);
 
             // When the criteria have no rule for a non-UNC location, checking goes on to the
             // mismatch rule even for a non-UNC path.
             if (primaryUpdateLocationRuleMatch != null && !endpoint.PrimaryUpdateLocationIsUncPath)
             {
                 // if the primary location is not a unc path, then we can't check it any further.
-                failures.Add(new RuleDescriptor(RuleSet.Update,
+                failures.Add(new RuleDescriptor(RuleSet.UpdateLocations,
                                                 ruleSetMatch.Name,
                                                 primaryUpdateLocationRuleMatch.EnumValue,
                                                 primaryUpdateLocationRuleMatch.Name,
@@ -62,7 +62,7 @@ namespace Evtenia.CloudMigration.Rules
                 return failures;
             }
 
-            var updateLocationMismatchMatch = criteria.GetRule(RuleSet.Update, (int) Update.PrimaryUpdateLocationMismatch);
+            var updateLocationMismatchMatch = criteria.GetRule(RuleSet.UpdateLocations, (int) Update.PrimaryUpdateLocationMismatch);
 
             if (updateLocationMismatchMatch == null)
             {
@@ -80,7 +80,7 @@ namespace Evtenia.CloudMigration.Rules
 
             if (!endpointUsingSupportedLocation)
             {
-                failures.Add(new RuleDescriptor(RuleSet.Update,
+                failures.Add(new RuleDescriptor(RuleSet.UpdateLocations,
                                                 ruleSetMatch.Name,
                                                 updateLocationMismatchMatch.EnumValue,
                                                 updateLocationMismatchMatch.Name,
