@@ -1,0 +1,612 @@
+// Parses and runs one batch of the statement shapes LINQ to SQL generates (not general SQL) over
+// the stand-in's tables; see Store.cs.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace SqlServerStandIn
+{
+    internal sealed class SqlParser
+    {
+        private static readonly string[] StatementWords = { "SELECT", "INSERT", "UPDATE", "DELETE", "EXEC", "EXECUTE", "SET" };
+        private readonly Store store;
+        private readonly Store.Context context;
+        private readonly string sql;
+        private readonly IDictionary<string, object> vars;
+        private readonly List<Tok> toks = new List<Tok>();
+        private int pos;
+
+        public SqlParser(Store store, Store.Context context, string sql, IDictionary<string, object> vars)
+        {
+            this.store = store;
+            this.context = context;
+            this.sql = sql;
+            this.vars = vars;
+            Tokenize();
+        }
+
+        public List<Store.Result> Run()
+        {
+            var results = new List<Store.Result>();
+            while (pos < toks.Count)
+            {
+                if (Sym(";")) continue;
+                string w = toks[pos].Kind == 'w' ? toks[pos].Text.ToUpperInvariant() : null;
+                if (w == "SELECT") results.Add(new Store.Result { Table = Select() });
+                else if (w == "INSERT") results.Add(Insert());
+                else if (w == "UPDATE") results.Add(Update());
+                else if (w == "DELETE") results.Add(Delete());
+                else if (w == "EXEC" || w == "EXECUTE") results.Add(Exec());
+                else if (w == "SET")
+                {
+                    pos++;
+                    while (pos < toks.Count && !Peek(";") && !AtStatement()) pos++;
+                }
+                else throw Syntax();
+            }
+
+            return results;
+        }
+
+        private SqlError Syntax() => new SqlError(102, "Incorrect syntax near '" + (pos < toks.Count ? toks[pos].Text : "end") + "' in: " + sql);
+
+        private void Tokenize()
+        {
+            int i = 0;
+            while (i < sql.Length)
+            {
+                char c = sql[i];
+                if (char.IsWhiteSpace(c)) { i++; continue; }
+                if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-') { while (i < sql.Length && sql[i] != '\n') i++; continue; }
+                int start = i;
+                if (c == '[')
+                {
+                    var sb = new StringBuilder();
+                    for (i++; i < sql.Length; i++)
+                    {
+                        if (sql[i] == ']' && (i + 1 >= sql.Length || sql[i + 1] != ']')) break;
+                        if (sql[i] == ']') i++;
+                        sb.Append(sql[i]);
+                    }
+
+                    i++;
+                    toks.Add(new Tok('q', sb.ToString()));
+                }
+                else if ((c == 'N' || c == 'n') && i + 1 < sql.Length && sql[i + 1] == '\'' || c == '\'')
+                {
+                    var sb = new StringBuilder();
+                    for (i = sql.IndexOf('\'', i) + 1; i < sql.Length; i++)
+                    {
+                        if (sql[i] == '\'' && (i + 1 >= sql.Length || sql[i + 1] != '\'')) break;
+                        if (sql[i] == '\'') i++;
+                        sb.Append(sql[i]);
+                    }
+
+                    i++;
+                    toks.Add(new Tok('s', sb.ToString()));
+                }
+                else if (c == '@' || char.IsLetter(c) || c == '_')
+                {
+                    for (i++; i < sql.Length && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@' || sql[i] == '$' || sql[i] == '#'); i++) { }
+                    toks.Add(new Tok(c == '@' ? 'p' : 'w', sql.Substring(start, i - start)));
+                }
+                else if (char.IsDigit(c))
+                {
+                    for (i++; i < sql.Length && (char.IsDigit(sql[i]) || sql[i] == '.'); i++) { }
+                    toks.Add(new Tok('n', sql.Substring(start, i - start)));
+                }
+                else
+                {
+                    string two = i + 1 < sql.Length ? sql.Substring(i, 2) : null;
+                    bool pair = two == "<=" || two == ">=" || two == "<>" || two == "!=";
+                    toks.Add(new Tok('o', pair ? two : c.ToString()));
+                    i += pair ? 2 : 1;
+                }
+            }
+        }
+
+        private bool Peek(string sym, int ahead = 0) => pos + ahead < toks.Count && toks[pos + ahead].Kind == 'o' && toks[pos + ahead].Text == sym;
+
+        private bool AtStatement() => pos < toks.Count && toks[pos].Kind == 'w' && StatementWords.Contains(toks[pos].Text.ToUpperInvariant());
+
+        private bool Sym(string sym)
+        {
+            if (!Peek(sym)) return false;
+            pos++;
+            return true;
+        }
+
+        private bool Word(string word)
+        {
+            if (pos >= toks.Count || toks[pos].Kind != 'w' || !toks[pos].Text.Equals(word, StringComparison.OrdinalIgnoreCase)) return false;
+            pos++;
+            return true;
+        }
+
+        private void Expect(string text)
+        {
+            if (!(Word(text) || Sym(text))) throw Syntax();
+        }
+
+        private Tok Next()
+        {
+            if (pos >= toks.Count) throw Syntax();
+            return toks[pos++];
+        }
+
+        private string Ident()
+        {
+            var t = Next();
+            if (t.Kind != 'w' && t.Kind != 'q') { pos--; throw Syntax(); }
+            return t.Text;
+        }
+
+        private string QualifiedName()
+        {
+            string name = Ident();
+            while (Sym(".")) name = Ident();
+            return name;
+        }
+
+        private Table Select()
+        {
+            Expect("SELECT");
+            Word("DISTINCT");
+            int top = -1;
+            if (Word("TOP"))
+            {
+                bool paren = Sym("(");
+                top = Convert.ToInt32(Operand().F(null));
+                if (paren) Expect(")");
+            }
+
+            var items = new List<KeyValuePair<Ex, string>>();
+            do
+            {
+                var x = Operand();
+                items.Add(new KeyValuePair<Ex, string>(x, Word("AS") ? Ident() : x.Column ?? "Column" + items.Count));
+            }
+            while (Sym(","));
+
+            var sources = new List<Source>();
+            var conditions = new List<Func<Row, bool>>();
+            if (Word("FROM"))
+            {
+                sources.Add(From());
+                while (Word("INNER") || Word("CROSS") || (pos < toks.Count && toks[pos].Text.Equals("JOIN", StringComparison.OrdinalIgnoreCase)))
+                {
+                    Expect("JOIN");
+                    sources.Add(From());
+                    if (Word("ON")) conditions.Add(Condition());
+                }
+            }
+
+            if (Word("WHERE")) conditions.Add(Condition());
+            var order = new List<KeyValuePair<Ex, bool>>();
+            if (Word("ORDER"))
+            {
+                Expect("BY");
+                do
+                {
+                    var x = Operand();
+                    bool desc = Word("DESC");
+                    if (!desc) Word("ASC");
+                    order.Add(new KeyValuePair<Ex, bool>(x, desc));
+                }
+                while (Sym(","));
+            }
+
+            IEnumerable<Row> rows = new[] { new Row() };
+            foreach (var s in sources) rows = rows.SelectMany(r => s.Table.Rows.Select(v => r.With(s, v))).ToList();
+            var list = rows.Where(r => conditions.All(c => c(r))).ToList();
+            if (order.Count > 0)
+            {
+                var sorted = list.OrderBy(r => 0);
+                foreach (var o in order)
+                {
+                    var x = o.Key;
+                    var cmp = Comparer<object>.Create((a, b) => Compare(a, b) ?? (a == null ? (b == null ? 0 : -1) : 1));
+                    sorted = o.Value ? sorted.ThenByDescending(r => x.F(r), cmp) : sorted.ThenBy(r => x.F(r), cmp);
+                }
+
+                list = sorted.ToList();
+            }
+
+            if (top >= 0) list = list.Take(top).ToList();
+            var values = items.Any(i => i.Key.Count)
+                ? new List<object[]> { items.Select(i => i.Key.Count ? list.Count : (list.Count > 0 ? i.Key.F(list[0]) : null)).ToArray() }
+                : list.Select(r => items.Select(i => i.Key.F(r)).ToArray()).ToList();
+            var cols = items.Select((i, n) => new Col(i.Value, i.Key.Column != null ? Lookup(sources, i.Key.Alias, i.Key.Column).Col.Type
+                : Col.TypeOf(values.Select(v => v[n]).FirstOrDefault(v => v != null), 'i'))).ToList();
+            var table = new Table("result", cols);
+            table.Rows.AddRange(values);
+            return table;
+        }
+
+        private Source From()
+        {
+            Table table;
+            if (Sym("("))
+            {
+                table = Select();
+                Expect(")");
+            }
+            else
+            {
+                string name = QualifiedName();
+                table = Sym("(") ? store.CallTableFunction(name, Args().Select(x => x.F(null)).ToList()) : store.Resolve(name);
+            }
+
+            string alias = Word("AS") || (pos < toks.Count && toks[pos].Kind == 'q') ? Ident() : null;
+            return new Source { Alias = alias, Table = table };
+        }
+
+        private List<Ex> Args()
+        {
+            var args = new List<Ex>();
+            if (Sym(")")) return args;
+            do args.Add(Operand());
+            while (Sym(","));
+            Expect(")");
+            return args;
+        }
+
+        private static Source Lookup(List<Source> sources, string alias, string column)
+        {
+            foreach (var s in sources)
+            {
+                if (alias != null && !alias.Equals(s.Alias, StringComparison.OrdinalIgnoreCase)) continue;
+                int i = s.Table.Index(column);
+                if (i >= 0) return new Source { Alias = s.Alias, Table = s.Table, Index = i, Col = s.Table.Cols[i] };
+            }
+
+            throw new SqlError(207, "Invalid column name '" + column + "'.");
+        }
+
+        private Store.Result Insert()
+        {
+            Expect("INSERT");
+            Word("INTO");
+            var table = store.BaseTable(QualifiedName());
+            Expect("(");
+            var cols = new List<string>();
+            do cols.Add(Ident());
+            while (Sym(","));
+            Expect(")");
+            Expect("VALUES");
+            Expect("(");
+            var values = Args();
+            var row = store.Insert(table, cols.Select((c, i) => new { c, v = values[i].F(null) }).ToDictionary(x => x.c, x => x.v, StringComparer.OrdinalIgnoreCase), true);
+            if (table.Cols[0].Name == "ID") context.LastIdentity = row[0];
+            return new Store.Result { Count = 1 };
+        }
+
+        private Store.Result Update()
+        {
+            Expect("UPDATE");
+            var table = store.BaseTable(QualifiedName());
+            Expect("SET");
+            var sets = new List<KeyValuePair<string, Ex>>();
+            do
+            {
+                string col = QualifiedName();
+                Expect("=");
+                sets.Add(new KeyValuePair<string, Ex>(col, Operand()));
+            }
+            while (Sym(","));
+
+            var where = Word("WHERE") ? Condition() : r => true;
+            var src = new Source { Table = table };
+            var matched = table.Rows.Where(v => where(new Row().With(src, v))).ToList();
+            foreach (var v in matched)
+            {
+                var newValues = sets.Select(s => s.Value.F(new Row().With(src, v))).ToList();
+                for (int i = 0; i < sets.Count; i++) table.Set(v, sets[i].Key, newValues[i]);
+            }
+
+            return new Store.Result { Count = matched.Count };
+        }
+
+        private Store.Result Delete()
+        {
+            Expect("DELETE");
+            Word("FROM");
+            var table = store.BaseTable(QualifiedName());
+            var where = Word("WHERE") ? Condition() : r => true;
+            var src = new Source { Table = table };
+            return new Store.Result { Count = table.Rows.RemoveAll(v => where(new Row().With(src, v))) };
+        }
+
+        private Store.Result Exec()
+        {
+            pos++;
+            string returnVariable = null;
+            if (pos < toks.Count && toks[pos].Kind == 'p' && Peek("=", 1))
+            {
+                returnVariable = Next().Text;
+                pos++;
+            }
+
+            string name = QualifiedName();
+            var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            while (pos < toks.Count && !Peek(";") && !AtStatement())
+            {
+                if (Sym(",")) continue;
+                var p = Next();
+                if (p.Kind != 'p') throw Syntax();
+                Expect("=");
+                args[p.Text.TrimStart('@')] = Operand().F(null);
+                if (!Word("OUTPUT")) Word("OUT");
+            }
+
+            var table = store.CallProcedure(name, args, out int returnValue);
+            if (returnVariable != null) vars[returnVariable] = returnValue;
+            return new Store.Result { Table = table };
+        }
+
+        private Func<Row, bool> Condition()
+        {
+            var left = AndCondition();
+            while (Word("OR"))
+            {
+                var a = left;
+                var b = AndCondition();
+                left = r => a(r) || b(r);
+            }
+
+            return left;
+        }
+
+        private Func<Row, bool> AndCondition()
+        {
+            var left = NotCondition();
+            while (Word("AND"))
+            {
+                var a = left;
+                var b = NotCondition();
+                left = r => a(r) && b(r);
+            }
+
+            return left;
+        }
+
+        private Func<Row, bool> NotCondition()
+        {
+            if (Word("NOT"))
+            {
+                var c = NotCondition();
+                return r => !c(r);
+            }
+
+            if (Peek("("))
+            {
+                int save = pos;
+                try
+                {
+                    pos++;
+                    var c = Condition();
+                    Expect(")");
+                    return c;
+                }
+                catch (SqlError)
+                {
+                    pos = save;
+                }
+            }
+
+            var a = Operand();
+            if (Word("IS"))
+            {
+                bool not = Word("NOT");
+                Expect("NULL");
+                return r => (a.F(r) == null) != not;
+            }
+
+            bool negate = Word("NOT");
+            if (Word("IN"))
+            {
+                Expect("(");
+                var list = Args();
+                return r => list.Any(x => Compare(a.F(r), x.F(r)) == 0) != negate;
+            }
+
+            var op = Next();
+            if (op.Kind != 'o') throw Syntax();
+            var b = Operand();
+            Func<int, bool> test;
+            switch (op.Text)
+            {
+                case "=": test = c => c == 0; break;
+                case "<>": case "!=": test = c => c != 0; break;
+                case "<": test = c => c < 0; break;
+                case ">": test = c => c > 0; break;
+                case "<=": test = c => c <= 0; break;
+                case ">=": test = c => c >= 0; break;
+                default: pos--; throw Syntax();
+            }
+
+            return r =>
+            {
+                int? c = Compare(a.F(r), b.F(r));
+                return c.HasValue && test(c.Value);
+            };
+        }
+
+        private Ex Operand()
+        {
+            var t = Next();
+            if (t.Kind == 'o' && t.Text == "(")
+            {
+                var inner = Operand();
+                Expect(")");
+                return inner;
+            }
+
+            if (t.Kind == 'o' && t.Text == "-")
+            {
+                var inner = Operand();
+                return Const(-Convert.ToDecimal(inner.F(null)));
+            }
+
+            if (t.Kind == 'n') return Const(t.Text.Contains(".") ? (object)decimal.Parse(t.Text, CultureInfo.InvariantCulture) : int.Parse(t.Text, CultureInfo.InvariantCulture));
+            if (t.Kind == 's') return Const(t.Text);
+            if (t.Kind == 'p')
+            {
+                switch (t.Text.ToUpperInvariant())
+                {
+                    case "@@VERSION": return Const("Microsoft SQL Server 2016 (stand-in) 13.0.4000.0");
+                    case "@@SPID": return Const(51);
+                    case "@@TRANCOUNT": return Const(0);
+                    case "@@IDENTITY": return new Ex { F = r => context.LastIdentity };
+                }
+
+                string name = t.Text;
+                if (!vars.ContainsKey(name)) throw new SqlError(137, "Must declare the scalar variable \"" + name + "\".");
+                return new Ex { F = r => vars[name] };
+            }
+
+            if (t.Kind == 'o' && t.Text == "*") return Const(null);
+            if (t.Kind != 'w' && t.Kind != 'q') { pos--; throw Syntax(); }
+            if (t.Kind == 'w' && t.Text.Equals("NULL", StringComparison.OrdinalIgnoreCase)) return Const(null);
+            if (t.Kind == 'w' && Peek("(")) return Builtin(t.Text.ToUpperInvariant());
+            string alias = null, column = t.Text;
+            while (Sym("."))
+            {
+                alias = column;
+                column = Ident();
+            }
+
+            if (Sym("("))
+            {
+                var args = Args();
+                string function = column;
+                return new Ex { F = r => store.CallScalar(function, args.Select(x => x.F(r)).ToList()) };
+            }
+
+            return new Ex { Alias = alias, Column = column, F = r => r.Get(alias, column) };
+        }
+
+        private Ex Builtin(string name)
+        {
+            Expect("(");
+            switch (name)
+            {
+                case "COUNT":
+                case "COUNT_BIG":
+                    Args();
+                    return new Ex { Count = true, F = r => null };
+                case "CONVERT":
+                    {
+                        string type = TypeName();
+                        Expect(",");
+                        var args = Args();
+                        return new Ex { F = r => Cast(type, args[0].F(r)) };
+                    }
+
+                case "SCOPE_IDENTITY":
+                    Args();
+                    return new Ex { F = r => context.LastIdentity };
+                default: throw new SqlError(195, "'" + name + "' is not a recognized built-in function name.");
+            }
+        }
+
+        private string TypeName()
+        {
+            string type = Ident().ToUpperInvariant();
+            if (Sym("("))
+            {
+                while (!Sym(")")) pos++;
+            }
+
+            return type;
+        }
+
+        private static object Cast(string type, object v)
+        {
+            if (v == null) return null;
+            switch (type)
+            {
+                case "INT": case "BIGINT": case "SMALLINT": case "TINYINT": return Convert.ToInt32(v is bool b ? (b ? 1 : 0) : v, CultureInfo.InvariantCulture);
+                case "BIT": return Convert.ToBoolean(v, CultureInfo.InvariantCulture);
+                case "DATETIME": case "DATETIME2": case "DATE": return v is DateTime ? v : DateTime.Parse(v.ToString(), CultureInfo.InvariantCulture);
+                case "DECIMAL": case "NUMERIC": case "FLOAT": case "REAL": return Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+                default: return Convert.ToString(v, CultureInfo.InvariantCulture);
+            }
+        }
+
+        private static Ex Const(object v) => new Ex { F = r => v };
+
+        /// <summary>SQL comparison: null when either side is NULL; strings compare case-insensitively.</summary>
+        internal static int? Compare(object a, object b)
+        {
+            if (a == null || b == null) return null;
+            a = Normalize(a);
+            b = Normalize(b);
+            if (a is decimal && b is string s && decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d)) b = d;
+            if (b is decimal && a is string s2 && decimal.TryParse(s2, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d2)) a = d2;
+            if (a is string x && b is string y) return string.Compare(x.TrimEnd(), y.TrimEnd(), StringComparison.OrdinalIgnoreCase);
+            if (a.GetType() != b.GetType()) throw new SqlError(245, "Conversion failed when comparing " + a.GetType().Name + " with " + b.GetType().Name + ".");
+            return ((IComparable)a).CompareTo(b);
+        }
+
+        private static object Normalize(object v)
+        {
+            if (v is bool b) return b ? 1m : 0m;
+            if (v is Guid g) return g.ToString();
+            if (v is DateTime) return v;
+            return v is string ? v : (object)Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+        }
+
+        private struct Tok
+        {
+            public Tok(char kind, string text)
+            {
+                Kind = kind;
+                Text = text;
+            }
+
+            public char Kind { get; }
+
+            public string Text { get; }
+        }
+
+        private sealed class Ex
+        {
+            public Func<Row, object> F;
+            public string Alias;
+            public string Column;
+            public bool Count;
+        }
+
+        private sealed class Source
+        {
+            public string Alias;
+            public Table Table;
+            public int Index;
+            public Col Col;
+        }
+
+        /// <summary>A joined row: one value array per source.</summary>
+        private sealed class Row
+        {
+            private readonly List<KeyValuePair<Source, object[]>> parts = new List<KeyValuePair<Source, object[]>>();
+
+            public Row With(Source source, object[] values)
+            {
+                var row = new Row();
+                row.parts.AddRange(parts);
+                row.parts.Add(new KeyValuePair<Source, object[]>(source, values));
+                return row;
+            }
+
+            public object Get(string alias, string column)
+            {
+                if (parts.Count == 0) throw new SqlError(207, "Invalid column name '" + column + "'.");
+                var src = Lookup(parts.Select(p => p.Key).ToList(), alias, column);
+                return parts.First(p => p.Key.Table == src.Table && p.Key.Alias == src.Alias).Value[src.Index];
+            }
+        }
+    }
+}
