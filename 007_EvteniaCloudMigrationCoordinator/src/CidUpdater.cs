@@ -329,7 +329,7 @@ namespace Evtenia.CloudMigration.Coordinator
                     catch (Exception ex)
                     {
                         Logger.Error("Failed to run migration agent, exception: ", ex);
-                        return (int)MigrationAgentError.UnknownError;
+                        return (int)MigrationAgentError.UnexpectedError;
                     }
 
                     processExitCode = process.ExitCode;
@@ -549,7 +549,7 @@ namespace Evtenia.CloudMigration.Coordinator
             // Passes when checking is switched off by configuration, or when the Authenticode
             // check of the agent at MigrationAgentPath succeeds. The path that is checked is
             // MigrationAgentPath, not the location argument passed to RunMigrationAgent.
-            if (!useRuntimeOptions || AuthenticodeTools.IsTrusted(MigrationAgentPath, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableBootstrapperCertificatePartialNameCheck, false))
+            if (!useRuntimeOptions || AuthenticodeTools.IsTrusted(MigrationAgentPath, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableMigrationAgentCertificatePartialNameCheck, false))
             {
                 return true;
             }

@@ -62,7 +62,7 @@ namespace Evtenia.CloudMigration.Coordinator
         private const int DefaultClickRefreshIntervalInSeconds = 2;
 
         private const bool DefaultSuppressAdSyncRuleAssessment = false;
-        private const CidRuleLevel DefaultCidRuleLevel = CidRuleLevel.Warnings;
+        private const CidRuleLevel DefaultCidRuleLevel = CidRuleLevel.LocalLocationsOnLocalHost;
 
         private const int DefaultCloudErrorLatencyAllowanceInMinutes = 30;
 
@@ -389,7 +389,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             SuppressAdSyncRuleAssessment = CorrectBooleanValue(GetConfigurationValue("SuppressAdSyncRuleAssessment"), DefaultSuppressAdSyncRuleAssessment);
             // The range 0 to 2 limits the cast to three CidRuleLevel values. An out-of-range
-            // number gives the default (Warnings) instead of an undefined enum value.
+            // number gives the default (LocalLocationsOnLocalHost) instead of an undefined enum value.
             CidRuleLevel = (CidRuleLevel)CorrectNumberValue(GetConfigurationValue("CidRuleLevel"), (int)DefaultCidRuleLevel, 0, 2);
 
             EnableProductFeedback = CorrectBooleanValue(GetConfigurationValue("EnableProductFeedback"), DefaultEnableProductFeedback);

@@ -60,6 +60,6 @@ namespace Evtenia.CloudMigration.Coordinator
         /// <param name="expectedCertificatePartialName"></param>
         /// <param name="localRevocationCheckOnly"></param>
         /// <param name="enableCertificateNameCheck"></param>
-        bool StoreBootstrapper(Platform platform, string checksum, string downloadFilename, byte[] contents, out bool validSignature, bool ignoreSignatureCheck, string expectedCertificatePartialName, bool enableCertificateNameCheck, bool localRevocationCheckOnly);
+        bool StoreBootstrapper(Platform platform, string checksum, string downloadFilename, byte[] contents, out bool validSignature, bool ignoreSignatureCheck, string expectedCertificatePartialName, bool enableCertificateNameCheck = true, bool localRevocationCheckOnly = false);
     }
 }

@@ -150,7 +150,7 @@ namespace Evtenia.CloudMigration.Coordinator
                     "https://central.vendor.example",
                     "https://downloads.vendor.example/version/CMT_version.json ",
                     "https://downloads.vendor.example/tools/migration/cmt_rules2_thin.xml", 2, 10, false,
-                    false, CidRuleLevel.All, "vendor.example", true, "evtenia", false, "evtenia", false, false, true, 30,
+                    false, CidRuleLevel.AllLocations, "vendor.example", true, "evtenia", false, "evtenia", false, false, true, 30,
                     4, 60, 1440, "http://d1.vendorupd.example/mtc")
 
                 )
@@ -238,7 +238,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 if (appendGroupPaths == null)
                 {
                     PersistedContents persistedGroupPathsOption =
-                        dataPersistence.LoadPersistedData(PersistedDataType.PersistedGroupPathConfig);
+                        dataPersistence.LoadPersistedData(PersistedDataType.MigrateGroupPaths);
 
                     if (persistedGroupPathsOption == null)
                     {
@@ -257,7 +257,7 @@ namespace Evtenia.CloudMigration.Coordinator
             set
             {
                 appendGroupPaths = value;
-                dataPersistence.SavePersistedData(PersistedDataType.PersistedGroupPathConfig,
+                dataPersistence.SavePersistedData(PersistedDataType.MigrateGroupPaths,
                     new PersistedContents(value.ToString()));
             }
         }
@@ -269,7 +269,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 if (lastUsedCloudAccount == null)
                 {
                     PersistedContents persistedAccountInfo =
-                        dataPersistence.LoadPersistedData(PersistedDataType.PersistedApiKeyId);
+                        dataPersistence.LoadPersistedData(PersistedDataType.LastLoggedInAccount);
                     // A missing record is cached as an empty string, so storage is not read on
                     // every call.
                     lastUsedCloudAccount = persistedAccountInfo == null ? string.Empty : persistedAccountInfo.Content;
@@ -280,7 +280,7 @@ namespace Evtenia.CloudMigration.Coordinator
             set
             {
                 lastUsedCloudAccount = value;
-                dataPersistence.SavePersistedData(PersistedDataType.PersistedApiKeyId, new PersistedContents(value));
+                dataPersistence.SavePersistedData(PersistedDataType.LastLoggedInAccount, new PersistedContents(value));
             }
         }
 
@@ -296,7 +296,7 @@ namespace Evtenia.CloudMigration.Coordinator
             {
                 // Storage is read on every get. Both a missing record and unparsable content give
                 // false.
-                PersistedContents persistedContents = dataPersistence.LoadPersistedData(PersistedDataType.PersistedSumAlertConfig);
+                PersistedContents persistedContents = dataPersistence.LoadPersistedData(PersistedDataType.RemoteSumAlerting);
 
                 if (persistedContents == null)
                 {
@@ -314,7 +314,7 @@ namespace Evtenia.CloudMigration.Coordinator
             set
             {
                 remoteSumAlerting = value;
-                dataPersistence.SavePersistedData(PersistedDataType.PersistedSumAlertConfig, new PersistedContents(value.ToString()));
+                dataPersistence.SavePersistedData(PersistedDataType.RemoteSumAlerting, new PersistedContents(value.ToString()));
 
             }
         }
@@ -598,7 +598,7 @@ namespace Evtenia.CloudMigration.Coordinator
             Logger.Debug("Downloading latest Evtenia Cloud computer bootstrappers...");
             status = DownloadBootstrapper(Platform.Windows, configurationOptions.IgnoreBootstrapperSignatureChecks);
             startMigrationResult.BootstrapperStates[Platform.Windows] = status;
-            // Only a missing or unsigned bootstrapper stops here. PreviouslyDownloaded means an
+            // Only a missing or unsigned bootstrapper stops here. UnknownVersionDownloaded means an
             // older stored one is still used. The stop happens before any migration job is
             // written, so nothing has to be undone.
             if (status == BootstrapperState.NotDownloaded || status == BootstrapperState.NotSigned)
@@ -690,7 +690,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 // state to Authenticated; on failure it stays None, as set by StopCentralSession.
                 CloudRequestStatus status = cloudAccessor.GetCustomerLicenses(out _);
 
-                if (status != CloudRequestStatus.Success)
+                if (status != CloudRequestStatus.Ok)
                 {
                     Logger.Warn("Failed to start cloud session.");
                     return status;
@@ -727,8 +727,8 @@ namespace Evtenia.CloudMigration.Coordinator
 
         public Tuple<CloudRequestStatus, CloudRequestStatus> RefreshCloudAssessmentData()
         {
-            CloudRequestStatus universalRulesStatus =  CloudRequestStatus.Success;
-            CloudRequestStatus featuresStatus =  CloudRequestStatus.Success;
+            CloudRequestStatus universalRulesStatus =  CloudRequestStatus.Ok;
+            CloudRequestStatus featuresStatus =  CloudRequestStatus.Ok;
 
             universalRulesStatus = UpdateRules();
             // Features are not queried when the rules download already hit a connection problem.
@@ -740,7 +740,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             // An auth error returns before the download-status event, so subscribers see only the
             // session-lost event.
-            if (featuresStatus == CloudRequestStatus.AuthenticationError)
+            if (featuresStatus == CloudRequestStatus.Unauthorized)
             {
                 CloudSessionState = SessionState.AuthenticationError;
 
@@ -755,8 +755,8 @@ namespace Evtenia.CloudMigration.Coordinator
                 // && binds tighter than ||, so this is any non-success status that is not a
                 // connection problem. For example, InvalidDownloadedRules with features Success
                 // gives DownloadProblem true and ConnectionProblem false.
-                bool downloadProblem = universalRulesStatus != CloudRequestStatus.Success && !HttpHelper.IsConnectionProblem(universalRulesStatus)
-                                           || featuresStatus != CloudRequestStatus.Success && !HttpHelper.IsConnectionProblem(featuresStatus);
+                bool downloadProblem = universalRulesStatus != CloudRequestStatus.Ok && !HttpHelper.IsConnectionProblem(universalRulesStatus)
+                                           || featuresStatus != CloudRequestStatus.Ok && !HttpHelper.IsConnectionProblem(featuresStatus);
                 CloudAssessmentDataDownloadStatusEvent.Invoke(this, new DownloadStatusEventArgs
                 {
                     ConnectionProblem = connectionProblem,
@@ -769,7 +769,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
         public string GetWindowDetails(string key)
         {
-            var windowDetails = dataPersistence.LoadPersistedData(PersistedDataType.PersistedWindowState, key);
+            var windowDetails = dataPersistence.LoadPersistedData(PersistedDataType.WindowDetailsPersistence, key);
             if (windowDetails != null)
             {
                 return windowDetails.Content;
@@ -780,7 +780,7 @@ namespace Evtenia.CloudMigration.Coordinator
         public void SaveWindowDetails(string key, string value)
         {
             var pcd = new PersistedContents(value, string.Empty, string.Empty);
-            dataPersistence.SavePersistedData(PersistedDataType.PersistedWindowState, pcd, key);
+            dataPersistence.SavePersistedData(PersistedDataType.WindowDetailsPersistence, pcd, key);
         }
         public List<CentralLicense> GetCentralLicenseInformation()
         {
@@ -935,7 +935,7 @@ namespace Evtenia.CloudMigration.Coordinator
             // A failed download returns before the stored rules are touched.
             CloudRequestStatus result = cloudAccessor.GetRulesXml(configurationOptions.RulesMetadataUrl, out string rules);
 
-            if (result != CloudRequestStatus.Success)
+            if (result != CloudRequestStatus.Ok)
             {
                 Logger.Warn("Migration rules cannot be downloaded or are invalid.");
                 return result;
@@ -963,7 +963,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 }
             }
 
-            return CloudRequestStatus.Success;
+            return CloudRequestStatus.Ok;
         }
 
         /// <summary>
@@ -1012,7 +1012,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 Logger.Info("Updating all cloud computer data...");
                 status = cloudAccessor.GetCloudEndpointsSince(DateTime.MinValue, out cloudEndpoints);
 
-                if (status == CloudRequestStatus.Success)
+                if (status == CloudRequestStatus.Ok)
                 {
                     // Only a successful fetch moves the full-update time. The incremental time is
                     // moved by ProcessEndpointDataFromCloud.
@@ -1030,7 +1030,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             // Goes through the setter, which disconnects and raises the lost event only when the
             // state was Authenticated. Repeated auth errors therefore raise it once.
-            if (status == CloudRequestStatus.AuthenticationError)
+            if (status == CloudRequestStatus.Unauthorized)
             {
                 Logger.Debug("Raising cloud session lost event...");
                 CloudSessionState = SessionState.AuthenticationError;
@@ -1039,7 +1039,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             // A timeout raises the lost event but leaves the session state unchanged, so the next
             // background run tries again with the same session.
-            if (status == CloudRequestStatus.CallTimeOut)
+            if (status == CloudRequestStatus.TimedOut)
             {
                 RaiseCloudSessionLostEvent();
                 return;
@@ -1051,7 +1051,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 Logger.Debug("Raising computer data download status event...");
 
                 bool connectionProblem = HttpHelper.IsConnectionProblem(status);
-                bool downloadProblem = status != CloudRequestStatus.Success && !connectionProblem;
+                bool downloadProblem = status != CloudRequestStatus.Ok && !connectionProblem;
                 CloudEndpointDataDownloadStatusEvent.Invoke(this, new DownloadStatusEventArgs
                 {
                     ConnectionProblem = connectionProblem,
@@ -1059,7 +1059,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 });
             }
 
-            if (status != CloudRequestStatus.Success)
+            if (status != CloudRequestStatus.Ok)
             {
                 Logger.Warn("Failed to update cloud computer data.");
                 return;
@@ -1246,7 +1246,7 @@ namespace Evtenia.CloudMigration.Coordinator
             if (CloudSessionState == SessionState.AuthenticationError)
             {
                 Logger.Warn("Can no longer authenticate with Central. Central features will not be updated.");
-                return CloudRequestStatus.AuthenticationError;
+                return CloudRequestStatus.Unauthorized;
             }
 
             Logger.Debug("Updating available Central features list...");
@@ -1255,10 +1255,10 @@ namespace Evtenia.CloudMigration.Coordinator
             Tuple<CloudRequestStatus, List<string>> result = CloudSessionState == SessionState.Authenticated ? cloudAccessor.GetCustomerFeatures() : cloudAccessor.GetAvailableFeatures();
 
             // A null result is treated as UnexpectedException.
-            CloudRequestStatus status = result != null ? result.Item1 : CloudRequestStatus.UnexpectedException;
+            CloudRequestStatus status = result != null ? result.Item1 : CloudRequestStatus.UnknownError;
             List<string> features = result != null ? result.Item2 : null;
 
-            if (status != CloudRequestStatus.Success || features == null)
+            if (status != CloudRequestStatus.Ok || features == null)
             {
                 Logger.Error("Failed to update available Central features list. Endpoint migration ability may not be accurate or up-to-date.");
                 return status;
@@ -1283,7 +1283,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 //This may be the first call to MigrationCriteriaChecker.AvailableCloudFeatures
                 MigrationCriteriaChecker.AvailableCloudFeatures = parsedFeatures;
                 Logger.Info("Updated available cloud features list.");
-                return CloudRequestStatus.Success;
+                return CloudRequestStatus.Ok;
             }
         }
 
@@ -1473,9 +1473,9 @@ namespace Evtenia.CloudMigration.Coordinator
             }
 
             string prevChecksum = bootstrapperStorage.GetBootstrapperChecksum(platform);
-            // Failure paths return this value. PreviouslyDownloaded lets StartMigration go on with
+            // Failure paths return this value. UnknownVersionDownloaded lets StartMigration go on with
             // the stored bootstrapper.
-            BootstrapperState state = (prevChecksum == null) ? BootstrapperState.NotDownloaded : BootstrapperState.PreviouslyDownloaded;
+            BootstrapperState state = (prevChecksum == null) ? BootstrapperState.NotDownloaded : BootstrapperState.UnknownVersionDownloaded;
 
             if (CloudSessionState != SessionState.Authenticated)
             {
@@ -1484,7 +1484,7 @@ namespace Evtenia.CloudMigration.Coordinator
             }
 
             // Check if the bootstrapper in storage is the latest - avoids an unnecessary download [INTR-4356]
-            if (cloudAccessor.GetBootStrapperChecksum(Platform.Windows, out string latestChecksum) == CloudRequestStatus.Success)
+            if (cloudAccessor.GetBootStrapperChecksum(Platform.Windows, out string latestChecksum) == CloudRequestStatus.Ok)
             {
                 if (latestChecksum == prevChecksum)
                 {
@@ -1500,7 +1500,7 @@ namespace Evtenia.CloudMigration.Coordinator
             }
 
             if (cloudAccessor.DownloadBootstrapper(Platform.Windows, out string bootstrapperFilename, out byte[] bootstrapperContents)
-                != CloudRequestStatus.Success)
+                != CloudRequestStatus.Ok)
             {
                 Logger.WarnFormat("Failed to download cloud computer bootstrapper for {0}.", platform);
                 return state;
@@ -1588,16 +1588,16 @@ namespace Evtenia.CloudMigration.Coordinator
                 {
                     isFoundNamingErrorGermRule = (ruleDescriptor.RuleSetId == RuleSet.GermRules) &&
                                                  (ruleDescriptor.RuleId == (int)GermRules.NamingContents || ruleDescriptor.RuleId == (int)GermRules.NamingAttribute);//Detect naming rule hit
-                    // From the first Error rule onward, a rule of any other severity is listed
+                    // From the first Unfixable rule onward, a rule of any other severity is listed
                     // only if it passes the naming test in the condition below. Rules before the
-                    // first Error rule are all listed.
-                    if (ruleDescriptor.Severity == RuleSeverity.Error)
+                    // first Unfixable rule are all listed.
+                    if (ruleDescriptor.Severity == RuleSeverity.Unfixable)
                     {
                         foundErrorRule = true;
                     }
                     else
                     {
-                        if (foundErrorRule && (!isFoundNamingErrorGermRule || ruleDescriptor.RuleSetId != RuleSet.NamingContents))
+                        if (foundErrorRule && (!isFoundNamingErrorGermRule || ruleDescriptor.RuleSetId != RuleSet.GermRules))
                         {
                             continue;
                         }

@@ -1,6 +1,6 @@
 using log4net;
 using Evtenia.CloudMigration.Common;
-using Evtenia.Opm.Utils.SecHelpers;
+using SelnoRen;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Threading;
 using log4net;
 using Evtenia.CloudMigration.Common;
-using Evtenia.Opm.Utils.SecHelpers;
+using SelnoRen;
 
 namespace Evtenia.CloudMigration.Sec
 {

@@ -192,4 +192,75 @@ namespace Evtenia.CloudMigration.Sec
             }
         }
     }
+
+    /// <summary>
+    /// Row of SubestatesOfUser: the custom subestates the given users and groups may see, shaped
+    /// like vCustomSubestates.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    [SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1402:FileMayOnlyContainASingleClass", Justification = "Reviewed. Suppression is OK here.")]
+    public class CustomSubEstates
+    {
+        private int _ID;
+
+        private string _Name;
+
+        public CustomSubEstates()
+        {
+        }
+
+        [Column(Storage = "_ID", DbType = "Int NOT NULL")]
+        public int ID
+        {
+            get => _ID;
+            set
+            {
+                if (_ID != value)
+                {
+                    _ID = value;
+                }
+            }
+        }
+
+        [Column(Storage = "_Name", DbType = "NVarChar(128) NOT NULL", CanBeNull = false)]
+        public string Name
+        {
+            get => _Name;
+            set
+            {
+                if (_Name != value)
+                {
+                    _Name = value;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The one row of IsUserAllowedToMigrate. IsAllowed is true when one of the given users or
+    /// groups may migrate and none of them is denied.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    [SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1402:FileMayOnlyContainASingleClass", Justification = "Reviewed. Suppression is OK here.")]
+    public class IsUserAllowedToMigrateResult
+    {
+        private bool _IsAllowed;
+
+        public IsUserAllowedToMigrateResult()
+        {
+        }
+
+        [Column(Storage = "_IsAllowed", DbType = "Bit NOT NULL")]
+        public bool IsAllowed
+        {
+            get => _IsAllowed;
+            set
+            {
+                if (_IsAllowed != value)
+                {
+                    _IsAllowed = value;
+                }
+            }
+        }
+    }
 }

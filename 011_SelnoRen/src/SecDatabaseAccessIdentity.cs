@@ -16,6 +16,19 @@ namespace SelnoRen
         //Native struct for holding the access token to the user.
         private unsafe DatabaseAccessTokenHolder* m_databaseAccessTokenHolder;
 
+        /// <summary>
+        /// Gets the access token of the security user that the given application accesses the
+        /// database as, and the identity of that token. If no token is had, SecDatabaseUserIdentity
+        /// stays null and LastError tells why.
+        /// </summary>
+        public unsafe SecDatabaseAccessIdentity(string applicationName, string applicationVersion)
+        {
+            m_databaseAccessTokenHolder = LocalSecAlloc.AllocatePointer();
+            if (NativeAccessTokenManager.GetAccessToken(m_databaseAccessTokenHolder, applicationName, applicationVersion))
+            {
+                m_secDatabaseUserIdentity = new WindowsIdentity(m_databaseAccessTokenHolder->accessToken);
+            }
+        }
 
         //Destructor that clears the unmanaged resources. 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
