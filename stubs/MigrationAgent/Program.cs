@@ -8,8 +8,10 @@
 //       records the deployment: writes deployment.txt into the package folder and appends the
 //       package folder to the agent's own record (agent-deployments.txt beside this program).
 //   -action cleanup -t file
-//       removes what deploy left: each recorded deployment.txt, then the record itself.
-// Exit code 0 or a MigrationAgentError value. An AbortRequest file in the package folder gives
+//       removes what deploy left: each recorded deployment.txt, then the record itself;
+//       CidCleanupFailed when one of them cannot be removed.
+// Exit code 0 or a MigrationAgentError value (006 CommonEnums.cs; the values used are repeated
+// below, so the program runs alone from the agent folder). An AbortRequest file in the package folder gives
 // AbortRequestSignalDetected, as the enum describes.
 using System;
 using System.Collections.Generic;
@@ -17,17 +19,32 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Evtenia.CloudMigration.Common;
 
 namespace Evtenia.MigrationAgent.StandIn
 {
+    /// <summary>
+    /// The MigrationAgentError values this stand-in returns.
+    /// </summary>
+    public enum MigrationAgentError
+    {
+        Success = 0,
+        ParameterParsingFailed = 1,
+        ParameterValidationFailed = 2,
+        AbortRequestSignalDetected = 4,
+        UnexpectedException = 6,
+        LocalPackageVerificationFailed = 9,
+        CidCleanupFailed = 11,
+        CidDeployFailed = 12,
+        SourcePackageVerificationFailed = 14
+    }
+
     public static class Program
     {
         private const string PackageFolderName = "WindowsPackage";
         private const string DeploymentFileName = "deployment.txt";
         private static readonly string[] PackageFiles = { "EvteniaSetup.exe", "sav.cfg", "migration.csv", "RunCloudInstaller.bat" };
 
-        private static string RecordPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "agent-deployments.txt");
+        private static string RecordPath => Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "agent-deployments.txt");
 
         public static int Main(string[] args)
         {
@@ -116,9 +133,18 @@ namespace Evtenia.MigrationAgent.StandIn
                 foreach (string folder in File.ReadAllLines(RecordPath).Where(line => line.Length > 0).Distinct())
                 {
                     string deployment = Path.Combine(folder, DeploymentFileName);
-                    if (File.Exists(deployment))
+                    if (!Directory.Exists(folder))
+                    {
+                        continue;
+                    }
+
+                    try
                     {
                         File.Delete(deployment);
+                    }
+                    catch (Exception ex)
+                    {
+                        return Exit(MigrationAgentError.CidCleanupFailed, ex.Message);
                     }
                 }
 
