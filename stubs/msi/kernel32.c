@@ -5,7 +5,7 @@
  * Mono's /etc/mono/config maps "kernel32.dll" to its own process (__Internal, for CopyMemory and
  * the like), so Mono never opens a libkernel32.so from LD_LIBRARY_PATH: FreeConsole is looked up
  * among the symbols already loaded. Start the bootstrapper with LD_PRELOAD=.../bin/libkernel32.so
- * so this library is among them (see README-boot.md).
+ * so this library is among them (see the README).
  *
  * Decisions:
  * - The console of a Linux process is its terminal: FreeConsole detaches the process from it by

@@ -7,7 +7,7 @@
 //   Windows Installer 5.0; the Makefile builds it with mcs (which writes the version resource) to
 //   bin/system32/msi.dll. The functions the code calls are in libmsi.so (msi.c).
 // - Under Mono, Environment.SystemDirectory is "", so the check reads msi.dll in the working
-//   folder: start the bootstrapper from bin/system32 (see README-boot.md).
+//   folder: start the bootstrapper from bin/system32 (see the README).
 using System.Reflection;
 
 [assembly: AssemblyTitle("Windows Installer - Unicode")]

@@ -61,7 +61,7 @@ namespace Evtenia.CloudMigration.Tests
 
         // The current production product ({9A23C744-...}) is compared with the entry assembly's file
         // version, which a test host doesn't have: its scenarios are run through the program itself
-        // (stubs/msi/README-boot.md).
+        // (README, installer bootstrapper).
         [Theory]
         [InlineData("", "CleanInstall")]
         [InlineData("{70086325-10F3-4F6C-9DBB-10F11DECC86B}", "UnsupportedPreviousVersionInstalled")]
