@@ -109,7 +109,7 @@ namespace Evtenia.CloudMigration.Tests
         [Theory]
         [InlineData("server", @"(local)\SQLEXPRESS", "LOCAL")]
         [InlineData("data source", @"dbhost.example\EVTENIA", "REMOTE")]
-        [InlineData("initial catalog", "SOPHOSTEST", "UNKNOWN")]
+        [InlineData("initial catalog", "CloudMigration", "UNKNOWN")]
         public void IdentifyDbType_ClassifiesTheServer(string key, string value, string expected)
         {
             Assert.Equal(expected, Utilities.IdentifyDbType(new Dictionary<string, string> { { key, value } }).ToString());

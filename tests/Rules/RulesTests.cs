@@ -22,7 +22,7 @@ namespace Evtenia.CloudMigration.Tests
                 this.persistence,
                 Fake<IConfigurationOptions>.Of(),
                 new ResourceLoader(),
-                Fake<IEndpointDataProviderSec>.Of(("GetSumDownstreamLocations", new List<UpdateLocation>())));
+                Fake<IEndpointDataProviderSec>.Of(("GetSumDownstreamLocations", new List<UpdateLocation> { new UpdateLocation(@"\\HOST\EvteniaUpdate", "HOST", "", "") })));
 
         private static SecEndpoint CleanWorkstation() => new SecEndpoint
         {
@@ -33,7 +33,7 @@ namespace Evtenia.CloudMigration.Tests
             SavVersion = "10.8.1",
             OperatingSystemCode = (int)OperatingSystemCode.Windows10,
             PrimaryUpdateLocationIsUncPath = true,
-            PrimaryUpdateLocation = @"\\host\SophosUpdate\CIDs",
+            PrimaryUpdateLocation = @"\\host\EvteniaUpdate\CIDs",
         };
 
         [Fact]
@@ -57,7 +57,7 @@ namespace Evtenia.CloudMigration.Tests
             Breach(e => e.ServerRoleList = "2", RuleSet.UnsupportedServerRoles, (int)ServerRole.Sum, RuleSeverity.Fixable),
             Breach(e => e.SavVersion = "10.2 17 E399422C", RuleSet.UnsupportedSavVersions, (int)PlatformGroup.Windows, RuleSeverity.Fixable),
             Breach(e => e.SavVersion = "10.4", RuleSet.UnsupportedSavVersionsForRollback, (int)PlatformGroup.Windows, RuleSeverity.Warning),
-            Breach(e => e.PrimaryUpdateLocation = @"\\OTHER\SophosUpdate", RuleSet.UpdateLocations, (int)Update.PrimaryUpdateLocationMismatch, RuleSeverity.Fixable),
+            Breach(e => e.PrimaryUpdateLocation = @"\\OTHER\EvteniaUpdate", RuleSet.UpdateLocations, (int)Update.PrimaryUpdateLocationMismatch, RuleSeverity.Fixable),
             Breach(e => e.InstalledFeatureList = "1,2,3", RuleSet.RebootRequired, (int)EndpointFeature.TamperProtection, RuleSeverity.Warning),
             Breach(e => { e.MigrationState = EndpointMigrationState.EndpointError; e.MigrationErrors = "3"; }, RuleSet.EnpointErrors, 3, RuleSeverity.Unfixable),
         };

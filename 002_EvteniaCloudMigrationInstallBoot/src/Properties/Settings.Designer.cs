@@ -15,7 +15,7 @@ namespace Evtenia.CloudMigration.InstallBootstrapper.Properties {
 
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=127.0.0.1;Initial Catalog=SOPHOSTEST;Integrated Security=True;Encrypt=False" +
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=127.0.0.1;Initial Catalog=CloudMigration;Integrated Security=True;Encrypt=False" +
             ";TrustServerCertificate=True")]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
         public string SOPHOSTESTConnectionString {
