@@ -154,7 +154,7 @@ namespace Evtenia.CloudMigration.Gui
                 // shutdown sees it and skips its own dialog.
                 Current.Properties[ShuttingDown] = true;
                 Logger.Info("Shutting down...");
-                Shutdown((int)ExitStatus.TerminatedMultipleRunningInstances);
+                Shutdown(ExitStatus.AnotherInstanceRunning);
                 return;
             }
 
@@ -189,7 +189,7 @@ namespace Evtenia.CloudMigration.Gui
                 }
 
                 Logger.Info("Shutting down...");
-                Shutdown((int)ExitStatus.LaunchError);
+                Shutdown(ExitStatus.CannotLaunch);
                 return;
             }
 
@@ -232,7 +232,7 @@ namespace Evtenia.CloudMigration.Gui
                 }
 
                 Logger.Info("Shutting down...");
-                Shutdown((int)ExitStatus.StartupError);
+                Shutdown(ExitStatus.UnexpectedError);
 
                 return;
             }
@@ -285,7 +285,7 @@ namespace Evtenia.CloudMigration.Gui
 
                 Logger.Info("Shutting down...");
 
-                Shutdown((int)ExitStatus.LaunchError);
+                Shutdown(ExitStatus.CannotLaunch);
                 return;
             }
 
@@ -339,7 +339,7 @@ namespace Evtenia.CloudMigration.Gui
                     // Report
                     try
                     {
-                        MigrationCoordinator.SendFeedbackReport(Reporting.FeedbackEvent.ExitApplication, "", "");
+                        MigrationCoordinator.SendFeedbackReport(Reporting.FeedbackEvent.ExecutionEnd, "", "");
                     }
                     catch (Exception exception)
                     {
@@ -427,7 +427,7 @@ namespace Evtenia.CloudMigration.Gui
                 10,
                 false,
                 false,
-                CidRuleLevel.Migratable,
+                CidRuleLevel.LocalLocationsOnLocalHost,
                 "evtenia.com",
                 true,
                 "evtenia",
@@ -449,14 +449,14 @@ namespace Evtenia.CloudMigration.Gui
             if (MigrationCoordinator == null)
             {
                 string testExitNotice;
-                ExitStatus testExitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
+                int testExitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
                     () =>
                     {
                         MigrationCoordinator = MigrationCoordinatorFactory.CreateCoordinator(Environment, ConfigurationOptions);
                     },
                     out testExitNotice);
 
-                if (testExitStatus != ExitStatus.Successful)
+                if (testExitStatus != ExitStatus.Ok)
                 {
                     return testExitNotice;
                 }
@@ -464,7 +464,7 @@ namespace Evtenia.CloudMigration.Gui
 
             string testFailureReasonText = string.Empty;
 
-            ExitStatus exitStatus;
+            int exitStatus;
             // Launchability can fail two ways: an exception mapped to a non-success status, or a
             // non-empty reason string returned by IsLaunchable.
             exitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
@@ -474,7 +474,7 @@ namespace Evtenia.CloudMigration.Gui
                 },
                 out migrationCoordinatorFailureReason);
 
-            if (exitStatus != ExitStatus.Successful)
+            if (exitStatus != ExitStatus.Ok)
             {
                 return migrationCoordinatorFailureReason;
             }
@@ -493,7 +493,7 @@ namespace Evtenia.CloudMigration.Gui
                 },
                 out migrationCoordinatorFailureReason);
 
-            if (exitStatus != ExitStatus.Successful)
+            if (exitStatus != ExitStatus.Ok)
             {
                 return migrationCoordinatorFailureReason;
             }
@@ -566,7 +566,7 @@ namespace Evtenia.CloudMigration.Gui
                 Logger.Error("Failed to parse token.", exc);
             }
 
-            MigrationCoordinator.SendFeedbackReport(Reporting.FeedbackEvent.Startview, lastUsedToken?.ApiKey ?? string.Empty, "");
+            MigrationCoordinator.SendFeedbackReport(Reporting.FeedbackEvent.ExecutionBegin, lastUsedToken?.ApiKey ?? string.Empty, "");
 
             var viewModel = new AppViewModel(MigrationCoordinator, ConfigurationOptions, EnvironmentChecker, WindowDetailsPersistence);
 
@@ -577,7 +577,7 @@ namespace Evtenia.CloudMigration.Gui
                 // hierarchy migration and turns off group path appending. Start-up still goes on.
                 MigrationCoordinator.RefreshCloudAssessmentData();
                 string rulesAssessmentFileContent = MigrationCoordinator.RuleAssessmentData.GetTheRules().Content;
-                string xsdString = new ResourceLoader().LoadStringResource(CmtAssembly.cmtgui, StringResource.xsdCloudReadinessCriteria);
+                string xsdString = new ResourceLoader().LoadStringResource(CmtAssembly.cmtgui, StringResource.CriteriaSchemaXsd);
                 CloudReadinessCriteria cloudReadinessCriteria = ParseHelpers.ParseXml<CloudReadinessCriteria>(
                     rulesAssessmentFileContent,
                     "http://www.evtenia.com/xml/opm/mtc.xsd",

@@ -36,7 +36,7 @@ namespace Evtenia.CloudMigration.Gui
 
             var defaultConfig = new ConfigurationOptions(true, true, false, 80, false, false, 5, 500, 120, 1440,
                 180, 1440, 51, 61, 30, 250, 30, 10000, 100000, 30, "https://central.vendor.example", "https://downloads.vendor.example/version/CMT_version.json ", "https://downloads.vendor.example/tools/migration/cmt_rules2_thin.xml", 2, 10, false, false,
-                CidRuleLevel.Native, "vendor.example", true, "vendor", false, "vendor", false, false, true, 30, 4, 60, 1440, "http://updates.vendor.example/mtc");
+                CidRuleLevel.DefaultLocalShareOnLocalHost, "vendor.example", true, "vendor", false, "vendor", false, false, true, 30, 4, 60, 1440, "http://updates.vendor.example/mtc");
 
             // Only the refresh-click interval is read from these options; the rest are not used in
             // this window.

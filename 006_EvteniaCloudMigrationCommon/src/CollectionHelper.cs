@@ -6,8 +6,8 @@ namespace Evtenia.CloudMigration.Common
 {
     /// <summary>
     /// Updates a collection from a newer list of the same items. Items are matched by Equals;
-    /// a matched item keeps its instance and gets the public settable property values of its
-    /// newer counterpart.
+    /// a matched item keeps its instance and gets the settable property values (public or internal)
+    /// of its newer counterpart.
     /// </summary>
     /// <typeparam name="T">Type of the items</typeparam>
     /// <typeparam name="TCollection">Type of the collection kept up to date</typeparam>
@@ -22,8 +22,8 @@ namespace Evtenia.CloudMigration.Common
         /// <param name="removeMissingItems">true to remove the items that have no match among the newer items</param>
         public void UpdateCollection(IList<T> currentItems, IList<T> updatedItems, bool addNewItems, bool removeMissingItems)
         {
-            PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0 && this.CanUpdateProperty(p))
+            PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetSetMethod(true) != null && p.GetIndexParameters().Length == 0 && this.CanUpdateProperty(p))
                 .ToArray();
 
             foreach (T updatedItem in updatedItems)

@@ -67,6 +67,11 @@ namespace Evtenia.CloudMigration.Common
             {
                 Logger.Error("Exception when trying to collect user membership data. Exception message: " + ae.Message);
             }
+            catch (NotImplementedException ne)
+            {
+                // Mono has no SIDs or groups for WindowsIdentity; the user name collected so far is kept.
+                Logger.Error("Exception when trying to collect user membership data. Exception message: " + ne.Message);
+            }
 
             return currentUserCombinedDetails;
         }

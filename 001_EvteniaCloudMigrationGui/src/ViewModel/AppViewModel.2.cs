@@ -12,13 +12,11 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
     using System.Windows.Controls;
     using System.Windows.Data;
     using System.Windows.Input;
-    using CheckLog4Net;
     using Evtenia.CloudMigration.Common;
     using Evtenia.CloudMigration.Coordinator;
     using Evtenia.CloudMigration.Gui.Properties;
     using Evtenia.CloudMigration.Gui.View.Windows;
     using Evtenia.CloudMigration.Gui.ViewModel.Interfaces;
-    using Evtenia.CloudMigration.Gui.ViewModel.Serializable;
 
     public partial class AppViewModel : AppViewModelBase, IAboutDialog, IAuthentication, IFirstTime, ISecondTime, IToken, IRemoteSumWindow, ISelectSubEstateDialog, IColumnFiltering,
         ICustomization, IEndpointsDataGrid, IExcludeEndpointsDialog, IFilteringControl, IHyperlinkDialog, IMainWindow, IMenu, IMigrateEndpointsDialog, IRebootOptions,
@@ -61,7 +59,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         // A restored session resets warning 0 and shows either the basic
                         // assessment text or the connected text, depending on the coordinator's
                         // session state.
-                        this.SessionText = this.coordinator.CloudSessionState == SessionState.Basic ? Resources.basicAssessmentMode : Resources.cloudSessionConnected;
+                        this.SessionText = this.coordinator.CloudSessionState == SessionState.None ? Resources.basicAssessmentMode : Resources.cloudSessionConnected;
                         this.UpdateWarning(0, true, string.Empty);
                         this.lastSessionWasSuccess = true;
                     }
@@ -153,15 +151,15 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 case EnvironmentStatus.Ok:
                     return Resources.ResourceManager.GetString("envStatusOk") ?? string.Empty;
-                case EnvironmentStatus.NoSecurityServer:
+                case EnvironmentStatus.NoSecServer:
                     return Resources.ResourceManager.GetString("envStatusNoSecServer") ?? string.Empty;
                 case EnvironmentStatus.NoInternet:
                     return Resources.ResourceManager.GetString("envStatusNoInternet") ?? string.Empty;
-                case EnvironmentStatus.NoDatabaseConnection:
+                case EnvironmentStatus.NoDatabaseAccess:
                     return Resources.ResourceManager.GetString("envStatusNoDatabaseConnection") ?? string.Empty;
-                case EnvironmentStatus.NoTipAgent:
+                case EnvironmentStatus.MigrationAgentNotInstalled:
                     return Resources.ResourceManager.GetString("envStatusNoMigrationAgent") ?? string.Empty;
-                case EnvironmentStatus.CloudUnavailable:
+                case EnvironmentStatus.NoCloudConnection:
                     return Resources.envStatusCloudUnavailable;
                 default:
                     return status.ToString();
@@ -239,7 +237,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             this.currentFilter = EndpointStateFilter.All;
 
-            // A placeholder row with ComputerId -1 and no icon, marked Filtered so that filtering
+            // A placeholder row with ComputerId -1 and no icon, marked Hide so that filtering
             // keeps it out of view.
             this.emptyDataEndpoint = new ObservableEndpoint()
                 {
@@ -248,7 +246,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     CombinedStatus = new CombinedStatus { Icon = RuleSeverityIcon.Null },
                 };
 
-            this.emptyDataEndpoint.SetFilterBehaviour(FilterBehaviour.Filtered);
+            this.emptyDataEndpoint.SetFilterBehaviour(FilterBehaviour.Hide);
 
             this.Endpoints = new ObservableCollection<ObservableEndpoint>();
             this.EndpointsView = CollectionViewSource.GetDefaultView(this.Endpoints);
@@ -261,7 +259,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 () =>
                     {
                         this.UpdateStatusFromEnvironment();
-                        this.RefreshCommandImplementation(userRequested: true);
+                        this.RefreshCommandImplementation(refreshTheCoordinator: true);
                     },
                 true);
 
@@ -292,14 +290,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             this.selectionChangedCommand = new RelayCommand<IList<ObservableEndpoint>>(this.SelectionChangedCommandImplementation, true);
             this.gridGotFocusCommand = new RelayCommand(this.EndpointsGridGotFocusCommandImplementation, true);
 
-            this.onExitCommand = new RelayCommand(this.OnExitImplementation, true);
-            this.agentDialogExitCommand = new RelayCommand(this.AgentDialogExitCommandImplementation, true);
+            this.onExitCommand = new RelayCommand(OnExitImplementation, true);
+            this.agentDialogExitCommand = new RelayCommand(AgentDialogExitCommandImplementation, true);
 
             // Don't disable HelpCommand because it makes F1 greyed but non-functioning (bug 416752).
-            this.displayHelpCommand = new RelayCommand(this.DisplayHelpCommandImplementation, true);
+            this.displayHelpCommand = new RelayCommand(DisplayHelpCommandImplementation, true);
             this.displayAboutDialogCommand = new RelayCommand(this.DisplayAboutDialogCommandImplementation, true);
 
-            this.createCloudAccountCommand = new RelayCommand(this.CreateCloudAccountCommandImplementation, true);
+            this.createCloudAccountCommand = new RelayCommand(CreateCloudAccountCommandImplementation, true);
             this.goToCentralCommand = new RelayCommand(this.GoToCentralCommandImplementation, true);
 
             this.RefreshText = Resources.ResourceManager.GetString("buttonRefresh");
@@ -381,7 +379,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             Logger.DebugFormat("Handling status changed event for {0} {1}.", e.Endpoints.Count(), endpointOrEndpoints);
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var endpoints = this.ConvertEndpointCollection(e.Endpoints);
+                    var endpoints = ConvertEndpointCollection(e.Endpoints);
 
                     this.UpdateObservableEndpointData(endpoints, false);
 

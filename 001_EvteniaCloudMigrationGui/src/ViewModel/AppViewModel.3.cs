@@ -315,28 +315,24 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 // All three completed outcomes, including those with errors or remediation
                 // failure, count as Migrated.
-                case EndpointMigrationState.Completed:
+                case EndpointMigrationState.Migrated:
                     return EndpointStateFilter.Migrated;
-                case EndpointMigrationState.CompletedWithErrors:
+                case EndpointMigrationState.MigratedWithErrors:
                     return EndpointStateFilter.Migrated;
-                case EndpointMigrationState.CompletedWithRemediationFailure:
+                case EndpointMigrationState.CloudAvailableWithErrors:
                     return EndpointStateFilter.Migrated;
-                // Failed, Aborted, TimedOut and Error are shown as errors unless the administrator
+                // EndpointError, Rejected and PendingTimeout are shown as errors unless the administrator
                 // excluded the endpoint; excluded endpoints count as NotReady.
-                case EndpointMigrationState.Failed:
-                case EndpointMigrationState.Aborted:
-                case EndpointMigrationState.TimedOut:
-                    return endpoint.ExcludedByAdministrator ? EndpointStateFilter.NotReady : EndpointStateFilter.Error;
-                case EndpointMigrationState.Error:
+                case EndpointMigrationState.EndpointError:
+                case EndpointMigrationState.Rejected:
+                case EndpointMigrationState.PendingTimeout:
                     return endpoint.ExcludedByAdministrator ? EndpointStateFilter.NotReady : EndpointStateFilter.Error;
                 case EndpointMigrationState.Migrating:
                     return EndpointStateFilter.Migrating;
-                case EndpointMigrationState.Started:
-                    return EndpointStateFilter.Migrating;
-                case EndpointMigrationState.NotCloudReady:
-                    // A NotCloudReady endpoint is Ready only when it is not excluded and its
-                    // severity is neither Bad nor Overridden.
-                    bool notReady = endpoint.ExcludedByAdministrator || endpoint.Severity == RuleSeverity.Bad || endpoint.Severity == RuleSeverity.Overridden;
+                case EndpointMigrationState.NotMigrating:
+                    // A NotMigrating endpoint is Ready only when it is not excluded and its
+                    // severity is neither Unfixable nor Fixable.
+                    bool notReady = endpoint.ExcludedByAdministrator || endpoint.Severity == RuleSeverity.Unfixable || endpoint.Severity == RuleSeverity.Fixable;
                     return notReady ? EndpointStateFilter.NotReady : EndpointStateFilter.Ready;
                 // Any migration state not listed here falls into Error, so a newly added state
                 // appears under the error filter until it is mapped.
@@ -913,11 +909,11 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // and replace, so this string should really be conditional on the error type, but the descriptions of the errors that prevent
             // migration to cloud are a subset of those that would cause a cloud install/upgrade/replace to fail, so for now we'll assume
             // the endpoint timed out because of a transport/SaaS issue
-            if (presentationType == RuleSetPresentation.Errors && (endpoint.Sec.MigrationState == EndpointMigrationState.Aborted
-                                                                   || endpoint.Sec.MigrationState == EndpointMigrationState.Failed
-                                                                   || endpoint.Sec.MigrationState == EndpointMigrationState.TimedOut))
+            if (presentationType == RuleSetPresentation.Errors && (endpoint.Sec.MigrationState == EndpointMigrationState.Rejected
+                                                                   || endpoint.Sec.MigrationState == EndpointMigrationState.EndpointError
+                                                                   || endpoint.Sec.MigrationState == EndpointMigrationState.PendingTimeout))
             {
-                // Failed, Aborted and TimedOut are handled before the cloud error states, so these
+                // EndpointError, Rejected and PendingTimeout are handled before the cloud error states, so these
                 // three always get the timed-out text in the Errors view, even if they are also
                 // listed as cloud error states.
                 return Properties.Resources.timedOut;
@@ -1109,10 +1105,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         {
             // While migration is running, the extra text shows when it started, in local time,
             // formatted with the current culture.
-            if (endpoint.Sec.MigrationState == EndpointMigrationState.Migrating ||
-                endpoint.Sec.MigrationState == EndpointMigrationState.Started)
+            if (endpoint.Sec.MigrationState == EndpointMigrationState.Migrating)
             {
-                // display time elapsed in migration state Migrating, Migration Started
+                // display time elapsed in migration state Migrating
                 DateTime t = endpoint.Sec.MigrationStateTimestamp.ToLocalTime();
                 return string.Format(CultureInfo.CurrentUICulture, "({0} {1})", Properties.Resources.since, t.ToShortDateString() + " " + t.ToShortTimeString());
             }
@@ -1155,9 +1150,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         {
             // Error states are checked before the migration mark, so an endpoint that failed still
             // shows an error here even when it is marked.
-            if (endpoint.Sec.MigrationState == EndpointMigrationState.Failed ||
-                endpoint.Sec.MigrationState == EndpointMigrationState.Aborted ||
-                endpoint.Sec.MigrationState == EndpointMigrationState.TimedOut)
+            if (endpoint.Sec.MigrationState == EndpointMigrationState.EndpointError ||
+                endpoint.Sec.MigrationState == EndpointMigrationState.Rejected ||
+                endpoint.Sec.MigrationState == EndpointMigrationState.PendingTimeout)
             {
                 return Properties.Resources.migrationStatusError;
             }
@@ -1181,10 +1176,10 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // Test for cloud readiness... we should always be in a known state in the
             // gui with respect to migration status and migration ability
-            if (endpoint.Sec.MigrationState == EndpointMigrationState.NotCloudReady || string.IsNullOrEmpty(state))
+            if (endpoint.Sec.MigrationState == EndpointMigrationState.NotMigrating || string.IsNullOrEmpty(state))
             {
                 // Exclusion by the administrator always shows NotReady. Otherwise the text follows
-                // IsCloudReady, so a NotCloudReady state can still show as Ready.
+                // IsCloudReady, so a NotMigrating state can still show as Ready.
                 state = endpoint.Sec.ExcludedByAdministrator
                             ? Properties.Resources.migrationStatusNotReady
                             : endpoint.MigrationAbility.IsCloudReady() ? Properties.Resources.migrationStatusReady : Properties.Resources.migrationStatusNotReady;

@@ -557,28 +557,26 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         internal static RuleSeverityIcon GetRuleSeverityIcon(Endpoint endpoint)
         {
             // Picks the status icon from the migration state first and the readiness severity
-            // second. Exclusion by the administrator only overrides the icon for the three
-            // deployment/update/move error states, the check error state and not-started
-            // endpoints; migrated, cloud error, pending and active endpoints keep their state icon
+            // second. Exclusion by the administrator only overrides the icon for the endpoint
+            // error state and not-migrating endpoints; migrated, cloud error, pending and
+            // migrating endpoints keep their state icon
             // even when excluded.
             switch (endpoint.Sec.MigrationState)
             {
                 case EndpointMigrationState.Migrated:
                     return RuleSeverityIcon.Migrated;
 
-                case EndpointMigrationState.ScubaError:
+                case EndpointMigrationState.MigratedWithErrors:
                     return RuleSeverityIcon.CloudError;
 
-                case EndpointMigrationState.ScubaCriticalError:
+                case EndpointMigrationState.CloudAvailableWithErrors:
                     return RuleSeverityIcon.CloudCriticalError;
 
-                // These three error states and the check error below share the same rule: an
-                // excluded endpoint shows as excluded rather than as an error, so the
+                // For the endpoint error state an excluded endpoint shows as excluded rather than
+                // as an error, so the
                 // administrator can tell a failure they chose to ignore from one still awaiting
                 // action.
-                case EndpointMigrationState.AgentDeploymentError:
-                case EndpointMigrationState.SdxDNSUpdateError:
-                case EndpointMigrationState.SdxDesktopMoveError:
+                case EndpointMigrationState.EndpointError:
                     if (endpoint.Sec.ExcludedByAdministrator)
                     {
                         return RuleSeverityIcon.Excluded;
@@ -586,24 +584,16 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
                     return RuleSeverityIcon.Error;
 
-                case EndpointMigrationState.SdxSDXCheckError:
-                    if (endpoint.Sec.ExcludedByAdministrator)
-                    {
-                        return RuleSeverityIcon.Excluded;
-                    }
-
-                    return RuleSeverityIcon.Error;
-
-                case EndpointMigrationState.SdxPendingDNSUpdate:
+                case EndpointMigrationState.Pending:
                     return RuleSeverityIcon.Pending;
 
-                case EndpointMigrationState.Active:
+                case EndpointMigrationState.Migrating:
                     return RuleSeverityIcon.Migrating;
 
                 // Order matters here: being marked for migration wins over exclusion, exclusion
                 // wins over severity, and only then is readiness judged. A warning shows as
                 // fixable, anything below fatal as ready, and fatal as blocked.
-                case EndpointMigrationState.NotStarted:
+                case EndpointMigrationState.NotMigrating:
                     if (endpoint.Migrate)
                     {
                         return RuleSeverityIcon.Selected;
@@ -619,7 +609,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         return RuleSeverityIcon.Fixable;
                     }
 
-                    if (endpoint.Severity != RuleSeverity.Fatal)
+                    if (endpoint.Severity != RuleSeverity.Unfixable)
                     {
                         return RuleSeverityIcon.Ready;
                     }
@@ -686,29 +676,32 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // uses the generic text, or an empty string if that resource is missing too.
             switch (code)
             {
-                case (int)DiagnosticCode.OK:
+                case (int)DiagnosticCode.Ok:
                     return string.Empty;
 
-                case (int)DiagnosticCode.AssessmentDataDownloadProblem:
+                case (int)DiagnosticCode.CloudAssessmentDataDownloadProblem:
                     return Resources.ResourceManager.GetString("assessmentDataDownloadProblem") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
-                case (int)DiagnosticCode.AssessmentDataPossiblyOutOfDate:
+                case (int)DiagnosticCode.CloudAssessmentDataPossiblyOutOfDate:
                     return Resources.ResourceManager.GetString("assessmentDataPossiblyOutOfDate") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
-                case (int)DiagnosticCode.EndpointDataDownloadProblem:
+                case (int)DiagnosticCode.CloudEndpointDataDownloadProblem:
                     return Resources.ResourceManager.GetString("endpointDataDownloadProblem") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
-                case (int)DiagnosticCode.EndpointDataPossiblyOutOfDate:
+                case (int)DiagnosticCode.CloudEndpointDataPossiblyOutOfDate:
                     return Resources.ResourceManager.GetString("endpointDataPossiblyOutOfDate") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
                 case (int)DiagnosticCode.HostEnvironmentProblem:
                     return Resources.ResourceManager.GetString("hostEnvironmentProblem") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
-                case (int)DiagnosticCode.EnvironmentStatusCloudUnavailable:
+                case (int)DiagnosticCode.DisconnectedFromCentral:
                     return Resources.ResourceManager.GetString("envStatusCloudUnavailable") ?? Enum.GetName(typeof(DiagnosticCode), code);
 
-                case (int)DiagnosticCode.InsufficientPermissionsToMigrateError:
+                case (int)DiagnosticCode.InsufficientPermissionsToMigrate:
                     return Resources.ResourceManager.GetString("insufficientPermissionsToMigrate") ?? Enum.GetName(typeof(DiagnosticCode), code);
+
+                case (int)WarningState.BasicAssessmentMode:
+                    return Resources.basicAssessmentMode;
 
                 default:
                     return Resources.ResourceManager.GetString("unknownProblem") ?? string.Empty;
@@ -766,7 +759,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             if (this.Disconnected)
             {
                 this.SessionText = Resources.centralSessionDisconnected;
-                this.UpdateWarning((int)DiagnosticCode.EnvironmentStatusCloudUnavailable, true, Resources.statusEnterPassphrase);
+                this.UpdateWarning((int)DiagnosticCode.DisconnectedFromCentral, true, Resources.statusEnterPassphrase);
             }
 
             this.InitializeAuthenticationDialog();
@@ -1089,13 +1082,13 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // The database name of the default sub-estate is swapped for its localised display
             // name. The title logic near the end relies on this to tell the default sub-estate
             // apart.
-            if (this.SelectedSubEstate == this.defaultSubEstateDBName)
+            if (this.SelectedSubEstate == defaultSubEstateDBName)
             {
                 this.SelectedSubEstate = Resources.defaultSubEstateName;
             }
 
-            ObservableCollection<ObservableEndpoint> data = this.ConvertEndpointCollection(this.coordinator.SubestateEndpoints);
-            this.UpdateObservableEndpointData(data, doPartialCopy: true);
+            ObservableCollection<ObservableEndpoint> data = ConvertEndpointCollection(this.coordinator.SubestateEndpoints);
+            this.UpdateObservableEndpointData(data, isFullRefresh: true);
 
             if (prieviousHighlightedEndpoint != null)
             {
@@ -1109,31 +1102,28 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 {
                     // The row is re-highlighted only if it passes the active filter, so a
                     // highlight never points at a row the grid is no longer showing. The migrated
-                    // filter accepts both migrated and cloud-error states, and the four
-                    // deployment/update/move/check error states. The status text is compared in
+                    // filter accepts both migrated and cloud-error states, and the endpoint error
+                    // state. The status text is compared in
                     // lower case, so "Ready" and "ready" both match.
                     if (
                         this.FilterAllIsActive
                         || (
                             this.FilterMigratingIsActive && (
-                                foundEndpoint.EndpointMigrationState == EndpointMigrationState.SdxPendingDNSUpdate
-                                || foundEndpoint.EndpointMigrationState == EndpointMigrationState.Active
+                                foundEndpoint.EndpointMigrationState == EndpointMigrationState.Pending
+                                || foundEndpoint.EndpointMigrationState == EndpointMigrationState.Migrating
                             )
                             || (
                                 this.FilterMigratedIsActive
                                 && (
                                     foundEndpoint.EndpointMigrationState == EndpointMigrationState.Migrated
-                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.ScubaError
-                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.ScubaCriticalError
+                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.MigratedWithErrors
+                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.CloudAvailableWithErrors
                                 )
                             )
                             || (
                                 this.FilterMigratedIsActive
                                 && (
-                                    foundEndpoint.EndpointMigrationState == EndpointMigrationState.SdxSDXCheckError
-                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.AgentDeploymentError
-                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.SdxDNSUpdateError
-                                    || foundEndpoint.EndpointMigrationState == EndpointMigrationState.SdxDesktopMoveError
+                                    foundEndpoint.EndpointMigrationState == EndpointMigrationState.EndpointError
                                 )
                             )
                             || (
@@ -1238,9 +1228,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         {
             // Item1 of the result is the status text and Item2 the diagnostic code. OK clears the
             // warning, and any other code raises it with the returned text.
-            Tuple<string, int> envTest = this.GetEnvironmentStatusText(this.environmentChecker.GetEnvironmentStatus(this.coordinator));
+            Tuple<string, int> envTest = GetEnvironmentStatusText(this.environmentChecker.GetEnvironmentStatus(this.coordinator));
 
-            this.UpdateWarning(envTest.Item2, envTest.Item2 != (int)DiagnosticCode.OK, envTest.Item1);
+            this.UpdateWarning(envTest.Item2, envTest.Item2 != (int)DiagnosticCode.Ok, envTest.Item1);
         }
 
         /// <summary>
@@ -1261,7 +1251,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 if (!active)
                 {
                     // clear it
-                    this.WarningCode = (int)DiagnosticCode.OK;
+                    this.WarningCode = (int)DiagnosticCode.Ok;
                     this.WarningText = string.Empty;
                     // The field is already OK at this point, so the logged code is the cleared
                     // value, not the warning that was removed.
@@ -1292,7 +1282,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 Application.Current.Dispatcher.BeginInvoke(
                     new System.Action(() =>
                     {
-                        this.UpdateWarning((int)DiagnosticCode.InsufficientPermissionsToMigrateError, true);
+                        this.UpdateWarning((int)DiagnosticCode.InsufficientPermissionsToMigrate, true);
                     }));
 
                 var userUtil = new UserUtil();
@@ -1308,7 +1298,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             Application.Current.Dispatcher.BeginInvoke(
                     new System.Action(() =>
                     {
-                        this.UpdateWarning((int)DiagnosticCode.InsufficientPermissionsToMigrateError, false);
+                        this.UpdateWarning((int)DiagnosticCode.InsufficientPermissionsToMigrate, false);
                     }));
 
             if (this.NoDatabaseConnectionStopApplication())
@@ -1327,11 +1317,11 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // With no cloud session, sign-in is forced first, and the session state is checked
             // again afterwards. Migration continues only if that sign-in worked; cancelling the
             // dialog simply ends the command.
-            if (this.coordinator.CloudSessionState != SessionState.LoggedIn)
+            if (this.coordinator.CloudSessionState != SessionState.Authenticated)
             {
                 this.Disconnected = true;
                 this.LaunchAuthenticationDialogCommandImplementation();
-                if (this.coordinator.CloudSessionState != SessionState.LoggedIn)
+                if (this.coordinator.CloudSessionState != SessionState.Authenticated)
                 {
                     return;
                 }
@@ -1343,7 +1333,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 Owner = this.MainWindow
             };
 
-            (int unifiedSecurityComputersCount, int firewallComputersCount, int unifiedSecurityAndFirewallComputersCount) = this.CountPatchAndFirewallComputers(this.Endpoints);
+            (int unifiedSecurityComputersCount, int firewallComputersCount, int unifiedSecurityAndFirewallComputersCount) = CountPatchAndFirewallComputers(this.Endpoints);
 
             // The counts are taken before the dialog is shown so that its bound text and
             // visibility use the current selection.

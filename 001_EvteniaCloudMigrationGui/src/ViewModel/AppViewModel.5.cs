@@ -19,7 +19,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
     using Evtenia.CloudMigration.Coordinator;
     using Evtenia.CloudMigration.Gui.CustomAttributes;
     using Evtenia.CloudMigration.Gui.Properties;
-    using Evtenia.CloudMigration.Gui.Reporting;
     using Evtenia.CloudMigration.Gui.View;
     using Evtenia.CloudMigration.Gui.View.Windows;
     using Evtenia.CloudMigration.Gui.ViewModel.Interfaces;
@@ -217,7 +216,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 // The failure states are checked in this order and each returns early, so only the
                 // first matching failure is reported and the not-migrating warning and status
                 // refresh are skipped.
-                if (bootstrapperState == BootstrapperState.BootstrapperDownloadFailed)
+                if (bootstrapperState == BootstrapperState.NotDownloaded)
                 {
                     Logger.Debug("Notifying user of an aborted migration, due to the bootstrapper not being downloaded...");
                     // In repair mode the text omits the "migration canceled" prefix, since no
@@ -226,7 +225,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     this.LaunchHyperlinkDialog(warning, string.Empty, string.Empty, this.MainWindow, string.Empty);
                     return;
                 }
-                else if (bootstrapperState == BootstrapperState.BootstrapperNotSigned)
+                else if (bootstrapperState == BootstrapperState.NotSigned)
                 {
                     string warning = repairPackagesMode ? Resources.migrationAbortedBoostrapperNotSigned : Resources.migrationCanceled + " " + Resources.migrationAbortedBoostrapperNotSigned;
 
@@ -234,7 +233,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     this.LaunchHyperlinkDialog(warning, string.Empty, string.Empty, this.MainWindow, string.Empty);
                     return;
                 }
-                else if (migrationPackageState == MigrationPackageState.MigrationPackageCreationFailed)
+                else if (migrationPackageState == MigrationPackageState.Invalid)
                 {
                     string warning = repairPackagesMode ? Resources.migrationAbortedNoPackage : Resources.migrationCanceled + " " + Resources.migrationAbortedNoPackage + " \n" + Resources.migrationabortedPleaseRefresh;
 
@@ -248,7 +247,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     this.LaunchHyperlinkDialog(Resources.migrationAbortedCidDeploymentFailed, string.Empty, string.Empty, this.MainWindow, string.Empty);
                     return;
                 }
-                else if (bootstrapperState == BootstrapperState.PreviousBootstrapperDownloadedNewDownloadFailed)
+                else if (bootstrapperState == BootstrapperState.UnknownVersionDownloaded)
                 {
                     Logger.Debug("Warning user that the latest version of the boostrapper failed to download...");
                     this.LaunchHyperlinkDialog(Resources.migrationWarningBootstrapperNotLatest, string.Empty, string.Empty, this.MainWindow, string.Empty);

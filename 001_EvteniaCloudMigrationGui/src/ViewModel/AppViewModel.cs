@@ -772,27 +772,27 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             switch (connectionResult)
             {
-                case TokenStatus.InvalidCredentials:
+                case TokenStatus.Unauthorized:
                     message = Gui.Properties.Resources.invalidCloudCredentialsError;
                     break;
                 case TokenStatus.InvalidCertificate:
                     message = Gui.Properties.Resources.invalidCertificateError;
                     break;
-                case TokenStatus.Timeout:
+                case TokenStatus.TimedOut:
                     message = Gui.Properties.Resources.timeoutWhenConnectingToCloudError;
                     break;
-                case TokenStatus.UnableToConnect:
+                case TokenStatus.CannotConnect:
                     message = Gui.Properties.Resources.unableToConnectToCloudError;
                     break;
-                case TokenStatus.OperationCancelled:
+                case TokenStatus.Cancelled:
                     message = Gui.Properties.Resources.internetConnectionLost;
                     break;
-                case TokenStatus.CertValidationError:
+                case TokenStatus.CertificateValidationError:
                     message = Gui.Properties.Resources.uriMessageCertificateValidationError;
                     uriKba = Gui.Properties.Resources.uriKba122286;
                     uriDisplayKba = Gui.Properties.Resources.uriDisplayKba122286;
                     break;
-                case TokenStatus.Success:
+                case TokenStatus.Ok:
                     break;
                 default:
                     message = Gui.Properties.Resources.unknownLogInError;
@@ -937,7 +937,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             this.VerifyDatabaseConnectivity();
             this.coordinator.StopCentralSession();
             this.SessionText = Gui.Properties.Resources.basicAssessmentMode;
-            this.UpdateWarning((int)WarningState.BeginningBasicAssessmentMode, true);
+            this.UpdateWarning((int)WarningState.BasicAssessmentMode, true);
             this.CloseAuthenticationDialog();
             this.AuthenticationDialogExitButtonText = Gui.Properties.Resources.buttonCancel;
         }
@@ -1013,7 +1013,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 string oldApiKey = this.ParsedTokenOld?.ApiKey ?? string.Empty;
                 string newApiKey = this.ParsedTokenNew?.ApiKey ?? string.Empty;
 
-                this.coordinator.SendFeedbackReport(FeedbackEvent.TenantChange, oldApiKey, newApiKey);
+                this.coordinator.SendFeedbackReport(FeedbackEvent.CloudLicenseChange, oldApiKey, newApiKey);
             }
 
             Tuple<TokenStatus, TokenStatus> commonDataAssessmentStatus = this.coordinator.RefreshCloudAssessmentData();
@@ -1023,21 +1023,21 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // Missing licensed features and other download failures both end the new session and
             // abort the login, each with its own message. A failed rule set download only raises a
             // warning and login continues.
-            if (softwareDownloadStatus == TokenStatus.InvalidData)
+            if (softwareDownloadStatus == TokenStatus.NoLicenseError)
             {
                 this.coordinator.StopCentralSession();
                 this.LaunchHyperlinkDialog(Gui.Properties.Resources.assessmentDataDownloadAtLoginNoLicensedFeatures, string.Empty, string.Empty, this.authenticationDialog, string.Empty);
                 return;
             }
 
-            if (softwareDownloadStatus != TokenStatus.Success)
+            if (softwareDownloadStatus != TokenStatus.Ok)
             {
                 this.coordinator.StopCentralSession();
                 this.LaunchHyperlinkDialog(Gui.Properties.Resources.assessmentDataDownloadAtLoginUnavailable, string.Empty, string.Empty, this.authenticationDialog, string.Empty);
                 return;
             }
 
-            if (ruleSetDownloadStatus != TokenStatus.Success)
+            if (ruleSetDownloadStatus != TokenStatus.Ok)
             {
                 this.UpdateWarning((int)WarningState.ManualRuleSetDownloadNeeded, true);
             }

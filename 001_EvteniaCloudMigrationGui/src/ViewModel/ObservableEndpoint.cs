@@ -467,7 +467,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         internal EndpointMigrationState EndpointMigrationState { get; set; }
 
         /// <summary>
-        /// True only when the combined status says the endpoint's migration state is sec_migrated;
+        /// True only when the combined status says the endpoint's migration state is Migrated;
         /// a missing status or endpoint counts as not in the cloud.
         /// </summary>
         public bool IsInCloud()
@@ -475,7 +475,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // Sec itself is dereferenced without a null check.
             return this.CombinedStatus != null &&
                     this.CombinedStatus.Endpoint != null &&
-                    this.CombinedStatus.Endpoint.Sec.MigrationState == Common.EndpointMigrationState.sec_migrated;
+                    this.CombinedStatus.Endpoint.Sec.MigrationState == Common.EndpointMigrationState.Migrated;
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         break;
                     case PackageDeploymentStatus.Error:
                         // MigrationAgentError could have number 0, means no error provided in the status file, i.e. no response
-                        if (this.PackageDeploymentDetail.Equals(MigrationAgentError.None))
+                        if (this.PackageDeploymentDetail.Equals(MigrationAgentError.Success))
                         {
                             this.AgentStatusDescription = Resources.kbaDescriptionTimedOut;
                         }

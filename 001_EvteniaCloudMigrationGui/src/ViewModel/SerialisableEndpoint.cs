@@ -6,7 +6,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
     using System.Linq;
     using System.Text;
     using Evtenia.CloudMigration.Common;
-    using Evtenia.CloudMigration.Common.Interfaces;
     using Evtenia.CloudMigration.Gui.Properties;
 
     /// <summary>
@@ -322,7 +321,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // NotCloudReady always takes the fallback even when a resource text exists, and so
             // does any state with no "migrationStatus" resource. The shown text then becomes the
             // ready text or the severity text, depending on Migratable.
-            if (migrationStatus == EndpointMigrationState.NotCloudReady || string.IsNullOrEmpty(migrationStatusVal))
+            if (migrationStatus == EndpointMigrationState.NotMigrating || string.IsNullOrEmpty(migrationStatusVal))
             {
                 // SeverityStr can itself be empty when no "severity" resource matches, so an
                 // endpoint that is neither migratable nor severity-mapped exports an empty

@@ -267,4 +267,23 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// </summary>
         Migrated,
     }
+
+    /// <summary>
+    /// Warnings the view model raises about its own state, shown through the same warning box as
+    /// the DiagnosticCode values.
+    /// </summary>
+    internal enum WarningState
+    {
+        /// <summary>
+        /// The rule set could not be downloaded at login; shares the assessment data download
+        /// problem code and text.
+        /// </summary>
+        ManualRuleSetDownloadNeeded = DiagnosticCode.CloudAssessmentDataDownloadProblem,
+
+        /// <summary>
+        /// Working without a Central session. Below HostEnvironmentProblem, so only an explicit
+        /// clear removes it.
+        /// </summary>
+        BasicAssessmentMode = 6
+    }
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using Evtenia.CloudMigration.Gui.Properties;
 using System.Windows.Navigation;
-using Evtenia.CloudMigration.Gui.Utils;
 
 namespace Evtenia.CloudMigration.Gui.View.Windows.Authentication.Content
 {
