@@ -25,6 +25,10 @@ using StartupEventArgs = System.Windows.StartupEventArgs;
 using StringResource = Evtenia.CloudMigration.Common.StringResource;
 using Thread = System.Threading.Thread;
 
+// log4net reads its configuration from the log4net section of the application configuration
+// file (cmtgui.exe.config) when the first logger is requested.
+[assembly: XmlConfigurator(Watch = true)]
+
 namespace Evtenia.CloudMigration.Gui
 {
     /// <summary>

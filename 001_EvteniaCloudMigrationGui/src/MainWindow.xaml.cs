@@ -2,6 +2,7 @@ using log4net;
 using Evtenia.CloudMigration.Common;
 using Evtenia.CloudMigration.Coordinator;
 using Evtenia.CloudMigration.Gui.ViewModel;
+using Evtenia.CloudMigration.Gui.ViewModel.Interfaces;
 using System;
 using System.Linq;
 using System.Windows;
@@ -33,6 +34,8 @@ namespace Evtenia.CloudMigration.Gui
             // initialization is kept instead.
             WindowDetailsPersistence.Settings.Width = Math.Abs(WindowDetailsPersistence.Settings.Width)<double.Epsilon ? this.Width : WindowDetailsPersistence.Settings.Width;
             WindowDetailsPersistence.Settings.Height = Math.Abs(WindowDetailsPersistence.Settings.Height)<double.Epsilon ? this.Height : WindowDetailsPersistence.Settings.Height;
+            Width = WindowDetailsPersistence.Settings.Width;
+            Height = WindowDetailsPersistence.Settings.Height;
 
             var defaultConfig = new ConfigurationOptions(true, true, false, 80, false, false, 5, 500, 120, 1440,
                 180, 1440, 51, 61, 30, 250, 30, 10000, 100000, 30, "https://central.vendor.example", "https://downloads.vendor.example/version/CMT_version.json ", "https://downloads.vendor.example/tools/migration/cmt_rules2_thin.xml", 2, 10, false, false,
@@ -95,6 +98,20 @@ namespace Evtenia.CloudMigration.Gui
             }
 
             lastRefreshClickTime = DateTime.UtcNow;
+        }
+
+        private void LayoutRoot_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // The saved share of the width is applied first; the share is recorded on later
+            // layout passes only, so the first pass cannot overwrite the saved value.
+            (DataContext as ICustomization)?.LayoutRootLoadedCommand.Execute(LayoutRoot);
+            LayoutRoot.LayoutUpdated -= LayoutRoot_OnLayoutUpdated;
+            LayoutRoot.LayoutUpdated += LayoutRoot_OnLayoutUpdated;
+        }
+
+        private void LayoutRoot_OnLayoutUpdated(object sender, EventArgs e)
+        {
+            (DataContext as ICustomization)?.LayoutRootUpdatedCommand.Execute(LayoutRoot);
         }
 
         private void Hyperlink_OnRequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)

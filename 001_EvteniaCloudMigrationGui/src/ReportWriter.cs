@@ -73,6 +73,13 @@ namespace Evtenia.CloudMigration.Gui
             // segment. For C:\r\a.xml it gives C:\r\report.xslt, so the stylesheet must sit beside
             // the XML file.
             string styleSheetPath = reportXmlFilePath.Replace(splitFilePath[splitFilePath.Length - 1], StyleSheetFileName);
+            // The stylesheet ships inside this program and is put beside the XML the first time a
+            // report is written there; one already in place is used as it is.
+            if (!File.Exists(styleSheetPath))
+            {
+                WriteStyleSheet(styleSheetPath);
+            }
+
             transform.Load(styleSheetPath);
 
             // Both using statements are needed: disposing of just the HtmlTextWriter
@@ -83,6 +90,15 @@ namespace Evtenia.CloudMigration.Gui
                     transform.Transform(document, null, writer);
                     writer.Flush();
                 }
+        }
+
+        internal static void WriteStyleSheet(string styleSheetPath)
+        {
+            using (Stream styleSheet = typeof(ReportWriter).Assembly.GetManifestResourceStream(StyleSheetFileName))
+            using (FileStream file = File.Create(styleSheetPath))
+            {
+                styleSheet.CopyTo(file);
+            }
         }
 
         internal static void HandleHyperlinks(string reportXmlFilePath)

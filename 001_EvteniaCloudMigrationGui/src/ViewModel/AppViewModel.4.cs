@@ -836,7 +836,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // The exit button reads Exit when closing the dialog would leave no usable session, at
             // startup or while disconnected, and Cancel otherwise.
-            this.authenticationDialogExitButtonText = this.Disconnected || this.IsStartUpMode ? Resources.buttonExit : Resources.buttonCancel;
+            this.AuthenticationDialogExitButtonText = this.Disconnected || this.IsStartUpMode ? Resources.buttonExit : Resources.buttonCancel;
 
             this.ShowCentralDialogInTaskbar = this.IsStartUpMode;
         }

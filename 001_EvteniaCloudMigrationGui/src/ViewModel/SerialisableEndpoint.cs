@@ -243,9 +243,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 notCloudReadyReasonsBuilder.Append(delimeter);
                 delimeter = ", ";
-                // Appends the object itself, so the text comes from RuleTextResource.ToString(),
-                // not from FailureDescription, even though the filter tests FailureDescription.
-                notCloudReadyReasonsBuilder.Append(notCloudReadyReason);
+                notCloudReadyReasonsBuilder.Append(notCloudReadyReason.FailureDescription);
             }
 
             return notCloudReadyReasonsBuilder.ToString();
