@@ -72,7 +72,7 @@ namespace Evtenia.CloudMigration.Coordinator
         public void SetDefaultShareLocation()
         {
             var systemEnvironment = new SystemEnvironment();
-            var updateLocation = Path.Combine(@"\\" + systemEnvironment.ComputerName, "EvteniaUpdate");
+            var updateLocation = @"\\" + systemEnvironment.ComputerName + @"\EvteniaUpdate";
             ShareLocation = Path.Combine(updateLocation, "CloudMigrationPackage");
         }
 
@@ -89,12 +89,12 @@ namespace Evtenia.CloudMigration.Coordinator
         public void SetDefaultMigrationAgentPrepareArgs()
         {
             MigrationAgentPrepareArgs =
-                "-action prepare -packagepath " + ShareLocation + " -t file";
+                "-action prepare -packagepath \"" + ShareLocation + "\" -t file";
         }
 
         public void SetDefaultMigrationAgentDeployArgs()
         {
-            MigrationAgentDeployArgs = "-action deploy -packagepath " + ShareLocation + " -t file";
+            MigrationAgentDeployArgs = "-action deploy -packagepath \"" + ShareLocation + "\" -t file";
         }
 
         public void SetDefaultMigrationAgentCleanUpArgs()

@@ -294,10 +294,8 @@ namespace SqlServerStandIn
                 case "endpointmigrationlist":
                     {
                         var t = Table.Of(name, "Entry s?");
-                        var job = LatestJob();
-                        if (job == null) return t;
                         bool groups = a != null && Convert.ToBoolean(a);
-                        foreach (var c in ComputersIn(job[3]).Where(c => State(c) == Pending))
+                        foreach (var c in Computers.Rows.Where(c => State(c) == Pending))
                         {
                             string entry = string.Join(",", new[] { "IdentityTagForMigration", "Name", "DomainName" }.Select(col => Computers.Get(c, col)));
                             t.Rows.Add(new object[] { groups ? entry + "," + Computers.Get(c, "GroupPath") : entry });

@@ -40,7 +40,8 @@
 // - SubestatesOfUser: sub-estates whose Members list names one of the accounts ("*" = everyone).
 //   ComputerIdList(@SubestateID): its ComputerIds. IsUserAllowedToMigrate: one row (IsAllowed bit):
 //   1 when an account (or "*") is in the seed's MigrationAccess rows with Allowed=1 and none with 0.
-// - EndpointMigrationList(@AddGroups): one Entry per computer Pending in the latest job:
+// - EndpointMigrationList(@AddGroups): one Entry per computer Pending (in any job, so a package
+//   rebuilt for a later or empty job still lists them):
 //   "IdentityTagForMigration,Name,DomainName" plus ",GroupPath" when @AddGroups = 1.
 // - LatestMigrationJobId(): the newest job (ID, InsertedAt), no row when there is none.
 // - NumberOfUnmanagedEndpoints[Se]: computers with Managed=0 and not deleted (in the sub-estate);

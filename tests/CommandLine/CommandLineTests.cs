@@ -6,6 +6,11 @@ using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
 {
+    /// <summary>
+    /// In the stand-ins' collection: the migration tests run the same agent, whose deployment record
+    /// these tests change.
+    /// </summary>
+    [Collection(StandInCollection.Name)]
     public class CommandLineTests
     {
         [Fact]

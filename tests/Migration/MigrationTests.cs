@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security;
+using Evtenia.CloudMigration.Cloud;
+using Evtenia.CloudMigration.Common;
+using Evtenia.CloudMigration.Coordinator;
+using Evtenia.CloudMigration.Sec;
+using Xunit;
+
+namespace Evtenia.CloudMigration.Tests
+{
+    /// <summary>Migrating marked endpoints: bootstrapper, job, package on the share, agent (issue 10).</summary>
+    [Collection(StandInCollection.Name)]
+    public class MigrationTests : IDisposable
+    {
+        private const string Ws002Line = "b1f0c6a2-0002-4c1e-9e55-000000000002,WS-002,EVTENIA";
+        private readonly StandInFixture fixture;
+        private readonly IMigrationCoordinator coordinator;
+        private readonly CidUpdater share = new CidUpdater(false);
+
+        public MigrationTests(StandInFixture fixture)
+        {
+            this.fixture = fixture;
+            // ProgramFiles is empty under Mono, so the agent path is relative to the working folder.
+            // It is copied only when missing, so an agent the command line tests run is not overwritten.
+            string agent = Path.Combine(Environment.CurrentDirectory, "Evtenia", "MigrationAgent", "EvteniaMigrationAgent.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(agent));
+            if (!File.Exists(agent)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvteniaMigrationAgent.exe"), agent);
+            // No bootstrapper stored yet, as on a fresh host.
+            foreach (string stored in Directory.GetFiles(fixture.ProgramData, "Windows-*")) File.Delete(stored);
+
+            coordinator = fixture.CreateCoordinator(0);
+            coordinator.InitializeActiveSubEstate();
+            coordinator.Refresh();
+            var passphrase = new SecureString();
+            foreach (char c in fixture.Cloud.Passphrase) passphrase.AppendChar(c);
+            Assert.Equal(CloudRequestStatus.Ok, coordinator.StartCentralSession(fixture.Cloud.TokenText, passphrase));
+        }
+
+        private string PackageFile(string name) => Path.Combine(share.ShareLocation, share.PackageFolderName, name);
+
+        private EndpointMigrationState State(int computerId)
+        {
+            coordinator.Refresh();
+            return coordinator.SubestateEndpoints.Single(e => e.Sec.ComputerId == computerId).Sec.MigrationState;
+        }
+
+        public void Dispose() => coordinator.ResetPendingStates();
+
+        [Fact]
+        public void MarkedCloudReadyEndpointMigratesAndTheAgentStatusIsRecorded()
+        {
+            coordinator.MarkEndpointsForMigration(new[] { 1, 2 });
+            StartMigrationResult result = coordinator.StartMigration(new RunCloudInstallerBuilder(new SystemEnvironment()));
+
+            Assert.Equal(BootstrapperState.LatestVersionDownloaded, result.BootstrapperStates[Platform.Windows]);
+            Assert.Equal(MigrationPackageState.Updated, result.MigrationPackageStates[Platform.Windows]);
+            Assert.Equal(new[] { 2 }, result.EndpointsMigrating);
+            Assert.Equal(EndpointMigrationState.Pending, State(2));
+            Assert.Equal(EndpointMigrationState.NotMigrating, State(1));
+            int job = coordinator.GetLatestMigrationJob().Item1;
+            MigrationAgentStatus agent = coordinator.GetPackageDeploymentStatus().Single(s => s.ComputerID == 5);
+            Assert.Equal(job, agent.Rollout);
+            Assert.Equal((int)MigrationAgentError.Success, agent.Status);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(fixture.DataFolder, "EvteniaSetup.exe")), File.ReadAllBytes(PackageFile("EvteniaSetup.exe")));
+        }
+
+        [Fact]
+        public void FailedBootstrapperDownloadAbortsBeforeAnyJobIsWritten()
+        {
+            Tuple<int, DateTime> jobBefore = coordinator.GetLatestMigrationJob();
+            fixture.Cloud.FailNext("download/EvteniaSetup.exe", 500);
+            coordinator.MarkEndpointsForMigration(new[] { 2 });
+
+            StartMigrationResult result = coordinator.StartMigration(new RunCloudInstallerBuilder(new SystemEnvironment()));
+
+            Assert.Equal(BootstrapperState.NotDownloaded, result.BootstrapperStates[Platform.Windows]);
+            Assert.False(result.MigrationPackageStates.ContainsKey(Platform.Windows));
+            Assert.Equal(new[] { 2 }, result.EndpointsNotMigrating);
+            Assert.Equal(jobBefore, coordinator.GetLatestMigrationJob());
+            Assert.Equal(EndpointMigrationState.NotMigrating, State(2));
+        }
+
+        [Fact]
+        public void PackageListsThePendingEndpointsAndTheAgentChecksItsChecksum()
+        {
+            var database = new DatabaseAccessConfiguration(fixture.ConnectionString, 2, 10);
+            var provider = new EndpointDataProviderSec(new SystemEnvironment().ComputerName, database);
+            var storage = new BootstrapperStorage(new DataPersistence(database));
+            byte[] bootstrapper = File.ReadAllBytes(Path.Combine(fixture.DataFolder, "EvteniaSetup.exe"));
+            Assert.True(storage.StoreBootstrapper(Platform.Windows, "C1", "EvteniaSetup.exe", bootstrapper, out _, true, string.Empty, false));
+            provider.StartMigration("package-test", new[] { 2 });
+            int job = provider.GetLatestMigrationJobId().Item1;
+
+            Assert.True(share.UpdatePackage(provider, false, storage, new RunCloudInstallerBuilder(new SystemEnvironment())));
+
+            Assert.Equal(new[] { "EvteniaMigration,1,2", "Options,rebootxp:prompt,reboot2003:prompt,rollout:" + job, Ws002Line }, File.ReadAllLines(PackageFile("migration.csv")));
+            Assert.Contains("ScriptFiles=EvteniaSetup.exe,migration.csv,RunCloudInstaller.bat", File.ReadAllText(PackageFile("sav.cfg")));
+            Assert.Equal(new RunCloudInstallerBuilder(new SystemEnvironment()).Text, File.ReadAllText(PackageFile("RunCloudInstaller.bat")));
+            // The checksum passed to prepare covers the files: a changed list is refused.
+            File.AppendAllText(PackageFile("migration.csv"), "x");
+            Assert.Equal((int)MigrationAgentError.LocalPackageVerificationFailed, share.RunMigrationAgentPrepare());
+        }
+    }
+}
