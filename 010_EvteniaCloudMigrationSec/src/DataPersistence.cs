@@ -26,6 +26,22 @@ namespace Evtenia.CloudMigration.Sec
 
             connectionString = databaseAccessConfiguration.ConnectionString;
 
+            databaseUser = CreateDatabaseUser();
+
+            databaseErrorHandler = new DatabaseErrorHandler(
+                databaseAccessConfiguration.RetryCount,
+                databaseAccessConfiguration.RetryIntervalInMilliseconds,
+                databaseUser);
+        }
+
+        /// <summary>
+        /// Creates the database access identity under which the operations run; null when it cannot
+        /// be created.
+        /// </summary>
+        internal static SecDatabaseAccessIdentity CreateDatabaseUser()
+        {
+            SecDatabaseAccessIdentity databaseUser = null;
+
             // Identity helper failures are only logged, so construction still succeeds and
             // databaseUser may stay null. The retry handler and Dispose both receive that possibly
             // null value.
@@ -49,10 +65,7 @@ namespace Evtenia.CloudMigration.Sec
                 Logger.Error("Failed to instantiate database user identity helper: " + exception);
             }
 
-            databaseErrorHandler = new DatabaseErrorHandler(
-                databaseAccessConfiguration.RetryCount,
-                databaseAccessConfiguration.RetryIntervalInMilliseconds,
-                databaseUser);
+            return databaseUser;
         }
 
         public PersistedContents LoadPersistedData(PersistedDataType persistedDataType, string databaseKey = null)

@@ -61,23 +61,7 @@ namespace Evtenia.CloudMigration.Sec
 
             // As in DataPersistence: identity helper failures are only logged, and the operations
             // then run under the calling identity.
-            try
-            {
-                string applicationName = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyProductAttribute), false)).Product;
-                Version version = Assembly.GetExecutingAssembly().GetName().Version;
-                string applicationVersion = version.Major + "." + version.Minor + "." + version.Build;
-                databaseUser = new SecDatabaseAccessIdentity(applicationName, applicationVersion);
-
-                int lastError = databaseUser.LastError;
-                if (lastError != 0)
-                {
-                    Logger.Error("Error occurred during the database user identity helper instantiation: " + lastError);
-                }
-            }
-            catch (Exception exception)
-            {
-                Logger.Error("Failed to instantiate database user identity helper: " + exception);
-            }
+            databaseUser = DataPersistence.CreateDatabaseUser();
 
             databaseErrorHandler = new DatabaseErrorHandler(
                 databaseAccessConfiguration.RetryCount,
