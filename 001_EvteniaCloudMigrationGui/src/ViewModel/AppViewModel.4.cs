@@ -921,12 +921,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             waitingDialog.Show();
 
-            // This loop never ends, so this method never returns to its caller once the dialog is
-            // shown.
-            while (true)
-            {
-                Thread.Sleep(1000);
-            }
+            // Runs this thread's dispatcher so the dialog is drawn and updated; it returns only when
+            // the dispatcher shuts down, so the caller ends the thread with Abort.
+            Dispatcher.Run();
         }
 
         /// <summary>

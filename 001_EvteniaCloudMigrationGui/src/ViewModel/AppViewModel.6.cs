@@ -203,14 +203,10 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         internal bool AnyMarkedMachines => this.Endpoints.Any(endpoint => endpoint.ComputerId != -1 && endpoint.MarkedForMigration);
 
         /// <summary>
-        /// Gets or sets a value indicating whether a Central session is established. Set only by
-        /// tests; otherwise the coordinator's session state decides.
+        /// Gets a value indicating whether a Central session is established, as the coordinator's
+        /// session state says.
         /// </summary>
-        internal bool IsUserLoggedIn
-        {
-            get => this.isUserLoggedIn ?? (this.coordinator != null && this.coordinator.CloudSessionState == SessionState.Authenticated);
-            set => this.isUserLoggedIn = value;
-        }
+        internal bool IsUserLoggedIn => this.coordinator != null && this.coordinator.CloudSessionState == SessionState.Authenticated;
 
         /// <summary>
         /// Merges endpoint data from the coordinator into the grid's collection and refreshes the

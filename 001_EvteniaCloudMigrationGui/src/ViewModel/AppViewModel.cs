@@ -265,8 +265,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         private RelayCommand exportCommand;
         private RelayCommand refreshCommand;
 
-        private bool? isUserLoggedIn;
-
         private EndpointStateFilter? endpointStateFilter;
         private int? highlightedEndpointsCount;
         private int? markedForMigrationInViewEndpointCount;
