@@ -1,9 +1,8 @@
-// Stand-in for the Central cloud service and the hosts around it, which can't be had here
-// (see /work/shared/hosts.md section 1, R1-R10): the Central migration-tool API (licences,
-// features, endpoints, download hashes, agent locations), the Central hub (feature catalogue),
-// the bootstrapper download, the version metadata file, the rules XML file and the product
-// feedback beacon host. One HTTP/1.1 server on 127.0.0.1, every answer built from the files in
-// its data folder.
+// Stand-in for the Central cloud service and the hosts around it, which can't be had here:
+// the Central migration-tool API (licences, features, endpoints, download hashes, agent
+// locations), the Central hub (feature catalogue), the bootstrapper download, the version
+// metadata file, the rules XML file and the product feedback beacon host. One HTTP/1.1 server
+// on 127.0.0.1, every answer built from the files in its data folder.
 //
 // Start: mono CloudStandIn.exe --port 0 --data <folder>   (first stdout line: "listening http://127.0.0.1:PORT/")
 // Point the program at it: token "url: http://127.0.0.1:PORT/, apikey: <apikey>, tokenid: <tokenId>",
@@ -15,29 +14,30 @@
 // - Transport: a small TcpListener HTTP/1.1 server (true port 0, exact header names), GET only,
 //   one request per connection ("Connection: close"). Repeated slashes in the path are collapsed
 //   before routing; API and hub routes match on the path's end, so the token URL and CloudUrl may
-//   carry a base path. Other paths: /download/<bootstrapper> (R7), /version/* (R8), /rules/* (R9),
-//   /mtc/* (R10); anything else is 404.
-// - Authentication (R1, R3a, R4-R6): the stand-in holds one token (data/token.json, else the
-//   defaults below). x-api-key must equal the apikey, Authorization must be
+//   carry a base path. Other paths: /download/<bootstrapper>, /version/*, /rules/*, /mtc/*;
+//   anything else is 404.
+// - Authentication (licences, features/current, endpoints, hashes, agent locations): the
+//   stand-in holds one token (data/token.json, else the defaults below). x-api-key must equal
+//   the apikey, Authorization must be
 //   "Passcode base64(tokenId:hex_lower(sha256(ts:bcrypt+apikey)))" with ts the X-Timestamp value and
 //   bcrypt = BCrypt.HashPassword(passphrase, "$2a$12$" + base64(tokenId)), as 003 builds it.
 //   A missing or wrong header is 401. The timestamp's age is not checked.
 // - Licence rule: the stand-in grants no licence, so licences/current is {"licenses":[]},
 //   features/current is {"features":[]} and the hub's features/available is [] (the client then
 //   reports NoLicenseError). These three are fixed, not read from data.
-// - features/supported (R2) is data/supported-features.json as it stands.
-// - Endpoints (R4): data/endpoints.json items {name, id, machine_id, domain, last_update_ms,
+// - features/supported is data/supported-features.json as it stands.
+// - Endpoints: data/endpoints.json items {name, id, machine_id, domain, last_update_ms,
 //   last_registered_at} plus those added by AddEndpoint. "since" (unix seconds, <= 0 = all) keeps
 //   items whose last update or registration is at or after it; pages of 2 items from "offset";
 //   "total" counts all items, "filtered" those kept; last_successful_update is sent in ms.
-// - Hashes (R5): SHA-256 of data/EvteniaSetup.exe in upper-case hex without separators, the form
+// - Hashes: SHA-256 of data/EvteniaSetup.exe in upper-case hex without separators, the form
 //   007 BootstrapperStorage.CalculateChecksum gives, sent as windows_thin_installer and windows.
-// - Agent locations (R6): one "Windows Thin Installer" entry whose url is this server's
-//   /download/EvteniaSetup.exe (R7: application/octet-stream, Content-Disposition attachment with
+// - Agent locations: one "Windows Thin Installer" entry whose url is this server's
+//   /download/EvteniaSetup.exe (application/octet-stream, Content-Disposition attachment with
 //   the file name 007 CidUpdater copies into the package, EvteniaSetup.exe).
-// - Version (R8): data/version.json as it stands. Rules (R9): data/rules.xml as it stands (the
+// - Version: data/version.json as it stands. Rules: data/rules.xml as it stands (the
 //   build copies the default rules of 009, MtcRules.xml, there unless the data folder has its own).
-// - Beacons (R10): each request path under /mtc/ is recorded (Beacons) and answered 404, which the
+// - Beacons: each request path under /mtc/ is recorded (Beacons) and answered 404, which the
 //   client counts as accepted.
 // - Tests may call FailNext(path, status): the next request whose path ends with that path is
 //   answered with that HTTP status.

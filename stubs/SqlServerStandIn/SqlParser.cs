@@ -10,18 +10,16 @@ namespace SqlServerStandIn
 {
     internal sealed class SqlParser
     {
-        private static readonly string[] StatementWords = { "SELECT", "INSERT", "UPDATE", "DELETE", "EXEC", "EXECUTE", "SET" };
+        private static readonly string[] StatementWords = { "SELECT", "EXEC", "EXECUTE", "SET" };
         private readonly Store store;
-        private readonly Store.Context context;
         private readonly string sql;
         private readonly IDictionary<string, object> vars;
         private readonly List<Tok> toks = new List<Tok>();
         private int pos;
 
-        public SqlParser(Store store, Store.Context context, string sql, IDictionary<string, object> vars)
+        public SqlParser(Store store, string sql, IDictionary<string, object> vars)
         {
             this.store = store;
-            this.context = context;
             this.sql = sql;
             this.vars = vars;
             Tokenize();
@@ -35,9 +33,6 @@ namespace SqlServerStandIn
                 if (Sym(";")) continue;
                 string w = toks[pos].Kind == 'w' ? toks[pos].Text.ToUpperInvariant() : null;
                 if (w == "SELECT") results.Add(new Store.Result { Table = Select() });
-                else if (w == "INSERT") results.Add(Insert());
-                else if (w == "UPDATE") results.Add(Update());
-                else if (w == "DELETE") results.Add(Delete());
                 else if (w == "EXEC" || w == "EXECUTE") results.Add(Exec());
                 else if (w == "SET")
                 {
@@ -172,16 +167,7 @@ namespace SqlServerStandIn
 
             var sources = new List<Source>();
             var conditions = new List<Func<Row, bool>>();
-            if (Word("FROM"))
-            {
-                sources.Add(From());
-                while (Word("INNER") || Word("CROSS") || (pos < toks.Count && toks[pos].Text.Equals("JOIN", StringComparison.OrdinalIgnoreCase)))
-                {
-                    Expect("JOIN");
-                    sources.Add(From());
-                    if (Word("ON")) conditions.Add(Condition());
-                }
-            }
+            if (Word("FROM")) sources.Add(From());
 
             if (Word("WHERE")) conditions.Add(Condition());
             var order = new List<KeyValuePair<Ex, bool>>();
@@ -263,60 +249,6 @@ namespace SqlServerStandIn
             }
 
             throw new SqlError(207, "Invalid column name '" + column + "'.");
-        }
-
-        private Store.Result Insert()
-        {
-            Expect("INSERT");
-            Word("INTO");
-            var table = store.BaseTable(QualifiedName());
-            Expect("(");
-            var cols = new List<string>();
-            do cols.Add(Ident());
-            while (Sym(","));
-            Expect(")");
-            Expect("VALUES");
-            Expect("(");
-            var values = Args();
-            var row = store.Insert(table, cols.Select((c, i) => new { c, v = values[i].F(null) }).ToDictionary(x => x.c, x => x.v, StringComparer.OrdinalIgnoreCase), true);
-            if (table.Cols[0].Name == "ID") context.LastIdentity = row[0];
-            return new Store.Result { Count = 1 };
-        }
-
-        private Store.Result Update()
-        {
-            Expect("UPDATE");
-            var table = store.BaseTable(QualifiedName());
-            Expect("SET");
-            var sets = new List<KeyValuePair<string, Ex>>();
-            do
-            {
-                string col = QualifiedName();
-                Expect("=");
-                sets.Add(new KeyValuePair<string, Ex>(col, Operand()));
-            }
-            while (Sym(","));
-
-            var where = Word("WHERE") ? Condition() : r => true;
-            var src = new Source { Table = table };
-            var matched = table.Rows.Where(v => where(new Row().With(src, v))).ToList();
-            foreach (var v in matched)
-            {
-                var newValues = sets.Select(s => s.Value.F(new Row().With(src, v))).ToList();
-                for (int i = 0; i < sets.Count; i++) table.Set(v, sets[i].Key, newValues[i]);
-            }
-
-            return new Store.Result { Count = matched.Count };
-        }
-
-        private Store.Result Delete()
-        {
-            Expect("DELETE");
-            Word("FROM");
-            var table = store.BaseTable(QualifiedName());
-            var where = Word("WHERE") ? Condition() : r => true;
-            var src = new Source { Table = table };
-            return new Store.Result { Count = table.Rows.RemoveAll(v => where(new Row().With(src, v))) };
         }
 
         private Store.Result Exec()
@@ -459,7 +391,6 @@ namespace SqlServerStandIn
                     case "@@VERSION": return Const("Microsoft SQL Server 2016 (stand-in) 13.0.4000.0");
                     case "@@SPID": return Const(51);
                     case "@@TRANCOUNT": return Const(0);
-                    case "@@IDENTITY": return new Ex { F = r => context.LastIdentity };
                 }
 
                 string name = t.Text;
@@ -505,9 +436,6 @@ namespace SqlServerStandIn
                         return new Ex { F = r => Cast(type, args[0].F(r)) };
                     }
 
-                case "SCOPE_IDENTITY":
-                    Args();
-                    return new Ex { F = r => context.LastIdentity };
                 default: throw new SqlError(195, "'" + name + "' is not a recognized built-in function name.");
             }
         }
@@ -588,7 +516,7 @@ namespace SqlServerStandIn
             public Col Col;
         }
 
-        /// <summary>A joined row: one value array per source.</summary>
+        /// <summary>A result row: the value array of its source.</summary>
         private sealed class Row
         {
             private readonly List<KeyValuePair<Source, object[]>> parts = new List<KeyValuePair<Source, object[]>>();

@@ -1,7 +1,7 @@
 // In-memory tables of the SQL Server stand-in (see TdsServer.cs for what it stands in for and the
 // decisions) and a parser for the statement shapes LINQ to SQL generates: SELECT [TOP (n)] columns
-// FROM table | view | table function [INNER JOIN ..] [WHERE ..] [ORDER BY ..], scalar function
-// SELECTs, INSERT/UPDATE/DELETE from SubmitChanges, EXEC @RETURN_VALUE = proc @A = @p0, SET options.
+// FROM table | view | table function | (subquery) [WHERE ..] [ORDER BY ..], scalar function
+// SELECTs, EXEC @RETURN_VALUE = proc @A = @p0, SET options.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -207,12 +207,6 @@ namespace SqlServerStandIn
             throw new SqlError(208, "Invalid object name 'CloudMigration210." + name + "'.");
         }
 
-        internal Table BaseTable(string name)
-        {
-            if (tables.TryGetValue(name, out Table t) && Schemas.ContainsKey(name)) return t;
-            throw new SqlError(4405, "Object 'CloudMigration210." + name + "' is not updatable.");
-        }
-
         private static List<int> Ids(object list)
         {
             return (list as string ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
@@ -398,7 +392,6 @@ namespace SqlServerStandIn
                     foreach (var c in Computers.Rows.Where(c => State(c) == RolledBack && OlderThan(c, arg("UnknownStateTimeoutInMinutes"))).ToList()) SetState(c, 0);
                     break;
                 case "refreshendpointreportedstates":
-                case "updatemigrationstates":
                     foreach (var c in Computers.Rows.Where(c => Computers.Get(c, "ReportedState") != null).ToList())
                     {
                         SetState(c, (int)Computers.Get(c, "ReportedState"));
@@ -459,7 +452,7 @@ namespace SqlServerStandIn
             public long Count = -1;
         }
 
-        /// <summary>Per-connection state (SCOPE_IDENTITY) over the shared store.</summary>
+        /// <summary>A connection's access to the shared store, one statement at a time.</summary>
         public sealed class Context
         {
             private readonly Store store;
@@ -469,13 +462,11 @@ namespace SqlServerStandIn
                 this.store = store;
             }
 
-            internal object LastIdentity { get; set; }
-
             public List<Result> Execute(string sql, IDictionary<string, object> variables)
             {
                 lock (store)
                 {
-                    return new SqlParser(store, this, sql, variables).Run();
+                    return new SqlParser(store, sql, variables).Run();
                 }
             }
 

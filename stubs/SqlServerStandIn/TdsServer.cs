@@ -2,8 +2,7 @@
 // schema (read by 010 SecDataDataContext and 002 DatabaseDataContext). It listens on 127.0.0.1
 // only and speaks TDS 7.4 as Mono's System.Data.SqlClient sends it: PRELOGIN (answered with
 // ENCRYPT_NOT_SUP, so no TLS), LOGIN7 with a SQL login checked against the seed, SQL batches,
-// RPCs (sp_executesql with @p0.. parameters, or a procedure called by name) and transaction
-// manager requests. It answers only the statement shapes LINQ to SQL generates for this code
+// RPCs (sp_executesql with @p0.. parameters, or a procedure called by name). It answers only the statement shapes LINQ to SQL generates for this code
 // (Store.cs parses them) over in-memory tables loaded from seed.json; nothing is written back.
 // Start: mono SqlServerStandIn.exe --port 0 --seed seed.json   (first stdout line: listening 127.0.0.1:PORT)
 // Connection string: User ID=<seed login.user>;Password=<seed login.password>;Data Source=127.0.0.1,PORT;Encrypt=False
@@ -24,9 +23,9 @@
 //   -> 5. RefreshPendingTimeoutStates: 1 older than PendingTimeoutInMinutes -> 6 when the computer
 //   sent a message after it became pending, else 7 once older than PendingTimeoutOfflineInMinutes.
 //   RefreshMigratingTimeoutStates: 2 older than the minutes -> 8. ResetPendingStates: 1, 6, 7 -> 0.
-//   ResetRolledBackComputers: 9 older than the minutes -> 0. RefreshEndpointReportedStates (and
-//   UpdateMigrationStates): a computer's non-null ReportedState (seeded, what the endpoint reported)
-//   becomes its MigrationState and is cleared. RefreshMigrationAgentReportedStates: when a
+//   ResetRolledBackComputers: 9 older than the minutes -> 0. RefreshEndpointReportedStates: a
+//   computer's non-null ReportedState (seeded, what the endpoint reported) becomes its
+//   MigrationState and is cleared. RefreshMigrationAgentReportedStates: when a
 //   MigrationAgentStatus row of the latest job (Rollout = job ID) has an error Status (not 0, not
 //   9999), the computers still Pending in that job become EndpointError (11).
 // - UpdateMigrationAgentStatus(ComputerID, Status, JobID) upserts the row (Rollout = JobID).
@@ -47,7 +46,6 @@
 // - NumberOfUnmanagedEndpoints[Se]: computers with Managed=0 and not deleted (in the sub-estate);
 //   NumberOfMigratedAndDeletedComputers[SE]: deleted computers in state 3; ...WithCentralErrors[SE]:
 //   deleted computers in state 4 or 5; the ...ByOs functions group those by OperatingSystemCode.
-// - Transactions are acknowledged but not isolated (a rollback undoes nothing).
 // - FailNextStatements(n, number): the next n requests (batch or RPC) fail with that error number.
 using System;
 using System.Collections.Generic;
@@ -174,7 +172,6 @@ namespace SqlServerStandIn
             private readonly Stream stream;
             private readonly Store.Context context;
             private int packetSize = 4096;
-            private long transaction;
 
             public Session(TdsServer server, Stream stream)
             {
@@ -198,7 +195,6 @@ namespace SqlServerStandIn
                         case 0x10: if (!Login(r, w)) { Send(w); return; } break;
                         case 0x01: SkipHeaders(r); Batch(Encoding.Unicode.GetString(msg, (int)r.BaseStream.Position, msg.Length - (int)r.BaseStream.Position), w); break;
                         case 0x03: SkipHeaders(r); Rpc(r, w); break;
-                        case 0x0E: SkipHeaders(r); TransactionRequest(r, w); break;
                         case 0x06: w.Done(0xFD, 0x20, 0, 0); break;
                         default: throw new InvalidDataException("unexpected TDS message type " + type);
                     }
@@ -335,24 +331,6 @@ namespace SqlServerStandIn
                 }
 
                 return Encoding.Unicode.GetString(bytes);
-            }
-
-            private void TransactionRequest(BinaryReader r, TokenWriter w)
-            {
-                int request = r.ReadUInt16();
-                var bytes = new byte[8];
-                if (request == 5)
-                {
-                    transaction = DateTime.UtcNow.Ticks;
-                    w.EnvChangeBinary(8, BitConverter.GetBytes(transaction), new byte[0]);
-                }
-                else if (request == 7 || request == 8)
-                {
-                    w.EnvChangeBinary(request == 7 ? (byte)9 : (byte)10, new byte[0], BitConverter.GetBytes(transaction));
-                    transaction = 0;
-                }
-
-                w.Done(0xFD, 0, 0, 0);
             }
 
             private void Batch(string sql, TokenWriter w)
@@ -517,17 +495,6 @@ namespace SqlServerStandIn
             w.Write(type);
             BVarChar(newValue);
             BVarChar(oldValue);
-        }
-
-        public void EnvChangeBinary(byte type, byte[] newValue, byte[] oldValue)
-        {
-            w.Write((byte)0xE3);
-            w.Write((ushort)(3 + newValue.Length + oldValue.Length));
-            w.Write(type);
-            w.Write((byte)newValue.Length);
-            w.Write(newValue);
-            w.Write((byte)oldValue.Length);
-            w.Write(oldValue);
         }
 
         public void Done(byte token, int status, int command, long count)

@@ -24,7 +24,7 @@ namespace Evtenia.CloudMigration.Tests
             handler.ConnectSession(tokenId, apiKey, secure, new Uri("http://127.0.0.1/"));
             var headers = handler.SessionHeaders;
 
-            // hosts.md: Passcode Base64(tokenId + ":" + hex(SHA256(ts + ":" + bcrypt + "+" + apikey)))
+            // The Central API expects Passcode Base64(tokenId + ":" + hex(SHA256(ts + ":" + bcrypt + "+" + apikey))).
             var ts = headers["X-Timestamp"];
             var now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
             Assert.InRange(long.Parse(ts), now - 60, now);

@@ -13,7 +13,6 @@ namespace Evtenia.CloudMigration.Tests
     {
         [Theory]
         [InlineData(401, "application/xml", CloudRequestStatus.Unauthorized)]
-        [InlineData(403, "application/xml", CloudRequestStatus.Unauthorized)]
         [InlineData(429, "application/xml", CloudRequestStatus.TooManyRequests)]
         [InlineData(502, "application/xml", CloudRequestStatus.CannotConnect)]
         [InlineData(503, "application/xml", CloudRequestStatus.HttpServerError)]

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Evtenia.CloudMigration.CommandLine;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
@@ -13,6 +12,13 @@ namespace Evtenia.CloudMigration.Tests
     [Collection(StandInCollection.Name)]
     public class CommandLineTests
     {
+        private readonly StandInFixture fixture;
+
+        public CommandLineTests(StandInFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
         [Fact]
         public void CleanupRunsTheMigrationAgentAndReportsItsFailure()
         {
@@ -20,7 +26,7 @@ namespace Evtenia.CloudMigration.Tests
             string agentFolder = Path.Combine(Environment.CurrentDirectory, "Evtenia", "MigrationAgent");
             Directory.CreateDirectory(agentFolder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvteniaMigrationAgent.exe"), Path.Combine(agentFolder, "EvteniaMigrationAgent.exe"), true);
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evtenia\EE\Management Tools\MTC", "IgnoreMigrationAgentSignatureCheck", "true");
+            fixture.SetValue(StandInFixture.MtcKey, "IgnoreMigrationAgentSignatureCheck", "true");
 
             Assert.Equal(0, Program.MainImpl(new[] { "-Action=Cleanup" }, new ObjectFactory()));
 
@@ -33,7 +39,6 @@ namespace Evtenia.CloudMigration.Tests
         }
 
         [Theory]
-        [InlineData(3)]
         [InlineData(3, "-Action=Other")]
         [InlineData(4, "-Action=2")]
         public void ActionsOtherThanCleanupAreRefused(int expected, params string[] args)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
 {
-    /// <summary>Coordinator jobs against the cloud stand-in (issue 8).</summary>
+    /// <summary>Coordinator jobs against the cloud stand-in: sign-in, rules and features, version check, cloud state sync, feedback.</summary>
     [Collection(StandInCollection.Name)]
     public class CloudStandInTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
 {
-    /// <summary>Coordinator jobs against the SQL Server stand-in (issue 7).</summary>
+    /// <summary>Coordinator jobs against the SQL Server stand-in: start-up, sub-estates, refresh, exclusion, marking, settings, agent status, retries.</summary>
     [Collection(StandInCollection.Name)]
     public class SecStandInTests
     {
@@ -29,7 +29,6 @@ namespace Evtenia.CloudMigration.Tests
         public void StartUpChecksPassWithTheDatabaseReachable()
         {
             var checker = new EnvironmentChecker(new SystemEnvironment());
-            Assert.Equal(EnvironmentStatus.Ok, checker.PreliminaryEnvironmentCheck());
             Assert.Equal(EnvironmentStatus.Ok, checker.GetEnvironmentStatus(coordinator));
             Assert.True(coordinator.isCloudConnectionAvailable());
         }

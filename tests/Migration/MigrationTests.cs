@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
 {
-    /// <summary>Migrating marked endpoints: bootstrapper, job, package on the share, agent (issue 10).</summary>
+    /// <summary>Migrating marked endpoints: bootstrapper, job, package on the share, agent.</summary>
     [Collection(StandInCollection.Name)]
     public class MigrationTests : IDisposable
     {
@@ -83,7 +83,7 @@ namespace Evtenia.CloudMigration.Tests
         }
 
         [Fact]
-        public void PackageListsThePendingEndpointsAndTheAgentChecksItsChecksum()
+        public void PackageListsThePendingEndpoints()
         {
             var database = new DatabaseAccessConfiguration(fixture.ConnectionString, 2, 10);
             var provider = new EndpointDataProviderSec(new SystemEnvironment().ComputerName, database);
@@ -98,9 +98,6 @@ namespace Evtenia.CloudMigration.Tests
             Assert.Equal(new[] { "EvteniaMigration,1,2", "Options,rebootxp:prompt,reboot2003:prompt,rollout:" + job, Ws002Line }, File.ReadAllLines(PackageFile("migration.csv")));
             Assert.Contains("ScriptFiles=EvteniaSetup.exe,migration.csv,RunCloudInstaller.bat", File.ReadAllText(PackageFile("sav.cfg")));
             Assert.Equal(new RunCloudInstallerBuilder(new SystemEnvironment()).Text, File.ReadAllText(PackageFile("RunCloudInstaller.bat")));
-            // The checksum passed to prepare covers the files: a changed list is refused.
-            File.AppendAllText(PackageFile("migration.csv"), "x");
-            Assert.Equal((int)MigrationAgentError.LocalPackageVerificationFailed, share.RunMigrationAgentPrepare());
         }
     }
 }

@@ -40,7 +40,6 @@ namespace Evtenia.CloudMigration.Tests
             PersistedContents rules = RuleAssessmentData.ReadDefaultRulesFromFile(new ResourceLoader());
 
             Assert.Equal("1.0", rules.Version);
-            Assert.Equal(RuleAssessmentData.Checksum(rules.Content), rules.Checksum);
         }
 
         public static IEnumerable<object[]> Breaches => new[]

@@ -78,14 +78,30 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the command that marks every shown endpoint that can be migrated.
+        /// </summary>
         public ICommand MarkAllEndpointsForMigrationCommand => this.markAllEndpointsForMigrationCommand;
 
+        /// <summary>
+        /// Gets the command that removes the migration mark from every endpoint.
+        /// </summary>
         public ICommand UnmarkAllEndpointsForMigrationCommand => this.unmarkAllEndpointsForMigrationCommand;
 
+        /// <summary>
+        /// Gets the command that marks the selected endpoints for migration, or unmarks them when none
+        /// can be marked.
+        /// </summary>
         public ICommand ToggleMarkHighlightedEndpointsForMigrationCommand => this.toggleMarkHighlightedEndpointsForMigrationCommand;
 
+        /// <summary>
+        /// Gets the command that handles a change of the rows selected in the grid.
+        /// </summary>
         public ICommand SelectionChangedCommand => this.selectionChangedCommand;
 
+        /// <summary>
+        /// Gets the command that makes the first shown row current when the grid gets the focus.
+        /// </summary>
         public ICommand EndpointGridGotFocusCommand => this.gridGotFocusCommand;
 
         /// <summary>
@@ -384,8 +400,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         #region IFilteringControl
 
+        /// <summary>
+        /// Gets the command that switches to another endpoint state filter.
+        /// </summary>
         public ICommand FilterChangedCommand => this.filterChangedCommand;
 
+        /// <summary>
+        /// Gets the number of endpoints, the placeholder row excluded.
+        /// </summary>
         public int EndpointsCountAll
         {
             get => this.endpointsCountAll;
@@ -396,6 +418,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints that are not ready to migrate.
+        /// </summary>
         public int EndpointsCountNotReady
         {
             get => this.endpointsCountNotReady;
@@ -406,6 +431,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints that are ready to migrate, marked ones included.
+        /// </summary>
         public int EndpointsCountReady
         {
             get => this.endpointsCountReady;
@@ -416,6 +444,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints marked for migration.
+        /// </summary>
         public int EndpointsCountSelected
         {
             get => this.endpointsCountSelected;
@@ -426,6 +457,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints in an error state.
+        /// </summary>
         public int EndpointsCountError
         {
             get => this.endpointsCountError;
@@ -436,6 +470,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints that are migrating.
+        /// </summary>
         public int EndpointsCountMigrating
         {
             get => this.endpointsCountMigrating;
@@ -446,6 +483,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of endpoints that are in Central.
+        /// </summary>
         public int EndpointsCountInCentral
         {
             get => this.endpointsCountInCentral;
@@ -466,36 +506,54 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             set => this.ActivateFilter(value, EndpointStateFilter.All);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the Not Ready filter is active.
+        /// </summary>
         public bool FilterNotReadyIsActive
         {
             get => this.currentFilter == EndpointStateFilter.NotReady;
             set => this.ActivateFilter(value, EndpointStateFilter.NotReady);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the Selected filter is active.
+        /// </summary>
         public bool FilterSelectedIsActive
         {
             get => this.currentFilter == EndpointStateFilter.Selected;
             set => this.ActivateFilter(value, EndpointStateFilter.Selected);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the Ready filter is active.
+        /// </summary>
         public bool FilterReadyIsActive
         {
             get => this.currentFilter == EndpointStateFilter.Ready;
             set => this.ActivateFilter(value, EndpointStateFilter.Ready);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the Migrating filter is active.
+        /// </summary>
         public bool FilterMigratingIsActive
         {
             get => this.currentFilter == EndpointStateFilter.Migrating;
             set => this.ActivateFilter(value, EndpointStateFilter.Migrating);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the Error filter is active.
+        /// </summary>
         public bool FilterErrorIsActive
         {
             get => this.currentFilter == EndpointStateFilter.Error;
             set => this.ActivateFilter(value, EndpointStateFilter.Error);
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the In Cloud filter is active.
+        /// </summary>
         public bool FilterMigratedIsActive
         {
             get => this.currentFilter == EndpointStateFilter.Migrated;
@@ -517,6 +575,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         #region IColumnFiltering
 
+        /// <summary>
+        /// Gets or sets the last value of each column filter, kept while the filter is switched off.
+        /// </summary>
         public FilterDataCollection FilterDataCollectionCached
         {
             get => this.filterDataCollectionCached;
@@ -541,16 +602,34 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the command that opens the filter dialog for a column.
+        /// </summary>
         public ICommand LaunchFilterByColumnDialogCommand => this.launchFilterByColumnDialogCommand;
 
+        /// <summary>
+        /// Gets the command that closes the column filter dialog without changing the filter.
+        /// </summary>
         public ICommand CancelFilterByColumnDialogCommand => this.cancelFilterByColumnDialogCommand;
 
+        /// <summary>
+        /// Gets the command that sets the text of a column filter.
+        /// </summary>
         public ICommand SetFilterCommand => this.setFilterCommand;
 
+        /// <summary>
+        /// Gets the command that switches every column filter off.
+        /// </summary>
         public ICommand ClearAllFiltersCommand => this.clearAllFiltersCommand;
 
+        /// <summary>
+        /// Gets the command that switches a column filter off or on again.
+        /// </summary>
         public ICommand SetFilterModeCommand => this.setFilterModeCommand;
 
+        /// <summary>
+        /// Gets the command that applies the text entered in the column filter dialog and closes it.
+        /// </summary>
         public ICommand CloseFilterByColumnDialogCommand => this.closeFilterByColumnDialogCommand;
 
         /// <summary>
@@ -683,12 +762,24 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         #region ICustomization
 
+        /// <summary>
+        /// Gets the command that builds the grid's columns once the grid is initialized.
+        /// </summary>
         public ICommand DataGridInitializedCommand => this.dataGridInitializedCommand;
 
+        /// <summary>
+        /// Gets the command that shows or hides the column of a clicked column menu item.
+        /// </summary>
         public ICommand ColumnsMenuItemClickedCommand => this.columnsMenuItemClickedCommand;
 
+        /// <summary>
+        /// Gets the command that records the grid's share of the main window's width.
+        /// </summary>
         public ICommand LayoutRootUpdatedCommand => this.layoutRootUpdatedCommand;
 
+        /// <summary>
+        /// Gets the command that gives the grid its saved share of the main window's width.
+        /// </summary>
         public ICommand LayoutRootLoadedCommand => this.layoutRootLoadedCommand;
 
         /// <summary>
@@ -696,6 +787,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// </summary>
         public IEnumerable ColumnMenuItems => this.columnMenuItems;
 
+        /// <summary>
+        /// Gets or sets the metadata of the grid's columns.
+        /// </summary>
         public List<IColumnMetaData> ColumnMetaData
         {
             get => this.columnMetaData;
@@ -902,8 +996,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         #region IExcludeEndpointsDialog
 
+        /// <summary>
+        /// Gets the command that excludes the selected computers with the reason entered.
+        /// </summary>
         public ICommand ExcludeEndpointsCommand => this.excludeEndpointsCommand;
 
+        /// <summary>
+        /// Gets the command that closes the exclude endpoints dialog without excluding.
+        /// </summary>
         public ICommand CancelExcludeEndpointsCommand => this.cancelExcludeEndpointsCommand;
 
         /// <summary>
@@ -950,6 +1050,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the text stating the maximum length of the exclusion reason.
+        /// </summary>
         public string ResourcesMessageMaxChars => string.Format(Resources.messageMaxChars, MaxUserInputLength);
 
         /// <summary>
@@ -977,8 +1080,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         #region ISelectSubEstateDialog
 
+        /// <summary>
+        /// Gets the command that makes the sub-estate picked in the dialog the active one.
+        /// </summary>
         public ICommand SelectSubEstateCommand => this.selectSubEstateCommand;
 
+        /// <summary>
+        /// Gets the command that closes the sub-estate dialog without switching.
+        /// </summary>
         public ICommand CancelSubEstateSelectionCommand => this.cancelSubEstateCommand;
 
         /// <summary>
@@ -1020,8 +1129,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the prompt of the select sub-estate dialog.
+        /// </summary>
         public string ResourceMessageSelectSubEstate => Resources.messageSelectSubEstate;
 
+        /// <summary>
+        /// Gets the title of the select sub-estate dialog.
+        /// </summary>
         public string ResourceTitleSelectSubEstate => Resources.titleSelectSubEstate;
 
         internal void LaunchSubEstatesDialogCommandImplementation()
@@ -1092,10 +1207,19 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         public ICommand LaunchAgentStatusWindowCommandAlwaysEnabled =>
             this.launchAgentStatusWindowCommandAlwaysEnabled ?? (this.launchAgentStatusWindowCommandAlwaysEnabled = new RelayCommand(this.LaunchAgentStatusWindowCommandImplementation, true));
 
+        /// <summary>
+        /// Gets the View - Agent Deployment Status menu text.
+        /// </summary>
         public string MenuItemAgentDeploymentStatus => Resources.menuViewAgentStatus;
 
+        /// <summary>
+        /// Gets the Close button text.
+        /// </summary>
         public string ResourcesCloseButtonText => Resources.CloseButtonText;
 
+        /// <summary>
+        /// Gets the title of the agent status window.
+        /// </summary>
         public string AgentStatusWindowTitle => Resources.titleAgentStatus;
 
         /// <summary>
@@ -1127,18 +1251,36 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Gets the visibility of the deployment status icon; collapsed when no agent reported.
+        /// </summary>
         public Visibility DeploymentStatusIconVisibility =>
             this.SeverestPackageDeploymentStatus == PackageDeploymentStatus.Undefined ? Visibility.Collapsed : Visibility.Visible;
 
+        /// <summary>
+        /// Gets the cursor over the deployment status icon: a hand when there is status to show.
+        /// </summary>
         public Cursor DeploymentStatusCursor =>
             this.SeverestPackageDeploymentStatus == PackageDeploymentStatus.Undefined ? Cursors.Arrow : Cursors.Hand;
 
+        /// <summary>
+        /// Gets the header of the agent status window's computer name column.
+        /// </summary>
         public string NameHeader => Resources.agentNameColumnText;
 
+        /// <summary>
+        /// Gets the header of the agent status window's domain column.
+        /// </summary>
         public string DomainHeader => Resources.agentDomainColumnText;
 
+        /// <summary>
+        /// Gets the header of the agent status window's status column.
+        /// </summary>
         public string StatusHeader => Resources.agentStatusColumnText;
 
+        /// <summary>
+        /// Gets the header of the agent status window's details column.
+        /// </summary>
         public string DetailsHeader => Resources.agentDetailsColumnText;
 
         /// <summary>
