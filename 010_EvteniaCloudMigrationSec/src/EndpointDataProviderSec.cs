@@ -82,13 +82,7 @@ namespace Evtenia.CloudMigration.Sec
         {
             Logger.Debug("Initializing the active subestate...");
 
-            int? firstSubEstateId = databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.vCustomSubestates.OrderBy(x => x.ID).Select(x => (int?)x.ID).FirstOrDefault();
-                }
-            });
+            int? firstSubEstateId = WithNewContext(secDataContext => secDataContext.vCustomSubestates.OrderBy(x => x.ID).Select(x => (int?)x.ID).FirstOrDefault());
 
             if (firstSubEstateId.HasValue)
             {
@@ -118,13 +112,7 @@ namespace Evtenia.CloudMigration.Sec
             Logger.Debug("Getting custom subestates...");
 
             string userOrGroupList = string.Join(",", userOrGroups);
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.SubestatesOfUser(userOrGroupList).Select(x => new KeyValuePair<string, int>(x.Name, x.ID)).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.SubestatesOfUser(userOrGroupList).Select(x => new KeyValuePair<string, int>(x.Name, x.ID)).ToList());
         }
 
         /// <summary>
@@ -139,13 +127,7 @@ namespace Evtenia.CloudMigration.Sec
 
         public int GetNumberOfUnmanagedEndpoints()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.NumberOfUnmanagedEndpoints() ?? 0;
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.NumberOfUnmanagedEndpoints() ?? 0);
         }
 
         /// <summary>
@@ -153,13 +135,7 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public IList<string> GetEndpointMigrationList(bool addGroupPaths)
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.EndpointMigrationList(addGroupPaths).Select(x => x.Entry).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.EndpointMigrationList(addGroupPaths).Select(x => x.Entry).ToList());
         }
 
         /// <summary>
@@ -167,13 +143,7 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public string GetServerGuid()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.Parameters.Where(x => x.Name == ServerGuidParameterName).Select(x => x.Value).FirstOrDefault();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.Parameters.Where(x => x.Name == ServerGuidParameterName).Select(x => x.Value).FirstOrDefault());
         }
 
         public void AddExclusion(string reason, IList<int> computerIdList)
@@ -181,13 +151,7 @@ namespace Evtenia.CloudMigration.Sec
             Logger.Debug("Excluding computers...");
 
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.AddExclusion(reason, computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.AddExclusion(reason, computerIds));
         }
 
         public void RemoveComputersFromExclusions(IList<int> computerIdList)
@@ -195,68 +159,32 @@ namespace Evtenia.CloudMigration.Sec
             Logger.Debug("Reincluding computers...");
 
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RemoveExclusions(computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RemoveExclusions(computerIds));
         }
 
         public void RefreshEndpointReportedStates()
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RefreshEndpointReportedStates();
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RefreshEndpointReportedStates());
         }
 
         public void RefreshMigrationAgentReportedStates()
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RefreshMigrationAgentReportedStates();
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RefreshMigrationAgentReportedStates());
         }
 
         public void RefreshMigratingTimeoutStates(int migratingTimeoutInMinutes)
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RefreshMigratingTimeoutStates(migratingTimeoutInMinutes);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RefreshMigratingTimeoutStates(migratingTimeoutInMinutes));
         }
 
         public void RefreshPendingTimeoutStates(int pendingTimeoutInMinutes, int pendingTimeoutOfflineInMinutes)
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RefreshPendingTimeoutStates(pendingTimeoutInMinutes, pendingTimeoutOfflineInMinutes);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RefreshPendingTimeoutStates(pendingTimeoutInMinutes, pendingTimeoutOfflineInMinutes));
         }
 
         public void RefreshInCloudStates(int criticalTimeoutInMiniutes)
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.RefreshInCloudStates(criticalTimeoutInMiniutes);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.RefreshInCloudStates(criticalTimeoutInMiniutes));
         }
 
         /// <summary>
@@ -265,13 +193,7 @@ namespace Evtenia.CloudMigration.Sec
         public void SetInCloudState(List<int> computerIdList, EndpointMatchingRule rule)
         {
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.SetStateInCloud((int)rule, computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.SetStateInCloud((int)rule, computerIds));
         }
 
         /// <summary>
@@ -280,13 +202,7 @@ namespace Evtenia.CloudMigration.Sec
         public void SetMigratingState(List<int> computerIdList, EndpointMatchingRule rule)
         {
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.SetStateMigrating((int)rule, computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.SetStateMigrating((int)rule, computerIds));
         }
 
         /// <summary>
@@ -297,13 +213,7 @@ namespace Evtenia.CloudMigration.Sec
             Logger.Debug("Adding a migration job...");
 
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.AddMigrationJob(jobTag, computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.AddMigrationJob(jobTag, computerIds));
         }
 
         /// <summary>
@@ -311,13 +221,10 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public Tuple<int, DateTime> GetLatestMigrationJobId()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
+            return WithNewContext(secDataContext =>
             {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.LatestMigrationJobId().Select(x => new Tuple<int, DateTime>(x.ID, x.InsertedAt)).FirstOrDefault()
-                           ?? new Tuple<int, DateTime>(0, DateTime.MinValue);
-                }
+                return secDataContext.LatestMigrationJobId().Select(x => new Tuple<int, DateTime>(x.ID, x.InsertedAt)).FirstOrDefault()
+                       ?? new Tuple<int, DateTime>(0, DateTime.MinValue);
             });
         }
 
@@ -325,24 +232,12 @@ namespace Evtenia.CloudMigration.Sec
         {
             Logger.Debug("Deleting a migration job...");
 
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.DeleteMigrationJob(jobId);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.DeleteMigrationJob(jobId));
         }
 
         public void ResetPendingStates()
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.ResetPendingStates();
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.ResetPendingStates());
         }
 
         /// <summary>
@@ -350,13 +245,7 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public string GetSecLicenseFamily()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.LatestDataCustomerSetting.Where(x => x.LicenseFamily != null && x.LicenseFamily != string.Empty).OrderBy(x => x.ID).Select(x => x.LicenseFamily).FirstOrDefault();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.LatestDataCustomerSetting.Where(x => x.LicenseFamily != null && x.LicenseFamily != string.Empty).OrderBy(x => x.ID).Select(x => x.LicenseFamily).FirstOrDefault());
         }
 
         /// <summary>
@@ -365,13 +254,7 @@ namespace Evtenia.CloudMigration.Sec
         public void SetCloudErrorState(List<int> computerIdList, EndpointMatchingRule rule)
         {
             string computerIds = ToComputerIdList(computerIdList);
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.SetStateCloudError(computerIds);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.SetStateCloudError(computerIds));
         }
 
         /// <summary>
@@ -379,24 +262,12 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public IList<string> GetSumUpdateCredentials()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.EvteniaAccounts.OrderBy(x => x.ID).Select(x => x.UserName).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.EvteniaAccounts.OrderBy(x => x.ID).Select(x => x.UserName).ToList());
         }
 
         public IList<UpdateLocation> GetSumDownstreamLocations()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.vUpdateLocations.Select(x => new UpdateLocation(x.Path, x.SumHostName, x.SumDomainName, x.SumIpAddress)).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.vUpdateLocations.Select(x => new UpdateLocation(x.Path, x.SumHostName, x.SumDomainName, x.SumIpAddress)).ToList());
         }
 
         /// <summary>
@@ -404,13 +275,7 @@ namespace Evtenia.CloudMigration.Sec
         /// </summary>
         public IEnumerable<MigrationAgentStatus> GetMigrationAgentStatusList()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.MigrationAgentStatus.Where(x => x.Status != NotLatestAgentStatus).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.MigrationAgentStatus.Where(x => x.Status != NotLatestAgentStatus).ToList());
         }
 
         /// <summary>
@@ -422,42 +287,27 @@ namespace Evtenia.CloudMigration.Sec
         {
             Logger.Debug("Setting the migration agent status...");
 
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
+            WithNewContext(secDataContext =>
             {
-                using (var secDataContext = new SecDataDataContext(connectionString))
+                int? computerId = secDataContext.SecEndpoints.Where(x => x.Name == computerName).Select(x => (int?)x.ComputerId).FirstOrDefault();
+                if (computerId == null)
                 {
-                    int? computerId = secDataContext.SecEndpoints.Where(x => x.Name == computerName).Select(x => (int?)x.ComputerId).FirstOrDefault();
-                    if (computerId == null)
-                    {
-                        Logger.WarnFormat("Computer {0} is not managed by the console, its migration agent status is not stored.", computerName);
-                        return;
-                    }
-
-                    secDataContext.UpdateMigrationAgentStatus(computerId, status, jobId);
+                    Logger.WarnFormat("Computer {0} is not managed by the console, its migration agent status is not stored.", computerName);
+                    return;
                 }
+
+                secDataContext.UpdateMigrationAgentStatus(computerId, status, jobId);
             });
         }
 
         public IEnumerable<Tuple<int, int>> GetDeletedMigratedComputersByOs()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.DeletedMigratedComputersByOs().ToList().Select(x => new Tuple<int, int>(x.OsCode, x.Count ?? 0)).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.DeletedMigratedComputersByOs().ToList().Select(x => new Tuple<int, int>(x.OsCode, x.Count ?? 0)).ToList());
         }
 
         public IEnumerable<Tuple<int, int>> GetDeletedMigratedWithErrComputersByOs()
         {
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    return secDataContext.DeletedComputersWithCentralErrorsByOs().ToList().Select(x => new Tuple<int, int>(x.OsCode, x.Count ?? 0)).ToList();
-                }
-            });
+            return WithNewContext(secDataContext => secDataContext.DeletedComputersWithCentralErrorsByOs().ToList().Select(x => new Tuple<int, int>(x.OsCode, x.Count ?? 0)).ToList());
         }
 
         /// <summary>
@@ -468,13 +318,7 @@ namespace Evtenia.CloudMigration.Sec
             string usersAndGroups = string.Join(",", namesAndGroup);
             try
             {
-                return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-                {
-                    using (var secDataContext = new SecDataDataContext(connectionString))
-                    {
-                        return secDataContext.IsUserAllowedToMigrate(usersAndGroups).Select(x => x.IsAllowed).FirstOrDefault();
-                    }
-                });
+                return WithNewContext(secDataContext => secDataContext.IsUserAllowedToMigrate(usersAndGroups).Select(x => x.IsAllowed).FirstOrDefault());
             }
             catch (Exception exception)
             {
@@ -485,13 +329,7 @@ namespace Evtenia.CloudMigration.Sec
 
         public void ResetRolledBackComputers(int unknownStateTimeoutInMinutes)
         {
-            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
-            {
-                using (var secDataContext = new SecDataDataContext(connectionString))
-                {
-                    secDataContext.ResetRolledBackComputers(unknownStateTimeoutInMinutes);
-                }
-            });
+            WithNewContext(secDataContext => secDataContext.ResetRolledBackComputers(unknownStateTimeoutInMinutes));
         }
 
         public void Dispose()
@@ -517,6 +355,36 @@ namespace Evtenia.CloudMigration.Sec
         }
 
         /// <summary>
+        /// Runs the operation inside the retry of <see cref="DatabaseErrorHandler"/>, on a new
+        /// <see cref="SecDataDataContext"/> for each attempt.
+        /// </summary>
+        private void WithNewContext(Action<SecDataDataContext> operation)
+        {
+            databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
+            {
+                using (var secDataContext = new SecDataDataContext(connectionString))
+                {
+                    operation(secDataContext);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs the operation inside the retry of <see cref="DatabaseErrorHandler"/>, on a new
+        /// <see cref="SecDataDataContext"/> for each attempt, and returns its result.
+        /// </summary>
+        private TResult WithNewContext<TResult>(Func<SecDataDataContext, TResult> operation)
+        {
+            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
+            {
+                using (var secDataContext = new SecDataDataContext(connectionString))
+                {
+                    return operation(secDataContext);
+                }
+            });
+        }
+
+        /// <summary>
         /// The @ComputerIdList format: decimal ids separated by commas, no spaces.
         /// </summary>
         private static string ToComputerIdList(IEnumerable<int> computerIdList)
@@ -531,21 +399,18 @@ namespace Evtenia.CloudMigration.Sec
         private List<SecEndpoint> GetEndpoints(DateTime? sinceUtc)
         {
             int subEstateId = SubEstateId;
-            return databaseErrorHandler.DoOperationAndRetryIfTransientDatabaseError(() =>
+            return WithNewContext(secDataContext =>
             {
-                using (var secDataContext = new SecDataDataContext(connectionString))
+                var subEstateComputerIds = new HashSet<int>(secDataContext.ComputerIdList(subEstateId).Select(x => x.ComputerId));
+                List<SecEndpoint> endpoints = sinceUtc.HasValue
+                    ? secDataContext.SecEndpoints.Where(x => x.MigrationStateTimestamp >= sinceUtc.Value).ToList()
+                    : secDataContext.SecEndpoints.ToList();
+                foreach (SecEndpoint endpoint in endpoints)
                 {
-                    var subEstateComputerIds = new HashSet<int>(secDataContext.ComputerIdList(subEstateId).Select(x => x.ComputerId));
-                    List<SecEndpoint> endpoints = sinceUtc.HasValue
-                        ? secDataContext.SecEndpoints.Where(x => x.MigrationStateTimestamp >= sinceUtc.Value).ToList()
-                        : secDataContext.SecEndpoints.ToList();
-                    foreach (SecEndpoint endpoint in endpoints)
-                    {
-                        endpoint.InCurrentSubestate = subEstateComputerIds.Contains(endpoint.ComputerId);
-                    }
-
-                    return endpoints;
+                    endpoint.InCurrentSubestate = subEstateComputerIds.Contains(endpoint.ComputerId);
                 }
+
+                return endpoints;
             });
         }
     }
