@@ -1,6 +1,5 @@
 #pragma warning disable SA1200 // Using directives should be placed correctly
 
-using System.ComponentModel;
 using System.Data.Linq.Mapping;
 using System.Diagnostics.CodeAnalysis;
 
@@ -265,10 +264,8 @@ namespace Evtenia.CloudMigration.Sec
     [Table(Name = "CloudMigration210.CloudMigrationDataStore")]
     [ExcludeFromCodeCoverage]
     [SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1402:FileMayOnlyContainASingleClass", Justification = "Reviewed. Suppression is OK here.")]
-    public class CloudMigrationDataStore : INotifyPropertyChanging, INotifyPropertyChanged
+    public class CloudMigrationDataStore
     {
-        private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(string.Empty);
-
         private int _ID;
 
         private string _Type;
@@ -293,18 +290,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_ID", AutoSync = AutoSync.OnInsert, DbType = "Int NOT NULL IDENTITY", IsPrimaryKey = true, IsDbGenerated = true)]
         public int ID
         {
-            get
-            {
-                return this._ID;
-            }
-
+            get => _ID;
             set
             {
-                if (this._ID != value)
+                if (_ID != value)
                 {
-                    this.SendPropertyChanging();
-                    this._ID = value;
-                    this.SendPropertyChanged("ID");
+                    _ID = value;
                 }
             }
         }
@@ -312,18 +303,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_Type", DbType = "NVarChar(64) NOT NULL", CanBeNull = false)]
         public string Type
         {
-            get
-            {
-                return this._Type;
-            }
-
+            get => _Type;
             set
             {
-                if (this._Type != value)
+                if (_Type != value)
                 {
-                    this.SendPropertyChanging();
-                    this._Type = value;
-                    this.SendPropertyChanged("Type");
+                    _Type = value;
                 }
             }
         }
@@ -331,18 +316,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_Version", DbType = "NVarChar(64) NOT NULL", CanBeNull = false)]
         public string Version
         {
-            get
-            {
-                return this._Version;
-            }
-
+            get => _Version;
             set
             {
-                if (this._Version != value)
+                if (_Version != value)
                 {
-                    this.SendPropertyChanging();
-                    this._Version = value;
-                    this.SendPropertyChanged("Version");
+                    _Version = value;
                 }
             }
         }
@@ -350,18 +329,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_Checksum", DbType = "NVarChar(128) NOT NULL", CanBeNull = false)]
         public string Checksum
         {
-            get
-            {
-                return this._Checksum;
-            }
-
+            get => _Checksum;
             set
             {
-                if (this._Checksum != value)
+                if (_Checksum != value)
                 {
-                    this.SendPropertyChanging();
-                    this._Checksum = value;
-                    this.SendPropertyChanged("Checksum");
+                    _Checksum = value;
                 }
             }
         }
@@ -369,18 +342,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_InsertedAt", DbType = "DateTime NOT NULL")]
         public System.DateTime InsertedAt
         {
-            get
-            {
-                return this._InsertedAt;
-            }
-
+            get => _InsertedAt;
             set
             {
-                if (this._InsertedAt != value)
+                if (_InsertedAt != value)
                 {
-                    this.SendPropertyChanging();
-                    this._InsertedAt = value;
-                    this.SendPropertyChanged("InsertedAt");
+                    _InsertedAt = value;
                 }
             }
         }
@@ -388,18 +355,12 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_LastUpdated", DbType = "DateTime NOT NULL")]
         public System.DateTime LastUpdated
         {
-            get
-            {
-                return this._LastUpdated;
-            }
-
+            get => _LastUpdated;
             set
             {
-                if (this._LastUpdated != value)
+                if (_LastUpdated != value)
                 {
-                    this.SendPropertyChanging();
-                    this._LastUpdated = value;
-                    this.SendPropertyChanged("LastUpdated");
+                    _LastUpdated = value;
                 }
             }
         }
@@ -407,39 +368,13 @@ namespace Evtenia.CloudMigration.Sec
         [Column(Storage = "_Content", DbType = "NVarChar(MAX) NOT NULL", CanBeNull = false)]
         public string Content
         {
-            get
-            {
-                return this._Content;
-            }
-
+            get => _Content;
             set
             {
-                if (this._Content != value)
+                if (_Content != value)
                 {
-                    this.SendPropertyChanging();
-                    this._Content = value;
-                    this.SendPropertyChanged("Content");
+                    _Content = value;
                 }
-            }
-        }
-
-        public event PropertyChangingEventHandler PropertyChanging;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void SendPropertyChanging()
-        {
-            if (this.PropertyChanging != null)
-            {
-                this.PropertyChanging(this, emptyChangingEventArgs);
-            }
-        }
-
-        protected virtual void SendPropertyChanged(string propertyName)
-        {
-            if (this.PropertyChanged != null)
-            {
-                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
