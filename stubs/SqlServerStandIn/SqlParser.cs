@@ -165,11 +165,8 @@ namespace SqlServerStandIn
             }
             while (Sym(","));
 
-            var sources = new List<Source>();
-            var conditions = new List<Func<Row, bool>>();
-            if (Word("FROM")) sources.Add(From());
-
-            if (Word("WHERE")) conditions.Add(Condition());
+            Source source = Word("FROM") ? From() : null;
+            Func<Row, bool> where = Word("WHERE") ? Condition() : r => true;
             var order = new List<KeyValuePair<Ex, bool>>();
             if (Word("ORDER"))
             {
@@ -184,9 +181,8 @@ namespace SqlServerStandIn
                 while (Sym(","));
             }
 
-            IEnumerable<Row> rows = new[] { new Row() };
-            foreach (var s in sources) rows = rows.SelectMany(r => s.Table.Rows.Select(v => r.With(s, v))).ToList();
-            var list = rows.Where(r => conditions.All(c => c(r))).ToList();
+            var rows = source == null ? new[] { new Row(null, null) } : source.Table.Rows.Select(v => new Row(source, v));
+            var list = rows.Where(where).ToList();
             if (order.Count > 0)
             {
                 var sorted = list.OrderBy(r => 0);
@@ -204,7 +200,7 @@ namespace SqlServerStandIn
             var values = items.Any(i => i.Key.Count)
                 ? new List<object[]> { items.Select(i => i.Key.Count ? list.Count : (list.Count > 0 ? i.Key.F(list[0]) : null)).ToArray() }
                 : list.Select(r => items.Select(i => i.Key.F(r)).ToArray()).ToList();
-            var cols = items.Select((i, n) => new Col(i.Value, i.Key.Column != null ? Lookup(sources, i.Key.Alias, i.Key.Column).Col.Type
+            var cols = items.Select((i, n) => new Col(i.Value, i.Key.Column != null ? source.Table.Cols[ColumnIndex(source, i.Key.Alias, i.Key.Column)].Type
                 : Col.TypeOf(values.Select(v => v[n]).FirstOrDefault(v => v != null), 'i'))).ToList();
             var table = new Table("result", cols);
             table.Rows.AddRange(values);
@@ -239,16 +235,12 @@ namespace SqlServerStandIn
             return args;
         }
 
-        private static Source Lookup(List<Source> sources, string alias, string column)
+        private static int ColumnIndex(Source source, string alias, string column)
         {
-            foreach (var s in sources)
-            {
-                if (alias != null && !alias.Equals(s.Alias, StringComparison.OrdinalIgnoreCase)) continue;
-                int i = s.Table.Index(column);
-                if (i >= 0) return new Source { Alias = s.Alias, Table = s.Table, Index = i, Col = s.Table.Cols[i] };
-            }
-
-            throw new SqlError(207, "Invalid column name '" + column + "'.");
+            bool named = source != null && (alias == null || alias.Equals(source.Alias, StringComparison.OrdinalIgnoreCase));
+            int i = named ? source.Table.Index(column) : -1;
+            if (i < 0) throw new SqlError(207, "Invalid column name '" + column + "'.");
+            return i;
         }
 
         private Store.Result Exec()
@@ -512,29 +504,21 @@ namespace SqlServerStandIn
         {
             public string Alias;
             public Table Table;
-            public int Index;
-            public Col Col;
         }
 
-        /// <summary>A result row: the value array of its source.</summary>
+        /// <summary>A result row: the value array of its source (none for a SELECT without FROM).</summary>
         private sealed class Row
         {
-            private readonly List<KeyValuePair<Source, object[]>> parts = new List<KeyValuePair<Source, object[]>>();
+            private readonly Source source;
+            private readonly object[] values;
 
-            public Row With(Source source, object[] values)
+            public Row(Source source, object[] values)
             {
-                var row = new Row();
-                row.parts.AddRange(parts);
-                row.parts.Add(new KeyValuePair<Source, object[]>(source, values));
-                return row;
+                this.source = source;
+                this.values = values;
             }
 
-            public object Get(string alias, string column)
-            {
-                if (parts.Count == 0) throw new SqlError(207, "Invalid column name '" + column + "'.");
-                var src = Lookup(parts.Select(p => p.Key).ToList(), alias, column);
-                return parts.First(p => p.Key.Table == src.Table && p.Key.Alias == src.Alias).Value[src.Index];
-            }
+            public object Get(string alias, string column) => values[ColumnIndex(source, alias, column)];
         }
     }
 }
