@@ -38,6 +38,10 @@ namespace Evtenia.CloudMigration.Tests
 
         public StandInFixture()
         {
+            // Every coordinator in this test process talks to the one cloud stand-in, and a response
+            // that is abandoned or never read keeps its connection, so Mono's default of 2 per host
+            // would leave later requests waiting for their timeout.
+            System.Net.ServicePointManager.DefaultConnectionLimit = 100;
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             DataFolder = Path.Combine(Path.GetTempPath(), "cloudstandin-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
