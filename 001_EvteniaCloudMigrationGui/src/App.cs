@@ -111,11 +111,12 @@ namespace Evtenia.CloudMigration.Gui
 
         internal static bool PreventMultipleWarningFromBeingDisplayed(string processName)
         {
-            // Processes are ordered by start time before filtering to the current user, so index 1
-            // is this user's second-started copy.
-            List<Process> processes = Process.GetProcessesByName(processName).OrderBy(p => p.StartTime).ToList()
+            // Processes are filtered to the current user before they are ordered by start time,
+            // since another user's start time can't be read; index 1 is this user's second-started
+            // copy.
+            List<Process> processes = Process.GetProcessesByName(processName)
                 .Where(NativeMethods.IsProcessRunningOnCurrentUser)
-                .ToList();
+                .OrderBy(p => p.StartTime).ToList();
             // Returns true only when this user has three or more copies running. Two copies fall
             // through to the mutex check in Initialize.
             if (processes.Count <= 2)

@@ -187,6 +187,13 @@ namespace Evtenia.CloudMigration.Gui
             // element's start tag line, assuming the serializer puts the root tag on a line of its
             // own.
             xmlContent.Insert(1, styleReference);
+            // An empty list is written as one self-closing root tag, which is opened here so that
+            // the date still goes inside the root.
+            if (xmlContent[2].EndsWith("/>"))
+            {
+                xmlContent[2] = xmlContent[2].Remove(xmlContent[2].Length - 2).TrimEnd() + ">";
+                xmlContent.Add("</ArrayOfSerialisableEndpoint>");
+            }
             xmlContent.Insert(3, dateReference);
             File.WriteAllLines(reportXmlFilePath, xmlContent);
         }

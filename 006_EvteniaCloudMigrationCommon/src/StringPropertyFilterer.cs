@@ -101,12 +101,12 @@ namespace Evtenia.CloudMigration.Common
             if (exactMatch)
             {
                 // Exact matching is ordinal and case-sensitive, while the Contains path lowercases
-                // both sides; a null property value throws on either path.
-                return stringToEvaluate.Equals(valueToFind);
+                // both sides; a null property value matches on neither path.
+                return stringToEvaluate?.Equals(valueToFind) == true;
             }
             else
             {
-                return stringToEvaluate.ToLower().Contains(valueToFind.ToLower());
+                return stringToEvaluate?.ToLower().Contains(valueToFind.ToLower()) == true;
             }
         }
 

@@ -90,9 +90,8 @@ namespace Evtenia.CloudMigration.Common
 
             try
             {
-                // Translate throws IdentityNotMappedException for unmapped SIDs; only the two
-                // argument exceptions are caught here, so that one reaches the caller.
-                currentUserGroups = this.userIdentity.Groups.Select(entity => entity.Translate(typeof(NTAccount)).ToString()).ToList();
+                // A SID that maps to no account name, such as a deleted group, is left out.
+                currentUserGroups = this.userIdentity.Groups?.Translate(typeof(NTAccount), false).OfType<NTAccount>().Select(entity => entity.ToString()).ToList();
 
                 // Local machine and BUILTIN prefixes are dropped, so "PC1\Users" becomes "Users",
                 // while domain groups keep their "DOMAIN\" prefix.
@@ -100,7 +99,7 @@ namespace Evtenia.CloudMigration.Common
 
                 // A domain-qualified "DOM\Evtenia Full Administrators" also adds the bare name, so
                 // callers can match the unqualified group name.
-                if (currentUserGroups.Any(x => x.Contains("Evtenia Full Administrators") && x != "Evtenia Full Administrators"))
+                if (currentUserGroups.Any(x => x.EndsWith("\\Evtenia Full Administrators") && x != "Evtenia Full Administrators"))
                 {
                     currentUserGroups.Add("Evtenia Full Administrators");
                 }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Evtenia.CloudMigration.Common;
 using Evtenia.CloudMigration.Coordinator;
 using Evtenia.CloudMigration.Gui;
+using Evtenia.CloudMigration.Gui.ViewModel;
 using Xunit;
 
 namespace Evtenia.CloudMigration.Tests
@@ -11,7 +13,7 @@ namespace Evtenia.CloudMigration.Tests
     /// <summary>
     /// GUI jobs whose code runs without WPF: the export (Action - Report) writes report.xml, puts
     /// the shipped report.xslt beside it and turns both into report.html, each endpoint with its
-    /// migration state's text.
+    /// migration state's text; the grid's column filter and its row comparison.
     /// </summary>
     public class GuiTests
     {
@@ -50,11 +52,38 @@ namespace Evtenia.CloudMigration.Tests
                 string html = File.ReadAllText(Path.Combine(folder, "report.html"));
                 Assert.Contains("PC7", html);
                 Assert.Contains("<a href=\"http://127.0.0.1/kb\">the article</a> first", html);
+
+                // A selection that matches no endpoint still gives a dated, empty report.
+                new ReportWriter(coordinator).ProduceHtmlReport(new List<int> { 99 }, Path.Combine(folder, "empty.xml").Replace('/', '\\'));
+                Assert.Contains("<Date>", File.ReadAllText(Path.Combine(folder, "empty.xml")));
             }
             finally
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void ColumnFilterShowsOnlyRowsHoldingTheValue()
+        {
+            IFilterCriterion domain = Fake<IFilterCriterion>.Of(("get_IsApplied", true), ("get_FilterName", "DomainName"), ("get_FilterValue", "lab"));
+            IFilterCriteria Criteria() => Fake<IFilterCriteria>.Of(("get_FilterNames", new[] { "DomainName" }), ("GetEnumerator", new List<IFilterCriterion> { domain }.AsEnumerable().GetEnumerator()));
+            var filterer = new StringPropertyFilterer<ObservableEndpoint>();
+
+            Assert.True(filterer.ObjectMeetsFilterCriteria(new ObservableEndpoint { DomainName = "LAB" }, Criteria()));
+            Assert.False(filterer.ObjectMeetsFilterCriteria(new ObservableEndpoint(), Criteria()));
+        }
+
+        [Fact]
+        public void RowInTheCloudIsIdenticalToItsCopy()
+        {
+            var row = new ObservableEndpoint
+            {
+                ExcludedByAdministratorAsString = "no",
+                CombinedStatus = new CombinedStatus { Endpoint = new Endpoint { Sec = new SecEndpoint { MigrationState = EndpointMigrationState.Migrated } } },
+            };
+
+            Assert.True(row.IsIdentical(row.CreatePartialCopy()));
         }
     }
 }

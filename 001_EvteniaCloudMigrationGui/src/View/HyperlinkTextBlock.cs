@@ -88,9 +88,13 @@ namespace Evtenia.CloudMigration.Gui.View
                 // marker. An empty uri or display text leaves the text without a link.
                 if (needsHyperlink && !uri.Equals(string.Empty) && !displayText.Equals(string.Empty))
                 {
-                    // A malformed uri makes CreateHyperlink return null, which is passed on to
-                    // Inlines.Add as it stands.
-                    Inlines.Add(CreateHyperlink(uri, displayText));
+                    // A malformed uri makes CreateHyperlink return null, and the text is then left
+                    // without a link.
+                    var hyperlink = CreateHyperlink(uri, displayText);
+                    if (hyperlink != null)
+                    {
+                        Inlines.Add(hyperlink);
+                    }
                     Inlines.Add(new TextBlock { Margin = new Thickness(DefaultMargin, 0, 0, 0) });
                     needsHyperlink = false;
                 }

@@ -1099,8 +1099,8 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 {
                     // The row is re-highlighted only if it passes the active filter, so a
                     // highlight never points at a row the grid is no longer showing. The migrated
-                    // filter accepts both migrated and cloud-error states, and the endpoint error
-                    // state. The status text is compared in
+                    // filter accepts both migrated and cloud-error states, and the error filter the
+                    // endpoint error state. The status text is compared in
                     // lower case, so "Ready" and "ready" both match.
                     if (
                         this.FilterAllIsActive
@@ -1118,7 +1118,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                                 )
                             )
                             || (
-                                this.FilterMigratedIsActive
+                                this.FilterErrorIsActive
                                 && (
                                     foundEndpoint.EndpointMigrationState == EndpointMigrationState.EndpointError
                                 )

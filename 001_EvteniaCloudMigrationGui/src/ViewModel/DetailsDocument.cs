@@ -132,7 +132,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     var viewAttribute = attribute as DetailedViewAttribute;
                     // Attributes are visited in reflection order. The alternative text is known
                     // only once the DetailedViewAttribute has been seen, so the empty-value
-                    // fallback below depends on that order.
+                    // fallback runs after the loop.
                     if (viewAttribute != null && !exclude(endpoint, viewAttribute.HideInFilter))
                     {
                         /* Include this value in details */
@@ -152,11 +152,11 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         // can take its place.
                         detailedInformation = (property.GetValue(endpoint, null) ?? string.Empty).ToString();
                     }
+                }
 
-                    if (detailedInformation == string.Empty)
-                    {
-                        detailedInformation = alternativeText;
-                    }
+                if (detailedInformation == string.Empty)
+                {
+                    detailedInformation = alternativeText;
                 }
 
                 if (include)

@@ -537,7 +537,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 this.Errors == observableEndpoint.Errors &&
                 this.DnsName == observableEndpoint.DnsName &&
                 this.DomainName == observableEndpoint.DomainName &&
-                this.ExcludedByAdministratorAsString == observableEndpoint.excludedByAdministratorAsString &&
+                this.excludedByAdministratorAsString == observableEndpoint.excludedByAdministratorAsString &&
                 this.ExclusionReason == observableEndpoint.ExclusionReason &&
                 this.GroupPath == observableEndpoint.GroupPath &&
                 this.IdentityTag == observableEndpoint.IdentityTag &&
