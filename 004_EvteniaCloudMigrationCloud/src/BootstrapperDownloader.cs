@@ -115,6 +115,11 @@ namespace Evtenia.CloudMigration.Cloud
                 HttpHelper.RequestFailed(Logger, summary);
                 return CloudRequestStatus.UnexpectedContent;
             }
+            catch (KeyNotFoundException exception)
+            {
+                HttpHelper.RequestFailed(Logger, summary, exception);
+                return CloudRequestStatus.UnexpectedContent;
+            }
             catch (IOException exception)
             {
                 return HttpHelper.LogExceptionAndGetStatus(summary, exception);
@@ -158,8 +163,8 @@ namespace Evtenia.CloudMigration.Cloud
                 var locations = GetDownloadLocations(session, responseBody);
                 HttpHelper.RequestSucceeded(Logger, summary);
 
-                // Throws KeyNotFoundException if the platform is absent. DownloadBootstrapper does
-                // not catch that, so it reaches its caller.
+                // Throws KeyNotFoundException if the platform is absent, which DownloadBootstrapper
+                // reports as UnexpectedContent.
                 return locations[platform].DownloadLocation;
             }
             catch (WebException)

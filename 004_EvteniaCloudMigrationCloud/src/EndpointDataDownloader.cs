@@ -74,10 +74,16 @@ namespace Evtenia.CloudMigration.Cloud
                     return returnValue;
                 }
 
+                // A page of zero items would not advance the offset, so it ends paging, as an
+                // empty first page does.
+                if (numberOfParsedEndpoints < 1)
+                {
+                    break;
+                }
+
                 endpoints.AddRange(parsedEndpoints);
                 // Advances by the item count of the page, including skipped items, so the offset
-                // tracks server rows rather than kept endpoints. A page of zero items would not
-                // advance it and the loop would repeat.
+                // tracks server rows rather than kept endpoints.
                 totalNumberOfParsedEndpoints += numberOfParsedEndpoints;
             }
 

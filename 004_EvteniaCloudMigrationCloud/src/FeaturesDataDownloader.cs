@@ -158,8 +158,8 @@ namespace Evtenia.CloudMigration.Cloud
         {
             try
             {
-                // A JSON "null" body returns null here. The caller then throws
-                // NullReferenceException on Count, which none of its catch blocks handle.
+                // A JSON "null" or empty body returns null here, which the caller reports as
+                // unexpected content.
                 return JsonConvert.DeserializeObject<Dictionary<string, List<string>>>(content);
             }
             catch (Exception ex)
@@ -213,9 +213,9 @@ namespace Evtenia.CloudMigration.Cloud
                 var responseText = HttpHelper.GetJsonResponseText(sessionHandler, response);
                 var featureMapping = ExtractFeatureMappingContent(responseText);
 
-                // An empty mapping object counts as bad content, because no SEC features could be
-                // derived from it.
-                if (featureMapping.Count == 0)
+                // A missing or empty mapping object counts as bad content, because no SEC features
+                // could be derived from it.
+                if (featureMapping == null || featureMapping.Count == 0)
                 {
                     HttpHelper.RequestFailed(Logger, "cloud to SEC feature mapping");
                     return new Tuple<CloudRequestStatus, Dictionary<string, List<string>>>(CloudRequestStatus.UnexpectedContent,

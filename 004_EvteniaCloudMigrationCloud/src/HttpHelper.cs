@@ -212,10 +212,23 @@ namespace Evtenia.CloudMigration.Cloud
             var action = new Func<WebResponse>(request.GetResponse);
             IAsyncResult a = action.BeginInvoke(null, null);
             // WaitAny returns 1 when the cancellation token fires first. The request is then
-            // abandoned and null is returned, and callers must treat null as cancelled. The result
-            // is cast only when the response itself completes.
+            // aborted, a response that still arrived is closed, and null is returned; callers must
+            // treat null as cancelled. The result is cast only when the response itself completes.
             var w = WaitHandle.WaitAny(new[] { a.AsyncWaitHandle, token.WaitHandle });
-            return w == 1 ? null : (HttpWebResponse)action.EndInvoke(a);
+            if (w == 1)
+            {
+                request.Abort();
+                try
+                {
+                    action.EndInvoke(a)?.Close();
+                }
+                catch (WebException)
+                {
+                    // The aborted request ends with RequestCanceled.
+                }
+                return null;
+            }
+            return (HttpWebResponse)action.EndInvoke(a);
         }
 
         internal static string GetResponseText(ISessionHandler session, HttpWebResponse responseBody, string mediaType)

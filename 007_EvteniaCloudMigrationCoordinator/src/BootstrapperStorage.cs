@@ -129,10 +129,9 @@ namespace Evtenia.CloudMigration.Coordinator
             {
                 Logger.ErrorFormat("Could not verify the digital signature of new bootstrapper, {0}. Deleting...",newFilePath);
 
-                // The fallback check and the cleanup below list Windows files whatever the
-                // platform argument is. If the list holds nothing but the new file, or nothing at
-                // all, there is no earlier copy to fall back on.
-                if (GetLocalFilePaths(Platform.Windows).All(file => file == newFilePath))
+                // If the platform's list holds nothing but the new file, or nothing at all, there
+                // is no earlier copy to fall back on.
+                if (GetLocalFilePaths(platform).All(file => file == newFilePath))
                 {
                     // This is the first bootstrapper we've ever downloaded. There is no fallback yet.
                     validSignature = false;
@@ -173,7 +172,7 @@ namespace Evtenia.CloudMigration.Coordinator
             //  we dont accidentally use an old bootstrapper if we crash.
             // We are deleting any previously downloaded bootstrappers with a 
             //  different name that we downloaded previously.
-            var obsoleteFiles = GetLocalFilePaths(Platform.Windows).Where(file => file != newFilePath);
+            var obsoleteFiles = GetLocalFilePaths(platform).Where(file => file != newFilePath);
             // Each delete failure is logged and skipped, so a failed delete leaves several copies
             // for one platform in the folder.
             foreach (var oldFile in obsoleteFiles)

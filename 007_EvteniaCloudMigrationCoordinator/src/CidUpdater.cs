@@ -297,7 +297,7 @@ namespace Evtenia.CloudMigration.Coordinator
             var processExitCode = 0;
             // The signature is checked once before any attempt. A failure returns a distinct error
             // code without ever starting the process.
-            if (!VerifyMigrationAgentSignature())
+            if (!VerifyMigrationAgentSignature(migrationAgentLocation))
             {
                 Logger.Error("Failed to run migration agent: could not authenticate the signature of migration agent.");
                 return (int)MigrationAgentError.MigrationAgentInvalidSigningCertificate;
@@ -543,18 +543,17 @@ namespace Evtenia.CloudMigration.Coordinator
             }
         }
 
-        private bool VerifyMigrationAgentSignature()
+        private bool VerifyMigrationAgentSignature(string migrationAgentLocation)
         {
             var useRuntimeOptions = !configOptions.IgnoreMigrationAgentSignatureCheck;
             // Passes when checking is switched off by configuration, or when the Authenticode
-            // check of the agent at MigrationAgentPath succeeds. The path that is checked is
-            // MigrationAgentPath, not the location argument passed to RunMigrationAgent.
-            if (!useRuntimeOptions || AuthenticodeTools.IsTrusted(MigrationAgentPath, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableMigrationAgentCertificatePartialNameCheck, false))
+            // check of the agent that RunMigrationAgent is about to start succeeds.
+            if (!useRuntimeOptions || AuthenticodeTools.IsTrusted(migrationAgentLocation, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableMigrationAgentCertificatePartialNameCheck, false))
             {
                 return true;
             }
 
-            Logger.ErrorFormat("Cannot authenticate the signature of Migration Agent at: {0}", MigrationAgentPath);
+            Logger.ErrorFormat("Cannot authenticate the signature of Migration Agent at: {0}", migrationAgentLocation);
             return false;
         }
     }

@@ -67,7 +67,7 @@ namespace Evtenia.CloudMigration.Coordinator
         private const int DefaultCloudErrorLatencyAllowanceInMinutes = 30;
 
         private const string DefaultCloudCertificateDomainName = "vendor.example";
-        private const bool DefaultDisableCloudCertificateDomainNameCheck = true;
+        private const bool DefaultDisableCloudCertificateDomainNameCheck = false;
 
         private const string DefaultBootstrapperCertificatePartialName = "evtenia";
         private const bool DefaultDisableBootstrapperCertificatePartialNameCheck = false;
@@ -442,6 +442,7 @@ namespace Evtenia.CloudMigration.Coordinator
             // The ?? operator replaces only a missing setting. An empty string from the config
             // file or registry is kept as it is, with no further validation.
             CloudCertificateDomainName = GetConfigurationValue("CloudCertificateDomainName") ?? DefaultCloudCertificateDomainName;
+            SkipNamePinning = CorrectBooleanValue(GetConfigurationValue("DisableCloudCertificateDomainNameCheck"), DefaultDisableCloudCertificateDomainNameCheck);
             BootstrapperCertificatePartialName = GetConfigurationValue("BootstrapperCertificatePartialName") ?? DefaultBootstrapperCertificatePartialName;
             DisableBootstrapperCertificatePartialNameCheck = CorrectBooleanValue(GetConfigurationValue("DisableBootstrapperCertificatePartialNameCheck"), DefaultDisableBootstrapperCertificatePartialNameCheck);
             MigrationAgentCertificatePartialName = GetConfigurationValue("MigrationAgentCertificatePartialName") ?? DefaultMigrationAgentCertificatePartialName;

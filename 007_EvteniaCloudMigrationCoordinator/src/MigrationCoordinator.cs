@@ -59,6 +59,7 @@ namespace Evtenia.CloudMigration.Coordinator
         public IReportManager ReportManager { get; }
         private IRuleAssessmentData ruleAssessmentData;
         private IMigrationCriteriaChecker migrationCriteriaChecker;
+        private readonly object migrationCriteriaCheckerLock = new object();
         /// <summary>
         /// UTC. MinValue makes the next cloud fetch a full one.
         /// </summary>
@@ -337,9 +338,12 @@ namespace Evtenia.CloudMigration.Coordinator
         {
             get
             {
-                if (migrationCriteriaChecker == null)
+                lock (migrationCriteriaCheckerLock)
                 {
-                    migrationCriteriaChecker = rulesObjectFactory.CreateMigrationCriteriaChecker();
+                    if (migrationCriteriaChecker == null)
+                    {
+                        migrationCriteriaChecker = rulesObjectFactory.CreateMigrationCriteriaChecker();
+                    }
                 }
 
                 return migrationCriteriaChecker;

@@ -61,9 +61,9 @@ namespace Evtenia.CloudMigration.Coordinator
         {
             // Leading blanks are trimmed so that a value of only blanks counts as empty below.
             var customParams = environment.GetCentralInstallerCustomParameters().TrimStart();
-            // These characters separate or redirect commands in a batch script, so they are only
-            // flagged, never removed.
-            if (customParams.IndexOfAny(new[] { '&', '<', '>', '|' }) != -1)
+            // These characters, line breaks included, separate or redirect commands in a batch
+            // script, so they are only flagged, never removed.
+            if (customParams.IndexOfAny(new[] { '&', '<', '>', '|', '\r', '\n' }) != -1)
             {
                 // The flag is set whether or not debug mode later keeps the parameters.
                 DangerousParametersDetected = true;

@@ -45,6 +45,10 @@ namespace Evtenia.CloudMigration.Tests
 
             Assert.Equal(CloudRequestStatus.Ok, coordinator.StartCentralSession(fixture.Cloud.TokenText, Secure(fixture.Cloud.Passphrase)));
             Assert.Equal(SessionState.Authenticated, coordinator.CloudSessionState);
+            // The cloud certificate's name is pinned unless a setting turns the check off.
+            Assert.False(new ConfigurationOptions().SkipNamePinning);
+            fixture.SetValue(StandInFixture.MtcKey, "DisableCloudCertificateDomainNameCheck", "true");
+            Assert.True(new ConfigurationOptions().SkipNamePinning);
         }
 
         [Fact]
@@ -58,6 +62,19 @@ namespace Evtenia.CloudMigration.Tests
             Assert.Equal(CloudRequestStatus.Ok, result.Item1);
             Assert.Equal(CloudRequestStatus.NoLicenseError, result.Item2);
             Assert.Equal("1.1", fixture.CreateCoordinator(0).RuleAssessmentData.GetTheRules().Version);
+
+            // A feature mapping that comes back as JSON null is reported as bad content.
+            string mapping = Path.Combine(fixture.DataFolder, "supported-features.json");
+            string supported = File.ReadAllText(mapping);
+            File.WriteAllText(mapping, "null");
+            try
+            {
+                Assert.Equal(CloudRequestStatus.UnexpectedContent, coordinator.RefreshCloudAssessmentData().Item2);
+            }
+            finally
+            {
+                File.WriteAllText(mapping, supported);
+            }
         }
 
         [Fact]

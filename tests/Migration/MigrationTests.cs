@@ -28,7 +28,7 @@ namespace Evtenia.CloudMigration.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(agent));
             if (!File.Exists(agent)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvteniaMigrationAgent.exe"), agent);
             // No bootstrapper stored yet, as on a fresh host.
-            foreach (string stored in Directory.GetFiles(fixture.ProgramData, "Windows-*")) File.Delete(stored);
+            foreach (string stored in Directory.GetFiles(fixture.ProgramData, "*-*-*")) File.Delete(stored);
 
             coordinator = fixture.CreateCoordinator(0);
             coordinator.InitializeActiveSubEstate();
@@ -98,6 +98,17 @@ namespace Evtenia.CloudMigration.Tests
             Assert.Equal(new[] { "EvteniaMigration,1,2", "Options,rebootxp:prompt,reboot2003:prompt,rollout:" + job, Ws002Line }, File.ReadAllLines(PackageFile("migration.csv")));
             Assert.Contains("ScriptFiles=EvteniaSetup.exe,migration.csv,RunCloudInstaller.bat", File.ReadAllText(PackageFile("sav.cfg")));
             Assert.Equal(new RunCloudInstallerBuilder(new SystemEnvironment()).Text, File.ReadAllText(PackageFile("RunCloudInstaller.bat")));
+
+            // A line break in the custom parameters would start a second command in the script.
+            fixture.SetValue(StandInFixture.MtcKey, "CentralInstallerCustomParams", "--foo\r\ndel x");
+            Assert.True(new RunCloudInstallerBuilder(new SystemEnvironment()).DangerousParametersDetected);
+            fixture.SetValue(StandInFixture.MtcKey, "CentralInstallerCustomParams", "");
+
+            // Another platform's copy, refused or stored, leaves the Windows copy alone.
+            Assert.False(storage.StoreBootstrapper(Platform.macOS, "M1", "EvteniaSetup.pkg", bootstrapper, out bool validSignature, false, "evtenia"));
+            Assert.False(validSignature);
+            Assert.True(storage.StoreBootstrapper(Platform.macOS, "M2", "EvteniaSetup.pkg", bootstrapper, out _, true, string.Empty, false));
+            Assert.NotNull(storage.GetBootstrapperPath(Platform.Windows));
         }
     }
 }
