@@ -75,9 +75,10 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
             Version wifVersion;
             try
             {
-                // FileVersion is parsed as a version string; a value that is not in that form
-                // throws an exception that is not caught here and reaches Main's generic handler.
-                wifVersion = new Version(FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, "msi.dll")).FileVersion);
+                // The numeric parts are read, since the FileVersion text can carry a build label,
+                // as in "5.0.22621.1 (WinBuild.160101.0800)".
+                var msiVersionInfo = FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, "msi.dll"));
+                wifVersion = new Version(msiVersionInfo.FileMajorPart, msiVersionInfo.FileMinorPart, msiVersionInfo.FileBuildPart, msiVersionInfo.FilePrivatePart);
             }
             catch (FileNotFoundException ex)
             {

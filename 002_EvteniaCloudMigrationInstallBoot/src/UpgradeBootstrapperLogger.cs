@@ -76,6 +76,10 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
             {
                 // Cannot write to file system.
             }
+            catch (IOException)
+            {
+                // The log file is locked or its folder is missing.
+            }
         }
     }
 }

@@ -109,10 +109,11 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
             // the host running this code.
             string[] localInstancePatterns = new string[] { ".", "(local)", "(localhost)", "localhost", "(127.0.0.1)", "127.0.0.1", Environment.MachineName };
 
-            // This is a prefix match, so a named instance such as ".\SQLEXPRESS" or
-            // "localhost,1433" counts as local. Because "." is in the list, any value that starts
-            // with a dot also counts as local.
-            if (localInstancePatterns.Any(pattern => dbInstance.StartsWith(pattern, StringComparison.InvariantCultureIgnoreCase)))
+            // A pattern matches the whole server name or its host part, so a named instance such as
+            // ".\SQLEXPRESS" or "localhost,1433" counts as local, while "PC1" does not match "PC12".
+            if (localInstancePatterns.Any(pattern => dbInstance.Equals(pattern, StringComparison.InvariantCultureIgnoreCase)
+                || dbInstance.StartsWith(pattern + "\\", StringComparison.InvariantCultureIgnoreCase)
+                || dbInstance.StartsWith(pattern + ",", StringComparison.InvariantCultureIgnoreCase)))
             {
                 Logger.Log("Local database found.");
                 return DatabaseType.LOCAL;
