@@ -114,7 +114,10 @@ namespace Evtenia.CloudMigration.Central
                 var dateTime = GetDateTime();
                 // Throws if no session was ever connected, because bcryptedPass is null until
                 // ConnectSession runs; DisconnectSession leaves the old hash in place.
-                var bcryptedPassPhrase = Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(bcryptedPass));
+                // The unmanaged copy of the hash is zeroed and freed as soon as it is read.
+                var bcryptedPassBstr = Marshal.SecureStringToBSTR(bcryptedPass);
+                var bcryptedPassPhrase = Marshal.PtrToStringBSTR(bcryptedPassBstr);
+                Marshal.ZeroFreeBSTR(bcryptedPassBstr);
                 var sha256 = new System.Security.Cryptography.SHA256Managed();
                 // The digest input is "<seconds>:<bcrypt hash>+<apiKey>", so the server must
                 // rebuild it in this exact order with the X-Timestamp value; changing a separator
@@ -238,7 +241,18 @@ namespace Evtenia.CloudMigration.Central
             // The salt is "$2a$12$" plus the Base64 of tokenId, so the same token and passphrase
             // always give the same hash, which lets the server reproduce it; cost 12 means 2^12
             // rounds.
-            var bcryptHashed = BCrypt.Net.BCrypt.HashPassword(Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(password)), "$2a$12$" + Str2Base64Str(tokenId));
+            var passwordBstr = Marshal.SecureStringToBSTR(password);
+            string bcryptHashed;
+            try
+            {
+                bcryptHashed = BCrypt.Net.BCrypt.HashPassword(Marshal.PtrToStringBSTR(passwordBstr), "$2a$12$" + Str2Base64Str(tokenId));
+            }
+            finally
+            {
+                // The unmanaged copy of the passphrase is zeroed and freed, whether or not hashing
+                // succeeds.
+                Marshal.ZeroFreeBSTR(passwordBstr);
+            }
             var bcryptedPass = new SecureString();
 
             foreach (var c in bcryptHashed)
