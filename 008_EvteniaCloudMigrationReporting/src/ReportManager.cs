@@ -88,6 +88,9 @@ namespace Evtenia.CloudMigration.Reporting
             var collector = dataCollector
                             ?? new DataCollector(endpoints, endpointDataProviderSec, dataPersistence, configurationOptions, oldCloudId, newCloudId);
             CurrentDataCollection = collector.CollectData();
+            // The worker threads below are handed this call's collection, since a later Send
+            // replaces CurrentDataCollection before a low-priority thread may run.
+            var dataCollection = CurrentDataCollection;
 
             if (SentSerializableData == null)
             {
@@ -137,7 +140,7 @@ namespace Evtenia.CloudMigration.Reporting
                     // Run start gets AboveNormal priority; every other event runs at Lowest.
                     var feedbackReportingThread = new Thread(() => SubmitterThread(new List<IMessageCreator> { new ExecutionBeginMessageCreator()},
                                                                                    currentEvent,
-                                                                                   CurrentDataCollection))
+                                                                                   dataCollection))
                                                   {
                                                       Priority = ThreadPriority.AboveNormal
                                                   }; 
@@ -153,7 +156,7 @@ namespace Evtenia.CloudMigration.Reporting
                     {
                         var feedbackReportingThread = new Thread(() => SubmitterThread(new List<IMessageCreator> { new CloudLicenseChangeMessageCreator() },
                                                                                        currentEvent,
-                                                                                       CurrentDataCollection))
+                                                                                       dataCollection))
                                                       {
                                                           Priority = ThreadPriority.Lowest
                                                       }; 
@@ -169,7 +172,7 @@ namespace Evtenia.CloudMigration.Reporting
                     // called.
                     var feedbackReportingThread1 = new Thread(() => SubmitterThread(GetMigrationFailureDataMessageCreators(), 
                                                                                    currentEvent,
-                                                                                   CurrentDataCollection))
+                                                                                   dataCollection))
                                                    {
                                                        Priority = ThreadPriority.Lowest
                                                    }; 
@@ -180,7 +183,7 @@ namespace Evtenia.CloudMigration.Reporting
 
                     var feedbackReportingThread2 = new Thread(() => SubmitterThread(GetBlockedEndpointsMessageCreators(),
                                                                                     currentEvent,
-                                                                                    CurrentDataCollection))
+                                                                                    dataCollection))
                                                    {
                                                        Priority = ThreadPriority.Lowest
                                                    };
@@ -192,7 +195,7 @@ namespace Evtenia.CloudMigration.Reporting
 
                     var feedbackReportingThread3 = new Thread(() => SubmitterThread(GetOperatingSystemMessageCreators(),
                                                                                     currentEvent,
-                                                                                    CurrentDataCollection))
+                                                                                    dataCollection))
                                                    {
                                                        Priority = ThreadPriority.Lowest
                                                    };
@@ -209,7 +212,7 @@ namespace Evtenia.CloudMigration.Reporting
 
                         var feedbackReportingThread4 = new Thread(() => SubmitterThread(new List<IMessageCreator>{ new EndpointStatusMessageCreator()},
                                                                                         currentEvent,
-                                                                                        CurrentDataCollection))
+                                                                                        dataCollection))
                                                        {
                                                            Priority = ThreadPriority.Lowest
                                                        };
@@ -240,7 +243,7 @@ namespace Evtenia.CloudMigration.Reporting
                                                                      messageCreators.Add(new ExecutionEndMessageCreator(messageSubmittedCount + 1));
                                                                  }
 
-                                                                 SubmitterThread(messageCreators, currentEvent, CurrentDataCollection);
+                                                                 SubmitterThread(messageCreators, currentEvent, dataCollection);
                                                              });
 
                     feedbackReportingThread.Start();

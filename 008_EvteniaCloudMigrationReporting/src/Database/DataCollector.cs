@@ -175,11 +175,12 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
                 // split error codes
                 var mustSplitErrorCodes = endpoint.Sec.MigrationErrors.Split(',');
-                // Blank tokens are dropped, so an empty error string or "A, ,B" gives no codes or
-                // just "A" and "B"; repeated codes are not removed here despite the name.
+                // Blank tokens and repeated codes are dropped, so an empty error string, "A, ,B"
+                // or "A,B,A" gives no codes or just "A" and "B".
                 var uniqueErrorCodes = mustSplitErrorCodes.Cast<string>()
                     .Select((string token) => token.Trim())
                     .Where(trimmed => !string.IsNullOrEmpty(trimmed))
+                    .Distinct()
                     .ToList();
                 var numberOfUniqueErrorCodesFound = uniqueErrorCodes.Count();
                 // A computer with two or more codes is counted under MultipleOccurrenceCount for
