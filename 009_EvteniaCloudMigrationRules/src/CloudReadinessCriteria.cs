@@ -100,10 +100,10 @@ namespace Evtenia.CloudMigration.Rules
 
             if (null != ruleTextResource)
             {
-                // A text resource declared with no Text elements leaves Text null, and this
-                // throws.
+                // A text resource declared with no Text elements leaves Text null, and then
+                // falls back to the rule set text.
                 CloudReadinessCriteriaRuleSetRuleTextResourceText ruleTextResourceText =
-                    ruleTextResource.Text.FirstOrDefault(text => text.lang == languageCode);
+                    ruleTextResource.Text?.FirstOrDefault(text => text.lang == languageCode);
 
                 if (null != ruleTextResourceText)
                 {
@@ -114,7 +114,7 @@ namespace Evtenia.CloudMigration.Rules
                 // search.
                 if (languageCode != "en")
                 {
-                    ruleTextResourceText = ruleTextResource.Text.FirstOrDefault(text => text.lang == "en");
+                    ruleTextResourceText = ruleTextResource.Text?.FirstOrDefault(text => text.lang == "en");
                     if (null != ruleTextResourceText)
                     {
                         return ruleTextResourceText.Value;
@@ -132,10 +132,10 @@ namespace Evtenia.CloudMigration.Rules
                 return string.Empty;
             }
 
-            // As above, a rule-set text resource without Text elements leaves Text null and this
-            // throws.
+            // As above, a rule-set text resource without Text elements leaves Text null, and then
+            // an empty string is returned.
             CloudReadinessCriteriaRuleSetTextResourceText ruleSetTextResourceText =
-                ruleSetTextResource.Text.FirstOrDefault(text => text.lang == languageCode);
+                ruleSetTextResource.Text?.FirstOrDefault(text => text.lang == languageCode);
 
             if (null != ruleSetTextResourceText)
             {
@@ -144,7 +144,7 @@ namespace Evtenia.CloudMigration.Rules
 
             if (languageCode != "en")
             {
-                ruleSetTextResourceText = ruleSetTextResource.Text.FirstOrDefault(text => text.lang == "en");
+                ruleSetTextResourceText = ruleSetTextResource.Text?.FirstOrDefault(text => text.lang == "en");
                 if (null != ruleSetTextResourceText)
                 {
                     return ruleSetTextResourceText.Value;

@@ -76,11 +76,12 @@ namespace Evtenia.CloudMigration.Rules
         /// </summary>
         public static string Checksum(string text)
         {
-            SHA1 sha = SHA1Managed.Create();
+            using (SHA1 sha = SHA1Managed.Create())
+            {
+                byte[] mMessageBytes = Encoding.ASCII.GetBytes(text);
 
-            byte[] mMessageBytes = Encoding.ASCII.GetBytes(text);
-
-            return Convert.ToBase64String(sha.ComputeHash(mMessageBytes));
+                return Convert.ToBase64String(sha.ComputeHash(mMessageBytes));
+            }
         }
 
         public static PersistedContents ReadDefaultRulesFromFile(IResourceLoader resourceLoader)
