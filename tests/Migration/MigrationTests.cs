@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security;
+using Evtenia.CloudMigration.Central;
 using Evtenia.CloudMigration.Cloud;
 using Evtenia.CloudMigration.Common;
 using Evtenia.CloudMigration.Coordinator;
@@ -80,6 +81,13 @@ namespace Evtenia.CloudMigration.Tests
             Assert.Equal(new[] { 2 }, result.EndpointsNotMigrating);
             Assert.Equal(jobBefore, coordinator.GetLatestMigrationJob());
             Assert.Equal(EndpointMigrationState.NotMigrating, State(2));
+
+            // A platform that the agent locations don't list is reported as bad content.
+            var session = new CentralSessionHandler(new Uri(fixture.Cloud.BaseUrl + "hub/"));
+            var passphrase = new SecureString();
+            foreach (char c in fixture.Cloud.Passphrase) passphrase.AppendChar(c);
+            session.ConnectSession(fixture.Cloud.TokenId, fixture.Cloud.ApiKey, passphrase, new Uri(fixture.Cloud.BaseUrl));
+            Assert.Equal(CloudRequestStatus.UnexpectedContent, new ApiHandler(session).DownloadBootstrapper(Platform.macOS, out _, out _));
         }
 
         [Fact]
