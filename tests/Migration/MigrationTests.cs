@@ -112,7 +112,8 @@ namespace Evtenia.CloudMigration.Tests
             Assert.True(new RunCloudInstallerBuilder(new SystemEnvironment()).DangerousParametersDetected);
             fixture.SetValue(StandInFixture.MtcKey, "CentralInstallerCustomParams", "");
 
-            // Another platform's copy, refused or stored, leaves the Windows copy alone.
+            // A refused copy for another platform has no earlier copy of its own to fall back on,
+            // and storing one leaves the Windows copy alone.
             Assert.False(storage.StoreBootstrapper(Platform.macOS, "M1", "EvteniaSetup.pkg", bootstrapper, out bool validSignature, false, "evtenia"));
             Assert.False(validSignature);
             Assert.True(storage.StoreBootstrapper(Platform.macOS, "M2", "EvteniaSetup.pkg", bootstrapper, out _, true, string.Empty, false));
