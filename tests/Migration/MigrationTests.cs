@@ -19,6 +19,7 @@ namespace Evtenia.CloudMigration.Tests
         private readonly StandInFixture fixture;
         private readonly IMigrationCoordinator coordinator;
         private readonly CidUpdater share = new CidUpdater(false);
+        private readonly SecureString passphrase = new SecureString();
 
         public MigrationTests(StandInFixture fixture)
         {
@@ -34,7 +35,6 @@ namespace Evtenia.CloudMigration.Tests
             coordinator = fixture.CreateCoordinator(0);
             coordinator.InitializeActiveSubEstate();
             coordinator.Refresh();
-            var passphrase = new SecureString();
             foreach (char c in fixture.Cloud.Passphrase) passphrase.AppendChar(c);
             Assert.Equal(CloudRequestStatus.Ok, coordinator.StartCentralSession(fixture.Cloud.TokenText, passphrase));
         }
@@ -84,8 +84,6 @@ namespace Evtenia.CloudMigration.Tests
 
             // A platform that the agent locations don't list is reported as bad content.
             var session = new CentralSessionHandler(new Uri(fixture.Cloud.BaseUrl + "hub/"));
-            var passphrase = new SecureString();
-            foreach (char c in fixture.Cloud.Passphrase) passphrase.AppendChar(c);
             session.ConnectSession(fixture.Cloud.TokenId, fixture.Cloud.ApiKey, passphrase, new Uri(fixture.Cloud.BaseUrl));
             Assert.Equal(CloudRequestStatus.UnexpectedContent, new ApiHandler(session).DownloadBootstrapper(Platform.macOS, out _, out _));
         }
