@@ -20,7 +20,7 @@
 //   stand-in holds one token (data/token.json, else the defaults below). x-api-key must equal
 //   the apikey, Authorization must be
 //   "Passcode base64(tokenId:hex_lower(sha256(ts:bcrypt+apikey)))" with ts the X-Timestamp value and
-//   bcrypt = BCrypt.HashPassword(passphrase, "$2a$12$" + base64(tokenId)), as 003 builds it.
+//   bcrypt = BCrypt.HashPassword(passphrase, "$2a$12$" + base64(tokenId)), as the Central session handler builds it.
 //   A missing or wrong header is 401. The timestamp's age is not checked.
 // - Licence rule: the stand-in grants no licence, so licences/current is {"licenses":[]},
 //   features/current is {"features":[]} and the hub's features/available is [] (the client then
@@ -31,12 +31,12 @@
 //   items whose last update or registration is at or after it; pages of 2 items from "offset";
 //   "total" counts all items, "filtered" those kept; last_successful_update is sent in ms.
 // - Hashes: SHA-256 of data/EvteniaSetup.exe in upper-case hex without separators, the form
-//   007 BootstrapperStorage.CalculateChecksum gives, sent as windows_thin_installer and windows.
+//   the coordinator's BootstrapperStorage.CalculateChecksum gives, sent as windows_thin_installer and windows.
 // - Agent locations: one "Windows Thin Installer" entry whose url is this server's
 //   /download/EvteniaSetup.exe (application/octet-stream, Content-Disposition attachment with
-//   the file name 007 CidUpdater copies into the package, EvteniaSetup.exe).
+//   the file name the coordinator's CidUpdater copies into the package, EvteniaSetup.exe).
 // - Version: data/version.json as it stands. Rules: data/rules.xml as it stands (the
-//   build copies the default rules of 009, MtcRules.xml, there unless the data folder has its own).
+//   build copies the default rules of the Rules project, MtcRules.xml, there unless the data folder has its own).
 // - Beacons: each request path under /mtc/ is recorded (Beacons) and answered 404, which the
 //   client counts as accepted.
 // - Tests may call FailNext(path, status): the next request whose path ends with that path is

@@ -10,7 +10,7 @@
 //   -action cleanup -t file
 //       removes what deploy left: each recorded deployment.txt, then the record itself;
 //       CidCleanupFailed when one of them cannot be removed.
-// Exit code 0 or a MigrationAgentError value (006 CommonEnums.cs; the values used are repeated
+// Exit code 0 or a MigrationAgentError value (Common CommonEnums.cs; the values used are repeated
 // below, so the program runs alone from the agent folder). An AbortRequest file in the package folder gives
 // AbortRequestSignalDetected, as the enum describes.
 using System;

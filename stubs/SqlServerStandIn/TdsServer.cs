@@ -1,5 +1,5 @@
 // Stand-in for the SQL Server that holds the SEC console database with the CloudMigration210
-// schema (read by 010 SecDataDataContext and 002 DatabaseDataContext). It listens on 127.0.0.1
+// schema (read by the Sec SecDataDataContext and the bootstrapper's DatabaseDataContext). It listens on 127.0.0.1
 // only and speaks TDS 7.4 as Mono's System.Data.SqlClient sends it: PRELOGIN (answered with
 // ENCRYPT_NOT_SUP, so no TLS), LOGIN7 with a SQL login checked against the seed, SQL batches,
 // RPCs (sp_executesql with @p0.. parameters, or a procedure called by name). It answers only the statement shapes LINQ to SQL generates for this code
@@ -7,7 +7,7 @@
 // Start: mono SqlServerStandIn.exe --port 0 --seed seed.json   (first stdout line: listening 127.0.0.1:PORT)
 // Connection string: User ID=<seed login.user>;Password=<seed login.password>;Data Source=127.0.0.1,PORT;Encrypt=False
 //
-// Decisions (kept the same in the 010 provider):
+// Decisions (kept the same in the Sec provider):
 // - @ComputerIdList: comma-separated decimal ints ("1,2,3", spaces tolerated); @UserOrGroupList /
 //   @usersAndGroups: comma-separated account names (DOMAIN\name), matched case-insensitively.
 // - MigrationState holds the EndpointMigrationState ints: NotMigrating 0, Pending 1, Migrating 2,

@@ -1,5 +1,5 @@
 /*
- * Stand-in for kernel32.dll FreeConsole, for the installer bootstrapper (002 NativeMethods.cs,
+ * Stand-in for kernel32.dll FreeConsole, for the installer bootstrapper (NativeMethods.cs,
  * called by Program.Main when it starts without arguments).
  *
  * Mono's /etc/mono/config maps "kernel32.dll" to its own process (__Internal, for CopyMemory and

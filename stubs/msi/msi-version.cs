@@ -1,5 +1,5 @@
 // Stand-in for the file %SystemRoot%\System32\msi.dll as the bootstrapper's Windows Installer check
-// reads it (002 SystemChecks.EnsureCompatibleWindowsInstallerFrameworkIsPresent: the file version
+// reads it (SystemChecks.EnsureCompatibleWindowsInstallerFrameworkIsPresent: the file version
 // of Path.Combine(Environment.SystemDirectory, "msi.dll") must be 4.5 or later).
 //
 // Decisions:

@@ -1,6 +1,6 @@
 /*
  * Stand-in for msi.dll, the Windows Installer library, for the installer bootstrapper
- * (002 NativeMethods.cs: MsiEnumRelatedProducts, MsiGetProductInfo). Windows Installer can't be
+ * (the bootstrapper's NativeMethods.cs: MsiEnumRelatedProducts, MsiGetProductInfo). Windows Installer can't be
  * had here; Mono loads this library as libmsi.so for [DllImport("msi.dll")]: it
  * strips ".dll" and tries lib<name>.so beside the calling assembly, then on LD_LIBRARY_PATH
  * (the Makefile builds it into bin/).

@@ -1,4 +1,4 @@
-// Stand-in for rcModule, the native helper that SelnoRen (011 SecDatabaseAccessIdentity) wraps to
+// Stand-in for rcModule, the native helper that SelnoRen (SecDatabaseAccessIdentity) wraps to
 // obtain the access token of the identity the console database is accessed as. The real module
 // can't be had; this stand-in has only the members SelnoRen calls.
 //
