@@ -1,20 +1,20 @@
+using System;
+using System.Windows.Input;
+using Evtenia.CloudMigration.Gui.ViewModel.Interfaces;
+
 namespace Evtenia.CloudMigration.Gui.ViewModel
 {
-    using System;
-    using System.Windows.Input;
-
-    using Evtenia.CloudMigration.Gui.ViewModel.Interfaces;
-
     /// <summary>
-    /// Command whose availability is only the IsEnabled flag; the parameter is ignored by
-    /// CanExecute.
+    /// Runs a parameterless action; the command parameter is ignored in both CanExecute and
+    /// Execute.
     /// </summary>
-    public class RelayCommand<T> : ICommand, IRelayCommand
+    public class RelayCommand : ICommand, IRelayCommand
     {
-        private readonly Action<T> action;
+        private readonly Action action;
+
         private bool isEnabled;
 
-        public RelayCommand(Action<T> action, bool isEnabled)
+        public RelayCommand(Action action, bool isEnabled)
         {
             this.action = action;
             this.isEnabled = isEnabled;
@@ -26,43 +26,36 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         {
             get
             {
-                return this.isEnabled;
+                return isEnabled;
             }
 
             set
             {
-                // No event is raised when the value does not change, which avoids re-querying
-                // bound controls for nothing.
-                if (value == this.isEnabled) return;
-
-                this.isEnabled = value;
-                if (this.CanExecuteChanged != null)
+                // CanExecuteChanged fires only on a real change, so bound controls re-query only
+                // when the enabled state flips.
+                if (value == isEnabled)
                 {
-                    // ReSharper disable once PossibleNullReferenceException
-                    this.CanExecuteChanged(this, EventArgs.Empty);
+                    return;
+                }
+
+                isEnabled = value;
+                if (CanExecuteChanged != null)
+                {
+                    CanExecuteChanged(this, EventArgs.Empty);
                 }
             }
         }
 
-        /// <summary>
-        /// execution function
-        /// </summary>
-        /// <param name="parameter">arguemnt to command handlers</param>
-        /// <returns>bool that command can execute</returns>
         public bool CanExecute(object parameter)
         {
-            return this.IsEnabled;
+            return IsEnabled;
         }
 
-        /// <summary>
-        /// execution function
-        /// </summary>
-        /// <param name="parameter">command is passed which is to be executed</param>
         public void Execute(object parameter)
         {
-            // The cast throws InvalidCastException if the parameter is not a T; a null parameter
-            // throws when T is a value type.
-            action((T)parameter);
+            // Runs even when IsEnabled is false if called directly; the check relies on the caller
+            // honouring CanExecute.
+            action();
         }
     }
 }
