@@ -60,7 +60,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         // assessment text or the connected text, depending on the coordinator's
                         // session state.
                         this.SessionText = this.coordinator.CloudSessionState == SessionState.None ? Resources.basicAssessmentMode : Resources.cloudSessionConnected;
-                        this.UpdateWarning(0, true, string.Empty);
+                        this.UpdateWarning((int)DiagnosticCode.Ok, true, string.Empty);
                         this.lastSessionWasSuccess = true;
                     }
                 }));
@@ -75,7 +75,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 {
                     this.lastSessionWasSuccess = false;
                     this.SessionText = Resources.ResourceManager.GetString("cloudSessionDisconnected") ?? string.Empty;
-                    this.UpdateWarning(1001, true, null);
+                    this.UpdateWarning((int)DiagnosticCode.DisconnectedFromCentral, true, null);
                     this.launchAuthenticationDialogCommand.IsEnabled = true;
                 }));
             };
@@ -86,8 +86,8 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    this.UpdateWarning(2, e.ConnectionProblem, null);
-                    this.UpdateWarning(1, e.DownloadProblem, null);
+                    this.UpdateWarning((int)DiagnosticCode.CloudAssessmentDataPossiblyOutOfDate, e.ConnectionProblem, null);
+                    this.UpdateWarning((int)DiagnosticCode.CloudAssessmentDataDownloadProblem, e.DownloadProblem, null);
                 }));
             };
 
@@ -95,8 +95,8 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    this.UpdateWarning(4, e.ConnectionProblem, null);
-                    this.UpdateWarning(3, e.DownloadProblem, null);
+                    this.UpdateWarning((int)DiagnosticCode.CloudEndpointDataPossiblyOutOfDate, e.ConnectionProblem, null);
+                    this.UpdateWarning((int)DiagnosticCode.CloudEndpointDataDownloadProblem, e.DownloadProblem, null);
                 }));
             };
 
@@ -177,10 +177,10 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             if (status == EnvironmentStatus.Ok)
             {
-                return Tuple.Create(statusString, 0);
+                return Tuple.Create(statusString, (int)DiagnosticCode.Ok);
             }
 
-            int errorId = 1000 + (int)status;
+            int errorId = (int)DiagnosticCode.HostEnvironmentProblem + (int)status;
             return Tuple.Create(statusString, errorId);
         }
 
@@ -383,7 +383,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
                     this.UpdateObservableEndpointData(endpoints, false);
 
-                    var rowCount = this.EndpointsInFilterCount;
                     this.UpdateStatusForCommands();
                     this.RefreshSelectionText();
                     // Clears any wait cursor set while the status change was pending.
@@ -405,7 +404,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             {
                 var customAttributes = property.GetCustomAttributes(typeof(object), false);
 
-                var cmd = new ColumnMetaData(customAttributes)
+                var column = new ColumnMetaData(customAttributes)
                 {
                     Index = -1,
                     DisplayIndex = -1,
@@ -418,8 +417,8 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     || !this.WindowDetailsPersistence.Settings.Columns.Any(c => c.Name == property.Name))
                 {
                     Logger.Debug($"Persisted columns data not found. Using default settings for {property.Name}.");
-                    cmd.Style.OverrideWidthWithStringLength = cmd.Style.IsAdditionalColumn;
-                    this.ColumnMetaData.Add(cmd);
+                    column.Style.OverrideWidthWithStringLength = column.Style.IsAdditionalColumn;
+                    this.ColumnMetaData.Add(column);
 
                     continue;
                 }
@@ -428,11 +427,11 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
                 // The Any check above guarantees a match, so FirstOrDefault cannot return null
                 // here. Persisted columns take the saved position and width and are always shown.
-                cmd.DisplayIndex = columnDetails!.DisplayIndex;
-                cmd.Style.DefaultWidth = columnDetails.Width;
-                cmd.Style.Visibility = Visibility.Visible;
+                column.DisplayIndex = columnDetails!.DisplayIndex;
+                column.Style.DefaultWidth = columnDetails.Width;
+                column.Style.Visibility = Visibility.Visible;
 
-                this.ColumnMetaData.Add(cmd);
+                this.ColumnMetaData.Add(column);
             }
         }
 
@@ -603,7 +602,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             }
 
             // Accepts 1 to MaxTokenText characters, inclusive.
-            return theTokenText.Length >= 1 && theTokenText.Length <= AppViewModel.MaxTokenText;
+            return theTokenText.Length >= AppViewModel.MinTokenText && theTokenText.Length <= AppViewModel.MaxTokenText;
         }
 
         internal void ShowBlockerDialog()
@@ -668,7 +667,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
         internal virtual void ShowRemoteSumDialog()
         {
-            this.remoteSumDialog = new RemoteSumWindow { DataContext = this, Owner = (Window)this.MainWindow };
+            this.remoteSumDialog = new RemoteSumWindow { DataContext = this, Owner = this.MainWindow };
             this.ShowThisDialog(this.remoteSumDialog);
         }
 

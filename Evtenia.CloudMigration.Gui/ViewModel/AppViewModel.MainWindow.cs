@@ -924,7 +924,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             if (presentationType == RuleSetPresentation.Errors && RuleConstants.TheCloudErrorStates.Contains(endpoint.Sec.MigrationState))
             {
                 // Operating system codes 8 and 9 get their own installation error resource text.
-                return endpoint.Sec.OperatingSystemCode == 9 || endpoint.Sec.OperatingSystemCode == 8
+                return endpoint.Sec.OperatingSystemCode == (int)OperatingSystemCode.Windows2003 || endpoint.Sec.OperatingSystemCode == (int)OperatingSystemCode.WindowsXp
                            ? Properties.Resources.installationError2003Xp
                            : Properties.Resources.installationError;
             }
@@ -964,7 +964,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
                     // A vertical list separates reasons with a newline; otherwise the shared
                     // ListItemSeparator is used.
-                    sep = verticalList ? "\n" : ListItemSeparator;
+                    sep = verticalList ? VerticalListItemSeparator : ListItemSeparator;
 
                     sb.Append(rule.FailureDescription);
                     ++count;
@@ -976,7 +976,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         // If there is something in the rule remediation, add it
                         sb.Append(BeginRemediationTextSeparator);
                         sb.Append(rule.FailureRemedy);
-                        sb.Append(")");
+                        sb.Append(EndRemediationTextSeparator);
                     }
                 }
             }
@@ -1000,9 +1000,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// </returns>
         internal static ObservableCollection<ObservableEndpoint> ConvertEndpointCollection(IEnumerable<Endpoint> coordinatorEndpoints)
         {
-            // The presentation value is held as an int constant and cast back when passed to
-            // ConcatenateRulesAndRemediations.
-            const int detailString = (int)RuleSetPresentation.NotCloudReadyReasonsAndRemediations;
             ObservableCollection<ObservableEndpoint> endpoints = new ObservableCollection<ObservableEndpoint>();
 
             foreach (Endpoint endpoint in coordinatorEndpoints)
@@ -1040,7 +1037,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     Migratable = endpoint.MigrationAbility.IsCloudReady(),
 
                     NotCloudReadyReasons = ConcatenateRulesAndRemediations(endpoint, RuleSetPresentation.NotCloudReadyReasons, false, true),
-                    NotCloudReadyReasonsAndRemediations = ConcatenateRulesAndRemediations(endpoint, (RuleSetPresentation)detailString, false, true),
+                    NotCloudReadyReasonsAndRemediations = ConcatenateRulesAndRemediations(endpoint, RuleSetPresentation.NotCloudReadyReasonsAndRemediations, false, true),
                     Errors = ConcatenateRulesAndRemediations(endpoint, RuleSetPresentation.Errors, false, true),
 
                     EndpointMigrationState = endpoint.Sec.MigrationState,

@@ -645,7 +645,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             Logger.Info("Shutting down...");
             // Exit code 0 marks a normal exit; the database failure path below uses -2 instead.
-            Application.Current.Shutdown(0);
+            Application.Current.Shutdown(ExitStatus.Ok);
         }
 
         /// <summary>
@@ -1032,7 +1032,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             Logger.Info("Shutting down...");
             // Exit code -2 tells apart a shutdown caused by no database from the normal exit code
             // 0.
-            Application.Current.Shutdown(-2);
+            Application.Current.Shutdown(ExitStatus.DatabaseError);
 
             Logger.Debug("Database connectivity failure, shutting down application.");
 
@@ -1056,12 +1056,12 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             Mouse.OverrideCursor = Cursors.Wait;
 
             // Cache the highlighted endpoint before the refresh.
-            ObservableEndpoint prieviousHighlightedEndpoint = null;
+            ObservableEndpoint previousHighlightedEndpoint = null;
             // A copy of the highlighted row is kept because the collection is rebuilt below; after
             // that only its ComputerId is used to find the row again.
             if (this.HighlightedEndpoint != null)
             {
-                prieviousHighlightedEndpoint = this.HighlightedEndpoint.CreatePartialCopy();
+                previousHighlightedEndpoint = this.HighlightedEndpoint.CreatePartialCopy();
             }
 
             if (refreshTheCoordinator)
@@ -1087,13 +1087,13 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             ObservableCollection<ObservableEndpoint> data = ConvertEndpointCollection(this.coordinator.SubestateEndpoints);
             this.UpdateObservableEndpointData(data, isFullRefresh: true);
 
-            if (prieviousHighlightedEndpoint != null)
+            if (previousHighlightedEndpoint != null)
             {
                 this.TargetDataGrid.SelectedItems.Clear();
 
                 // The highlight is matched by ComputerId, not by object reference, because the
                 // refresh creates new row objects.
-                ObservableEndpoint foundEndpoint = data.Where(endpoint => endpoint.ComputerId == prieviousHighlightedEndpoint.ComputerId).FirstOrDefault();
+                ObservableEndpoint foundEndpoint = data.Where(endpoint => endpoint.ComputerId == previousHighlightedEndpoint.ComputerId).FirstOrDefault();
 
                 if (foundEndpoint != null)
                 {
@@ -1330,13 +1330,13 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 Owner = this.MainWindow
             };
 
-            (int unifiedSecurityComputersCount, int firewallComputersCount, int unifiedSecurityAndFirewallComputersCount) = CountPatchAndFirewallComputers(this.Endpoints);
+            (int patchComputersCount, int firewallComputersCount, int patchAndFirewallComputersCount) = CountPatchAndFirewallComputers(this.Endpoints);
 
             // The counts are taken before the dialog is shown so that its bound text and
             // visibility use the current selection.
-            this.PatchMachinesMigratingCount = unifiedSecurityComputersCount;
+            this.PatchMachinesMigratingCount = patchComputersCount;
             this.FirewallMachinesMigratingCount = firewallComputersCount;
-            this.FirewallAndPatchMachinesMigratingCount = unifiedSecurityAndFirewallComputersCount;
+            this.FirewallAndPatchMachinesMigratingCount = patchAndFirewallComputersCount;
 
             // The filter is switched to selected endpoints, so the grid behind the dialog shows
             // exactly the computers about to be migrated.
@@ -1352,43 +1352,43 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         {
             // The current filter count is the default for filters that have no case below, so the
             // text then shows equal numbers on both sides.
-            int tempCount = EndpointsInFilterCount;
+            int filterTotalCount = EndpointsInFilterCount;
 
             switch (this.currentFilter)
             {
                 case EndpointStateFilter.All:
-                    tempCount = this.EndpointsCountAll;
+                    filterTotalCount = this.EndpointsCountAll;
                     break;
 
                 case EndpointStateFilter.Error:
-                    tempCount = this.EndpointsCountError;
+                    filterTotalCount = this.EndpointsCountError;
                     break;
 
                 case EndpointStateFilter.Migrated:
-                    tempCount = this.EndpointsCountInCentral;
+                    filterTotalCount = this.EndpointsCountInCentral;
                     break;
 
                 case EndpointStateFilter.Migrating:
-                    tempCount = this.EndpointsCountMigrating;
+                    filterTotalCount = this.EndpointsCountMigrating;
                     break;
 
                 case EndpointStateFilter.NotReady:
-                    tempCount = this.EndpointsCountNotReady;
+                    filterTotalCount = this.EndpointsCountNotReady;
                     break;
 
                 case EndpointStateFilter.Ready:
-                    tempCount = this.EndpointsCountReady;
+                    filterTotalCount = this.EndpointsCountReady;
                     break;
 
                 case EndpointStateFilter.Selected:
-                    tempCount = this.EndpointsCountSelected;
+                    filterTotalCount = this.EndpointsCountSelected;
                     break;
             }
 
             // The text is built as the label, then the in-filter count, a slash, and the total for
             // the filter. For example, 12 of 40 ready endpoints gives the label followed by
             // "12/40".
-            this.SelectionText = string.Format("{0}{1}/{2}", Resources.selectedEndpoints, this.EndpointsInFilterCount, tempCount);
+            this.SelectionText = string.Format("{0}{1}/{2}", Resources.selectedEndpoints, this.EndpointsInFilterCount, filterTotalCount);
         }
     }
 }

@@ -171,7 +171,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 Logger.Debug("Running in normal migration mode.");
             }
 
-            ((IRelayCommand)this.UserMigrateEndpointsCommand).IsEnabled = false;
+            this.userMigrateEndpointsCommand.IsEnabled = false;
 
             this.migrateEndpointsDialog.Close();
 
@@ -202,9 +202,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 result.BootstrapperStates.TryGetValue(Platform.Windows, out BootstrapperState bootstrapperState);
                 result.MigrationPackageStates.TryGetValue(Platform.Windows, out MigrationPackageState migrationPackageState);
 
-                var endpointsNotMigrating = result.EndpointsNotMigrating.Count() == 1 ? "computer" : "computers";
+                var endpointOrEndpoints = result.EndpointsNotMigrating.Count() == 1 ? "computer" : "computers";
 
-                Logger.DebugFormat("Migration coordinator returned {0} {1} not migrating.", result.EndpointsNotMigrating.Count(), endpointsNotMigrating);
+                Logger.DebugFormat("Migration coordinator returned {0} {1} not migrating.", result.EndpointsNotMigrating.Count(), endpointOrEndpoints);
                 Logger.DebugFormat("Migration coordinator returned bootstrapper state: {0}.", bootstrapperState);
                 Logger.DebugFormat("Migration coordinator returned migration package state: {0}.", migrationPackageState);
 
@@ -313,8 +313,8 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // the count.
             string warning = differenceCount == 1 ? Resources.messageEndpointNotMigrating : string.Format(Resources.messageEndpointsNotMigrating, differenceCount);
 
-            var endpoints = assumedMigratableEndpoints.Count == 1 ? "computer" : "computers";
-            Logger.WarnFormat("Out of {0} previously migratable {1}, {2} changed state and could not be migrated.", assumedMigratableEndpoints.Count, endpoints, differenceCount);
+            var endpointOrEndpoints = assumedMigratableEndpoints.Count == 1 ? "computer" : "computers";
+            Logger.WarnFormat("Out of {0} previously migratable {1}, {2} changed state and could not be migrated.", assumedMigratableEndpoints.Count, endpointOrEndpoints, differenceCount);
 
             return Tuple.Create(true, warning);
         }

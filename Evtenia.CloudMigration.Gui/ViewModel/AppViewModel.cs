@@ -115,7 +115,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// <summary>
         /// Maximum length of the passphrase.
         /// </summary>
-        private const int MaxPassphraseLength2 = 1024;
+        private const int MaxPassphraseInputLength = 1024;
 
         /// <summary>
         /// Command to launch forgot passphrase flow.
@@ -916,7 +916,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 if (Application.Current != null)
                 {
                     Logger.Info("Shutting down...");
-                    Application.Current.Shutdown(-2);
+                    Application.Current.Shutdown(ExitStatus.DatabaseError);
                 }
 
                 return;
@@ -1109,7 +1109,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     }
                     
                     Logger.Info("Shutting down...");
-                    Application.Current.Shutdown(0);
+                    Application.Current.Shutdown(ExitStatus.Ok);
                 }
             }
             else
@@ -1141,7 +1141,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             var newContent = new T();
 
             newContent.DataContext = this;
-            UserControl authenticationDialog = newContent;
 
             // swap with a place holder
             ContentControl authenticationDialogContent = (ContentControl)this.authenticationDialog.FindName("AuthenticationDialogContent");
@@ -1157,10 +1156,10 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             authenticationDialogContent.Content = null;  // clear object, eventually garbage collector will collect it
 
             // set the new content
-            authenticationDialogContent.Content = authenticationDialog;
+            authenticationDialogContent.Content = newContent;
 
             // update binding to the correct authentication user control
-            this.AuthenticationContent = authenticationDialog;
+            this.AuthenticationContent = newContent;
         }
 
         /// <summary>
@@ -1317,7 +1316,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             // Both comparisons are lifted over a nullable length, so a null SecurePassword makes
             // them false and the passphrase counts as invalid. Valid lengths run from 1 to 1024
             // characters inclusive.
-            return this.SecurePassword?.Length >= AppViewModel.MinPassphraseInputLength && this.SecurePassword?.Length <= AppViewModel.MaxPassphraseLength2;
+            return this.SecurePassword?.Length >= AppViewModel.MinPassphraseInputLength && this.SecurePassword?.Length <= AppViewModel.MaxPassphraseInputLength;
         }
         #endregion
         #region IToken
