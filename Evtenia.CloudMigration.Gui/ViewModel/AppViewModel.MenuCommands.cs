@@ -637,7 +637,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // The flag is set before the windows are closed so that handlers fired by each close
             // can see the application is already shutting down.
-            Application.Current.Properties["ShuttingDown"] = true;
+            Application.Current.Properties[App.ShuttingDown] = true;
             foreach (Window window in Application.Current.Windows.OfType<Window>())
             {
                 window.Close();
@@ -995,7 +995,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // This cast assumes the ShuttingDown key was set to a bool before this method is
             // called.
-            if ((bool)Application.Current.Properties["ShuttingDown"])
+            if ((bool)Application.Current.Properties[App.ShuttingDown])
             {
                 Logger.Debug("Application is already shutting down.");
                 return false;
@@ -1015,7 +1015,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             if (Application.Current.Properties != null)
             {
-                Application.Current.Properties["ShuttingDown"] = true;
+                Application.Current.Properties[App.ShuttingDown] = true;
             }
 
             // The message box is parented to the main window when one exists, so it stays in front

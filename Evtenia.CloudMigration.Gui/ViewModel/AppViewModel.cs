@@ -887,7 +887,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // This cast assumes the ShuttingDown property has already been set to a bool; a
             // missing key yields null and the unboxing throws.
-            if ((bool)Application.Current.Properties["ShuttingDown"])
+            if ((bool)Application.Current.Properties[App.ShuttingDown])
             {
                 Logger.Debug("Application is already shutting down.");
                 return;
@@ -909,7 +909,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 // The flag is set before the blocking message box so that re-entrant calls during
                 // the box return early instead of showing a second error. Exit code -2 marks the
                 // database failure.
-                Application.Current.Properties["ShuttingDown"] = true;
+                Application.Current.Properties[App.ShuttingDown] = true;
                 Logger.Debug("Showing error message.");
                 MessageBox.Show(this.authenticationDialog, errorText.ToString(), Gui.Properties.Resources.title);
 
@@ -1105,7 +1105,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                     {
                         // The ShuttingDown property is set before Shutdown so that
                         // VerifyDatabaseConnectivity and other code checking it stop early.
-                        Application.Current.Properties["ShuttingDown"] = true;
+                        Application.Current.Properties[App.ShuttingDown] = true;
                     }
                     
                     Logger.Info("Shutting down...");
