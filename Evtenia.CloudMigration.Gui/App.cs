@@ -453,21 +453,21 @@ namespace Evtenia.CloudMigration.Gui
             // ExitStatus and a notice instead of escaping.
             if (MigrationCoordinator == null)
             {
-                string testExitNotice;
-                int testExitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
+                string creationFailureNotice;
+                int creationExitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
                     () =>
                     {
                         MigrationCoordinator = MigrationCoordinatorFactory.CreateCoordinator(Environment, ConfigurationOptions);
                     },
-                    out testExitNotice);
+                    out creationFailureNotice);
 
-                if (testExitStatus != ExitStatus.Ok)
+                if (creationExitStatus != ExitStatus.Ok)
                 {
-                    return testExitNotice;
+                    return creationFailureNotice;
                 }
             }
 
-            string testFailureReasonText = string.Empty;
+            string notLaunchableReason = string.Empty;
 
             int exitStatus;
             // Launchability can fail two ways: an exception mapped to a non-success status, or a
@@ -475,7 +475,7 @@ namespace Evtenia.CloudMigration.Gui
             exitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(
                 () =>
                 {
-                    testFailureReasonText = AppViewModel.IsLaunchable(EnvironmentChecker, MigrationCoordinator);
+                    notLaunchableReason = AppViewModel.IsLaunchable(EnvironmentChecker, MigrationCoordinator);
                 },
                 out migrationCoordinatorFailureReason);
 
@@ -484,9 +484,9 @@ namespace Evtenia.CloudMigration.Gui
                 return migrationCoordinatorFailureReason;
             }
 
-            if (!string.IsNullOrEmpty(testFailureReasonText))
+            if (!string.IsNullOrEmpty(notLaunchableReason))
             {
-                return testFailureReasonText;
+                return notLaunchableReason;
             }
 
             exitStatus = BusinessLogicInvocationHelper.PerformOperationAndReturnExitStatus(

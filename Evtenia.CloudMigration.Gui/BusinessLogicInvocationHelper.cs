@@ -145,12 +145,12 @@ namespace Evtenia.CloudMigration.Gui
         /// <param name="e">The exception to handle.</param>
         internal static int GetExitStatus(Exception e, out string exitNotice)
         {
-            int ExitStatus = 0;
+            int exitStatus = 0;
             exitNotice = string.Empty;
             // A null exception is treated as success: status 0 and an empty notice.
             if (e == null)
             {
-                return ExitStatus;
+                return exitStatus;
             }
 
             string shutdownNotice;
@@ -161,20 +161,20 @@ namespace Evtenia.CloudMigration.Gui
             {
                 Logger.Error(@"Terminating due to duplicate database data error.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                ExitStatus = -2;
+                exitStatus = -2;
             }
             else if (e is DataOperationException)
             {
                 Logger.Error(@"Terminating due to database operation failure.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                ExitStatus = -2;
+                exitStatus = -2;
 
             }
             else if (e is System.Data.Common.DbException)
             {
                 Logger.Error(@"Terminating due to database error.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                ExitStatus = -2;
+                exitStatus = -2;
 
             }
             else if (e is CriteriaFileException)
@@ -183,13 +183,13 @@ namespace Evtenia.CloudMigration.Gui
                 // for criteria file problems.
                 Logger.ErrorFormat(@"Terminating due to criteria file issue: {0}", e.Message);
                 shutdownNotice = Resources.criteriaFileErrorExitNotice ?? String.Empty;
-                ExitStatus = -5;
+                exitStatus = -5;
             }
             else
             {
                 Logger.Error("Terminating due to unexpected error.", e);
                 shutdownNotice = Resources.unexpectedErrorExitNotice ?? String.Empty;
-                ExitStatus = -3;
+                exitStatus = -3;
             }
 
             // The notice is title, then terminating notice, then the specific reason, joined with
@@ -199,7 +199,7 @@ namespace Evtenia.CloudMigration.Gui
             builder.Append(shutdownNotice);
 
             exitNotice = builder.ToString();
-            return ExitStatus;
+            return exitStatus;
         }
 
         #endregion Non-public Methods

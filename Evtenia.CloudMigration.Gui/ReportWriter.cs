@@ -138,7 +138,7 @@ namespace Evtenia.CloudMigration.Gui
             // These are filled in by the match callback during Regex.Replace. The tuple's
             // arguments are evaluated left to right, so the Replace call runs before these values
             // are read.
-            string uriAdress = string.Empty;
+            string uriAddress = string.Empty;
             string name = string.Empty;
             string trailingText = String.Empty;
             return new Tuple<string, string, string, string>(
@@ -156,7 +156,7 @@ namespace Evtenia.CloudMigration.Gui
                         CaptureCollection urlCaptures = match.Groups[2].Captures;
                         if (urlCaptures.Count >= 1)
                         {
-                            uriAdress = urlCaptures[0].Value;
+                            uriAddress = urlCaptures[0].Value;
                         }
                         CaptureCollection nameCaptures = match.Groups[3].Captures;
                         if (nameCaptures.Count >= 1)
@@ -169,7 +169,7 @@ namespace Evtenia.CloudMigration.Gui
                         // now.".
                         return prefixCaptures.Count < 1 ? text : prefixCaptures[0].Value;
                     }),
-                    uriAdress,
+                    uriAddress,
                     name,
                     trailingText
             );

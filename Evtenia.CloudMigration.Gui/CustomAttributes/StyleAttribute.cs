@@ -44,9 +44,9 @@ namespace Evtenia.CloudMigration.Gui.CustomAttributes
         /// <param name="defaultWidth">Defines the default width for the column.</param>
         /// <param name="fixedWidth">Defines if the column width may be changed by the user.</param>
         /// <param name="overrideWidthWithStringLength">Defines whether to determine the width for a column by measuring actual string length, or default width (*).</param>
-        /// <param name="isVisible">Defines if the column should be displayed or collapsed in the data grid by default.</param>
+        /// <param name="visibility">Defines if the column should be displayed or collapsed in the data grid by default.</param>
         /// <param name="isAdditionalColumn">Defines if the column is an additional one compared to the older versions of the GUI.</param>
-        public StyleAttribute(double defaultWidth, bool fixedWidth = false, bool overrideWidthWithStringLength = false, Visibility isVisible = Visibility.Visible, bool isAdditionalColumn = false)
+        public StyleAttribute(double defaultWidth, bool fixedWidth = false, bool overrideWidthWithStringLength = false, Visibility visibility = Visibility.Visible, bool isAdditionalColumn = false)
         {
             this.Initializing = true;
             this.overrideWidthWithStringLength = overrideWidthWithStringLength;
@@ -60,7 +60,7 @@ namespace Evtenia.CloudMigration.Gui.CustomAttributes
             this.IsFixedWidth = fixedWidth;
             this.Visibility = this.defaultWidth <= 0 ? Visibility.Hidden : Visibility.Visible;
             // The visibility passed in by the caller is the value that remains after construction.
-            this.Visibility = isVisible;
+            this.Visibility = visibility;
             this.IsAdditionalColumn = isAdditionalColumn;
             this.Initialized = true;
         }

@@ -89,9 +89,9 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
 
             // A missing attribute counts as initialized; only a present attribute that failed its
             // own setup makes the column uninitialized.
-            bool style = (this.Style == null) || this.Style.Initialized;
-            bool sort = (this.Sorting == null) || this.Sorting.Initialized;
-            bool header = (this.LocalizedHeader == null) || this.LocalizedHeader.Initialized;
+            bool styleInitialized = (this.Style == null) || this.Style.Initialized;
+            bool sortingInitialized = (this.Sorting == null) || this.Sorting.Initialized;
+            bool headerInitialized = (this.LocalizedHeader == null) || this.LocalizedHeader.Initialized;
             bool converterInitialized = (this.Converter == null) || this.Converter.Initialized;
 
             // -1 marks a column with no display position yet.
@@ -102,7 +102,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             this.initializing = false;
 
             // Filtering is not part of this check because it exposes no Initialized flag here.
-            this.Initialized = style & sort & header & converterInitialized;
+            this.Initialized = styleInitialized & sortingInitialized & headerInitialized & converterInitialized;
         }
 
         /// <summary>

@@ -202,15 +202,15 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             var valueColumn = new System.Windows.Documents.TableColumn { Width = new GridLength(7, GridUnitType.Star) };
             detailsTable.Columns.Add(valueColumn);
 
-            // Despite its name, this flag is false only for the first group; every later group
+            // This flag is false only for the first group; every later group
             // starts with a 10-unit spacer row.
-            var first = false;
+            var afterFirstGroup = false;
             foreach (var groupPair in groups.OrderBy(group => group.Key))
             {
                 var group = new System.Windows.Documents.TableRowGroup();
                 detailsTable.RowGroups.Add(group);
 
-                if (first)
+                if (afterFirstGroup)
                 {
                     /* Add a space after the 1st group */
                     var spacerRow = new System.Windows.Documents.TableRow();
@@ -259,7 +259,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                         valueText.Inlines.Add(new System.Windows.Documents.Run(info));
                     }
                 }
-                first = true;
+                afterFirstGroup = true;
             }
         }
     }

@@ -198,17 +198,17 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// </summary>
         public List<SerialisableRuleTextResource> RuleTexts { get; set; }
 
-        internal static string SetServerRolesAsString(IEnumerable<ServerRole> serverRoles)
+        internal static string FormatServerRoles(IEnumerable<ServerRole> serverRoles)
         {
             // The delimiter starts empty and switches to ", " after the first item, so there is no
             // leading or trailing separator. Roles X and Y give "X, Y", and an empty sequence
             // gives "".
-            string delimeter = string.Empty;
+            string delimiter = string.Empty;
             StringBuilder serverRoleBuilder = new StringBuilder();
             foreach (ServerRole serverRole in serverRoles)
             {
-                serverRoleBuilder.Append(delimeter);
-                delimeter = ", ";
+                serverRoleBuilder.Append(delimiter);
+                delimiter = ", ";
                 // An unmapped role still gets its separator but adds no text, which can leave gaps
                 // such as "X, , Y".
                 serverRoleBuilder.Append(Resources.ResourceManager.GetString("serverRole" + serverRole) ?? string.Empty);
@@ -217,14 +217,14 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             return serverRoleBuilder.ToString();
         }
 
-        internal static string SetInstalledFeaturesAsString(IEnumerable<EndpointFeature> installedFeatures)
+        internal static string FormatInstalledFeatures(IEnumerable<EndpointFeature> installedFeatures)
         {
-            var delimeter = string.Empty;
+            var delimiter = string.Empty;
             var installedFeaturesBuilder = new StringBuilder();
             foreach (var installedFeature in installedFeatures)
             {
-                installedFeaturesBuilder.Append(delimeter);
-                delimeter = ", ";
+                installedFeaturesBuilder.Append(delimiter);
+                delimiter = ", ";
                 // As with server roles, a feature with no "feature" resource leaves an empty slot
                 // between separators.
                 installedFeaturesBuilder.Append(Resources.ResourceManager.GetString("feature" + installedFeature) ?? string.Empty);
@@ -233,16 +233,16 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             return installedFeaturesBuilder.ToString();
         }
 
-        internal static string SetNotCloudReadyReasonsAsString(IEnumerable<RuleTextResource> notCloudReadyReasons)
+        internal static string FormatNotCloudReadyReasons(IEnumerable<RuleTextResource> notCloudReadyReasons)
         {
-            var delimeter = string.Empty;
+            var delimiter = string.Empty;
             var notCloudReadyReasonsBuilder = new StringBuilder();
 
             // for each failure description, but not the ones that are null or whitespace (due to failure "group" by ruleset in NotCloudReadyRuleSetDescriptionAndRemediations) add the string with a delim in between
             foreach (var notCloudReadyReason in notCloudReadyReasons.Where(description => !string.IsNullOrWhiteSpace(description.FailureDescription)))
             {
-                notCloudReadyReasonsBuilder.Append(delimeter);
-                delimeter = ", ";
+                notCloudReadyReasonsBuilder.Append(delimiter);
+                delimiter = ", ";
                 notCloudReadyReasonsBuilder.Append(notCloudReadyReason.FailureDescription);
             }
 
@@ -295,25 +295,25 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
             SeverityStr = Resources.ResourceManager.GetString("severity" + endpoint.Severity) ?? string.Empty;
             OperatingSystemStr = Resources.ResourceManager.GetString("os" + endpoint.Sec.OperatingSystemCode) ?? string.Empty;
 
-            NotCloudReadyReasonsStr = SetNotCloudReadyReasonsAsString(endpoint.NotCloudReadyRuleSetDescriptionAndRemediations);
+            NotCloudReadyReasonsStr = FormatNotCloudReadyReasons(endpoint.NotCloudReadyRuleSetDescriptionAndRemediations);
             // Must stay after the Migratable and SeverityStr assignments:
-            // SetMigrationStatusAsString reads both, and moving it earlier would turn every
+            // FormatMigrationStatus reads both, and moving it earlier would turn every
             // fallback status into "not migratable" with an empty severity.
-            MigrationStateStr = SetMigrationStatusAsString(endpoint.Sec.MigrationState);
+            MigrationStateStr = FormatMigrationStatus(endpoint.Sec.MigrationState);
 
             // Uses the null-guarded installedFeatures rather than the raw source list, so a
             // missing installed list exports as an empty string.
-            InstalledFeaturesStr = SetInstalledFeaturesAsString(installedFeatures);
+            InstalledFeaturesStr = FormatInstalledFeatures(installedFeatures);
             // Unlike the feature lists, ServerRoles gets no null guard here; the enumeration in
-            // SetServerRolesAsString needs a non-null sequence.
-            ServerRolesStr = SetServerRolesAsString(endpoint.Sec.ServerRoles);
+            // FormatServerRoles needs a non-null sequence.
+            ServerRolesStr = FormatServerRoles(endpoint.Sec.ServerRoles);
 
             // Every rule is copied, passing and failing alike, unlike NotCloudReadyReasonsStr
             // which drops entries without a failure description.
             RuleTexts = endpoint.RuleDescriptionAndRemediations.Select(ruleText => new SerialisableRuleTextResource(ruleText)).ToList();
         }
 
-        internal string SetMigrationStatusAsString(EndpointMigrationState migrationStatus)
+        internal string FormatMigrationStatus(EndpointMigrationState migrationStatus)
         {
             var migrationStatusVal = Resources.ResourceManager.GetString("migrationStatus" + migrationStatus);
             // NotCloudReady always takes the fallback even when a resource text exists, and so

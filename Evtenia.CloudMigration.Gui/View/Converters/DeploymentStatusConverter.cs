@@ -56,9 +56,9 @@ namespace Evtenia.CloudMigration.Gui.View.Converters
             return null;
         }
 
-        internal static Icon GetIconInstanceFromEnum(PackageDeploymentStatus packageDeploymentError)
+        internal static Icon GetIconInstanceFromEnum(PackageDeploymentStatus packageDeploymentStatus)
         {
-            switch (packageDeploymentError)
+            switch (packageDeploymentStatus)
             {
                 case PackageDeploymentStatus.NotRunning:
                     return IconNotRunning;

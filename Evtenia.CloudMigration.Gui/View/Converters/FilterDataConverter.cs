@@ -276,15 +276,15 @@ namespace Evtenia.CloudMigration.Gui.View.Converters
             if ((values == null) || (values.Length != ValuesCount))
                 throw new ArgumentException(string.Format("{0} expects {1} values to convert.", nameof(FilterValueConverter), ValuesCount));
 
-            string currentCulumnName = values[0] as string;
+            string currentColumnName = values[0] as string;
             // Unlike FilterModeConverter, an empty column name gives null rather than
             // Binding.DoNothing, so the target is cleared.
-            if (string.IsNullOrEmpty(currentCulumnName))
+            if (string.IsNullOrEmpty(currentColumnName))
                 return null;
 
             // The filter text may be null; it is passed on as is.
             string filterString = values[1] as string;
-            return new Tuple<string, string>(currentCulumnName, filterString);
+            return new Tuple<string, string>(currentColumnName, filterString);
         }
 
         /// <inheritdoc cref="IMultiValueConverter.ConvertBack" />

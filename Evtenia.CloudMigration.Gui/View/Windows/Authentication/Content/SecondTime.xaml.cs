@@ -12,10 +12,10 @@ namespace Evtenia.CloudMigration.Gui.View.Windows.Authentication.Content
         public SecondTime()
         {
             InitializeComponent();
-            Loaded += Token_Loaded;
+            Loaded += SecondTime_Loaded;
         }
 
-        private void Token_Loaded(object sender, RoutedEventArgs e)
+        private void SecondTime_Loaded(object sender, RoutedEventArgs e)
         {
             PassphraseBox.Focus();
         }
