@@ -339,7 +339,7 @@ namespace Evtenia.CloudMigration.Gui
 
                 // The exit feedback report is sent only on a zero exit code, not on any of the
                 // ExitStatus failure codes.
-                if (e.ApplicationExitCode == 0)
+                if (e.ApplicationExitCode == ExitStatus.Ok)
                 {
                     // Report
                     try

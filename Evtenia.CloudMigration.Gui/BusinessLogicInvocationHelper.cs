@@ -45,7 +45,7 @@ namespace Evtenia.CloudMigration.Gui
             string exitNotice;
             int exitStatus = PerformOperationAndReturnExitStatus(operation, out exitNotice);
 
-            if (exitStatus != 0)
+            if (exitStatus != ExitStatus.Ok)
             {
                 Logger.Error(string.Format("Operation failed. Exit status: {0}", exitStatus));
 
@@ -75,7 +75,7 @@ namespace Evtenia.CloudMigration.Gui
 
                             // Set before the blocking message box, so any later failure that
                             // reaches this point returns early instead of showing a second box.
-                            Application.Current.Properties["ShuttingDown"] = true;
+                            Application.Current.Properties[App.ShuttingDown] = true;
 
                             // Clears any wait cursor left by the failed operation so the user can
                             // dismiss the message.
@@ -130,7 +130,7 @@ namespace Evtenia.CloudMigration.Gui
 
                 nonOkExitNotice = string.Empty;
 
-                return 0;
+                return ExitStatus.Ok;
             }
             catch (Exception e)
             {
@@ -145,7 +145,7 @@ namespace Evtenia.CloudMigration.Gui
         /// <param name="e">The exception to handle.</param>
         internal static int GetExitStatus(Exception e, out string exitNotice)
         {
-            int exitStatus = 0;
+            int exitStatus = ExitStatus.Ok;
             exitNotice = string.Empty;
             // A null exception is treated as success: status 0 and an empty notice.
             if (e == null)
@@ -161,20 +161,20 @@ namespace Evtenia.CloudMigration.Gui
             {
                 Logger.Error(@"Terminating due to duplicate database data error.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                exitStatus = -2;
+                exitStatus = ExitStatus.DatabaseError;
             }
             else if (e is DataOperationException)
             {
                 Logger.Error(@"Terminating due to database operation failure.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                exitStatus = -2;
+                exitStatus = ExitStatus.DatabaseError;
 
             }
             else if (e is System.Data.Common.DbException)
             {
                 Logger.Error(@"Terminating due to database error.", e);
                 shutdownNotice = Resources.databaseErrorExitNotice ?? String.Empty;
-                exitStatus = -2;
+                exitStatus = ExitStatus.DatabaseError;
 
             }
             else if (e is CriteriaFileException)
@@ -183,13 +183,13 @@ namespace Evtenia.CloudMigration.Gui
                 // for criteria file problems.
                 Logger.ErrorFormat(@"Terminating due to criteria file issue: {0}", e.Message);
                 shutdownNotice = Resources.criteriaFileErrorExitNotice ?? String.Empty;
-                exitStatus = -5;
+                exitStatus = ExitStatus.CriteriaFileError;
             }
             else
             {
                 Logger.Error("Terminating due to unexpected error.", e);
                 shutdownNotice = Resources.unexpectedErrorExitNotice ?? String.Empty;
-                exitStatus = -3;
+                exitStatus = ExitStatus.UnexpectedError;
             }
 
             // The notice is title, then terminating notice, then the specific reason, joined with

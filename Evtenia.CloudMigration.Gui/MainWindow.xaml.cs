@@ -63,13 +63,13 @@ namespace Evtenia.CloudMigration.Gui
             {
                 return;
             }
-            Application.Current.Properties["ShuttingDown"] = true;
+            Application.Current.Properties[App.ShuttingDown] = true;
             foreach (var window in Application.Current.Windows.OfType<Window>())
             {
                 window.Close();
             }
             Logger.Info("Shutting down...");
-            Application.Current.Shutdown(0);
+            Application.Current.Shutdown(ExitStatus.Ok);
         }
 
         private void RefreshButton_OnPreview(object sender, MouseButtonEventArgs e)
