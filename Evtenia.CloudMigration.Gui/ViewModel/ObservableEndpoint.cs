@@ -485,7 +485,7 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
         /// </summary>
         public ObservableEndpoint CreatePartialCopy()
         {
-            var observableEndpoint = new ObservableEndpoint()
+            return new ObservableEndpoint()
             {
                 ComputerId = this.ComputerId,
                 ExcludedByAdministrator = this.ExcludedByAdministrator,
@@ -517,8 +517,6 @@ namespace Evtenia.CloudMigration.Gui.ViewModel
                 LastLoggedOnUser = this.LastLoggedOnUser,
                 IsAdSyncAutoProtectedAsString = this.IsAdSyncAutoProtectedAsString,
             };
-
-            return observableEndpoint;
         }
 
         /// <summary>
