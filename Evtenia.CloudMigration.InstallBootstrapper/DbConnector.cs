@@ -142,21 +142,21 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
             {
                 // If SEC server is configured for TLS, 
                 // DatabaseConnectionMSForTLS dictates DB connection string, else DatabaseConnectionMS holds the DB connection string
-                var connectionStrings =
+                var rawConnectionString =
                     managementToolsRegistryKey?.GetValue("DatabaseConnectionMtc") as string
                     ?? managementToolsRegistryKey?.GetValue("DatabaseConnectionMSForTLS") as string
                     ?? managementToolsRegistryKey?.GetValue("DatabaseConnectionMS") as string;
 
                 // Reached when the key is missing or none of the three values holds a string; the
                 // first value present wins.
-                if (connectionStrings == null)
+                if (rawConnectionString == null)
                 {
                     throw new InvalidOperationException("Connection string not found: this machine does not appear to be a SEC server.");
                 }
 
                 // The raw connection string obtained from registry holds a few extra undesired parts
                 // Convert it to ADO.NET compliant string to address those issues
-                string validConnectionString = ConvertConnectionStringToAdoDotNetConnectionString(connectionStrings);
+                string validConnectionString = ConvertConnectionStringToAdoDotNetConnectionString(rawConnectionString);
 
                 // Expected to occur when the registry is improperly configured by an administrator
                 if (string.IsNullOrWhiteSpace(validConnectionString))

@@ -11,8 +11,8 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
         /// Resolved once when the type is first used, so every log line in a run goes to the same
         /// directory.
         /// </summary>
-        public static readonly string GlogDirectory = GetLogDir();
-        public static string LogDirectory { get { return GlogDirectory; } }
+        public static readonly string ResolvedLogDirectory = GetLogDir();
+        public static string LogDirectory { get { return ResolvedLogDirectory; } }
         public static string DbInstallLog { get { return "scmt-dbinstall.log"; } }
         public static string DbUnInstallLog { get { return "scmt-dbuninstall.log"; } }
         public static string InstallLog { get { return "scmt-install.log"; } }

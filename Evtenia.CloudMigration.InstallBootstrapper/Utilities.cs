@@ -125,12 +125,12 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
 
         internal static InstallScenario DeduceInstallScenario(CmdLineParser.CmdSwitches cmdSwitches)
         {            
-            StringBuilder strBuilder = new StringBuilder(39);
+            StringBuilder productCodeBuffer = new StringBuilder(39);
 
             // Only index 0 is read, so at most one related product is ever seen. The buffer holds
             // 39 characters: a 38-character braced GUID plus the terminator. Any nonzero return,
             // whether no more items or another error, is treated as no product installed.
-            uint retCode = NativeMethods.MsiEnumRelatedProducts("{C68C287A-A25C-4165-B91E-4CB172EBA5A5}", 0, 0, strBuilder);
+            uint retCode = NativeMethods.MsiEnumRelatedProducts("{C68C287A-A25C-4165-B91E-4CB172EBA5A5}", 0, 0, productCodeBuffer);
 
             // Not found; we are doing a clean install
             if (retCode != 0)
@@ -142,9 +142,9 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
                 // MsiEnumRelatedProducts writes a product code in registry-brace form. Parsing it
                 // as a Guid and formatting with "B" and upper case gives the braced upper-case
                 // form the case labels below are written in.
-                string upgradeCode = new Guid(strBuilder.ToString()).ToString("B").ToUpper();
+                string productCode = new Guid(productCodeBuffer.ToString()).ToString("B").ToUpper();
 
-                switch(upgradeCode)
+                switch(productCode)
                 {
                     // This was our first deprecated public beta which shouldn't be upgraded from, nor co-installed with a recent version. This will result in a messed up host.
                     case "{70086325-10F3-4F6C-9DBB-10F11DECC86B}":
@@ -165,7 +165,7 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
                             int maxProductVersionLen = 11512;
                             StringBuilder strProductVersion = new StringBuilder(maxProductVersionLen);
 
-                            int result = NativeMethods.MsiGetProductInfo(upgradeCode, "VersionString", strProductVersion, ref maxProductVersionLen);
+                            int result = NativeMethods.MsiGetProductInfo(productCode, "VersionString", strProductVersion, ref maxProductVersionLen);
 
                             if (result != 0)
                             {
@@ -204,7 +204,7 @@ namespace Evtenia.CloudMigration.InstallBootstrapper
                                 }
                             }
                         }
-                    // An upgrade code not listed above is treated as newer, so an unknown product
+                    // A product code not listed above is treated as newer, so an unknown product
                     // blocks the install instead of being overwritten.
                     default:
                         {
