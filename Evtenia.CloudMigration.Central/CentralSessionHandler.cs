@@ -33,7 +33,7 @@ namespace Evtenia.CloudMigration.Central
         private Uri apiUrl;
         private DateTime? expiryTime;
 
-        public virtual string GetDateTime()
+        public virtual string GetUnixTimestamp()
         {
             // Unix time in whole seconds, e.g. 1970-01-01 00:01:40 UTC gives "100"; the Int32 cast
             // stops working after early 2038.
@@ -110,8 +110,8 @@ namespace Evtenia.CloudMigration.Central
             get
             {
                 // The timestamp is read once so the signed value and the X-Timestamp header always
-                // match; calling GetDateTime twice could straddle a second boundary.
-                var dateTime = GetDateTime();
+                // match; calling GetUnixTimestamp twice could straddle a second boundary.
+                var timestamp = GetUnixTimestamp();
                 // Throws if no session was ever connected, because bcryptedPass is null until
                 // ConnectSession runs; DisconnectSession leaves the old hash in place.
                 // The unmanaged copy of the hash is zeroed and freed as soon as it is read.
@@ -122,13 +122,13 @@ namespace Evtenia.CloudMigration.Central
                 // The digest input is "<seconds>:<bcrypt hash>+<apiKey>", so the server must
                 // rebuild it in this exact order with the X-Timestamp value; changing a separator
                 // or the order breaks every signature.
-                var bcryptAndApiKeyBytes = Encoding.UTF8.GetBytes(dateTime + ":" + bcryptedPassPhrase + "+" + apiKey);
+                var bcryptAndApiKeyBytes = Encoding.UTF8.GetBytes(timestamp + ":" + bcryptedPassPhrase + "+" + apiKey);
 
                 return new NameValueCollection
                            {
                                 { "x-api-key", apiKey },
                                 { "Authorization", "Passcode " + Str2Base64Str(tokenId + ":" + Bytes2HexStr(sha256.ComputeHash(bcryptAndApiKeyBytes))) },
-                                { "X-Timestamp", dateTime }
+                                { "X-Timestamp", timestamp }
                            };
             }
         }
