@@ -21,7 +21,7 @@ namespace Evtenia.CloudMigration.CommandLine
             catch(Exception exception)
             {
                 Console.WriteLine("Unexpected error: " + exception);
-                return 1;
+                return (int)ErrorCode.Unexpected;
             }
         }
 
