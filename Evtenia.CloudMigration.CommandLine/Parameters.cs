@@ -35,7 +35,7 @@ namespace Evtenia.CloudMigration.CommandLine
 
                 // Prefix match, so any qualifier starting with -Debug, such as -DebugX, enables
                 // debug.
-                if (qualifier.StartsWith(TheDebug, StringComparison.InvariantCultureIgnoreCase))
+                if (qualifier.StartsWith(TheDebugPrefix, StringComparison.InvariantCultureIgnoreCase))
                 {
                     DebugEnabled = true;
                 }
@@ -57,7 +57,7 @@ namespace Evtenia.CloudMigration.CommandLine
         }
 
         private const string TheActionPrefix = "-Action=";
-        private const string TheDebug = "-Debug";
+        private const string TheDebugPrefix = "-Debug";
         private const Actions TheActionDefault = Actions.None;
     }
 }
