@@ -38,7 +38,7 @@ namespace SelnoRen
             if (disposing)
             {
                 if (m_secDatabaseUserIdentity != null)
-                    ((IDisposable)m_secDatabaseUserIdentity).Dispose();
+                    m_secDatabaseUserIdentity.Dispose();
                 //cleaning local access token handle
                 if (m_databaseAccessTokenHolder != null)
                 {
@@ -54,7 +54,7 @@ namespace SelnoRen
             else
             {
                 if (m_secDatabaseUserIdentity != null)
-                    ((IDisposable)m_secDatabaseUserIdentity).Dispose();
+                    m_secDatabaseUserIdentity.Dispose();
             }
         }
 
