@@ -32,7 +32,7 @@ namespace Evtenia.CloudMigration.Cloud
             try
             {
                 var builder = new UriBuilder(session.GetApiUrl());
-                builder.Path += "/migration-tool/v1/download/hashes";
+                builder.Path += ApiParts.CentralApiDownloadHashes;
                 var request = HttpHelper.CreateGetJsonWebRequest(builder.Uri, session.SessionHeaders);
 
                 HttpHelper.RequestBegins(Logger, summary);
@@ -149,8 +149,8 @@ namespace Evtenia.CloudMigration.Cloud
             try
             {
                 var builder = new UriBuilder(apiUrl);
-                builder.Path += "/migration-tool/v1/deployment/agent/locations";
-                builder.Query = "transports=endpoint_mcs";
+                builder.Path += ApiParts.CentralApiDeploymentAgentLocations;
+                builder.Query = ApiParts.DownloadLocationsQuery;
                 var request = HttpHelper.CreateGetJsonWebRequest(builder.Uri, session.SessionHeaders);
 
                 HttpHelper.RequestBegins(Logger, summary);

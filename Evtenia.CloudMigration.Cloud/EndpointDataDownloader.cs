@@ -168,7 +168,7 @@ namespace Evtenia.CloudMigration.Cloud
 
             var endpointDataUrl = new UriBuilder(apiUrl)
             {
-                Path = apiUrl.AbsolutePath + "/migration-tool/v1/endpoints",
+                Path = apiUrl.AbsolutePath + ApiParts.CentralApiEndpoints,
                 Query = $"since={seconds}&offset={offset}"
             };
  

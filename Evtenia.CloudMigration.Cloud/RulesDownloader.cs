@@ -19,8 +19,8 @@ namespace Evtenia.CloudMigration.Cloud
 
             try
             {
-                HttpWebRequest request = HttpHelper.CreateWebRequest(address, "GET", null,
-                    "application/xml;charset=utf-8", null, null);
+                HttpWebRequest request = HttpHelper.CreateWebRequest(address, HttpHelper.HttpGet, null,
+                    HttpHelper.XmlMediaType, null, null);
                 HttpHelper.RequestBegins(Logger, "migration rules");
                 HttpWebResponse response = HttpHelper.GetCancellableResponse(request, sessionHandler.Token);
                 if (response == null)
