@@ -83,15 +83,15 @@ namespace Evtenia.CloudMigration.Cloud
             {
                 // Null means there is no session, no API URL, or the lookup was cancelled. All
                 // three are reported as Cancelled.
-                Uri request = GetDownloadUri(session, platform);
-                if (request == null)
+                Uri downloadUri = GetDownloadUri(session, platform);
+                if (downloadUri == null)
                 {
                     HttpHelper.RequestCancelled(Logger, summary);
                     return CloudRequestStatus.Cancelled;
                 }
                 // The installer download sends no session headers, so it relies on the URL that
                 // the locations call returns.
-                var webRequest = HttpHelper.CreateWebRequest(request, HttpHelper.HttpGet, null, HttpHelper.OctetsMediaType);
+                var webRequest = HttpHelper.CreateWebRequest(downloadUri, HttpHelper.HttpGet, null, HttpHelper.OctetsMediaType);
                 HttpHelper.RequestBegins(Logger, summary);
 
                 var responseBody = HttpHelper.GetCancellableResponse(webRequest, session.Token);
@@ -197,19 +197,19 @@ namespace Evtenia.CloudMigration.Cloud
             {
                 throw new UnexpectedContentException("Failed to deserialize JSON response.", e);
             }
-            Dictionary<Platform, string> downloadInfo = new Dictionary<Platform, string>();
+            Dictionary<Platform, string> checksums = new Dictionary<Platform, string>();
 
             // Blank or whitespace checksums are left out instead of stored, so a lookup for that
             // platform fails later.
             var windowsChecksum = deserializedResponse?.Hashes?.Business?.WindowsThinInstaller;
             if (!string.IsNullOrWhiteSpace(windowsChecksum))
-                downloadInfo.Add(Platform.Windows, windowsChecksum);
+                checksums.Add(Platform.Windows, windowsChecksum);
 
             var macChecksum = deserializedResponse?.Hashes?.Business?.Mac;
             if (!string.IsNullOrWhiteSpace(macChecksum))
-                downloadInfo.Add(Platform.macOS, macChecksum);
+                checksums.Add(Platform.macOS, macChecksum);
 
-            return downloadInfo;
+            return checksums;
         }
         private static Dictionary<Platform, BootstrapperDownloadInfo> GetDownloadLocations(ISessionHandler session, HttpWebResponse responseBody)
         {

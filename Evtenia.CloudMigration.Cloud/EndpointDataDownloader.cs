@@ -233,7 +233,7 @@ namespace Evtenia.CloudMigration.Cloud
         internal static Endpoint ExtractCloudEndpoint(Item endpoint)
         {
             string name = endpoint?.Name;
-            string conciergeId = endpoint?.Id;
+            string cloudId = endpoint?.Id;
             string machineId = endpoint?.MachineId;
             string domainName = endpoint?.Info?.DomainName;
             
@@ -243,7 +243,7 @@ namespace Evtenia.CloudMigration.Cloud
                 return null;
             }
 
-            if (string.IsNullOrWhiteSpace(conciergeId))
+            if (string.IsNullOrWhiteSpace(cloudId))
             {
                 Logger.Info("Cloud endpoint " + name +
                             " does not have a cloud id - ignoring endpoint.");
@@ -305,7 +305,7 @@ namespace Evtenia.CloudMigration.Cloud
             var platformEnum = Common.PlatformGroup.Unknown;
             var release = string.Empty;
             string evteniaId = machineId;
-            string endpointCloudId = conciergeId;
+            string endpointCloudId = cloudId;
             var lastReportedAt = DateTime.MinValue;
             var status = string.Empty;
 

@@ -210,17 +210,17 @@ namespace Evtenia.CloudMigration.Cloud
         public static HttpWebResponse GetCancellableResponse(HttpWebRequest request, CancellationToken token)
         {
             var action = new Func<WebResponse>(request.GetResponse);
-            IAsyncResult a = action.BeginInvoke(null, null);
+            IAsyncResult asyncResult = action.BeginInvoke(null, null);
             // WaitAny returns 1 when the cancellation token fires first. The request is then
             // aborted, a response that still arrived is closed, and null is returned; callers must
             // treat null as cancelled. The result is cast only when the response itself completes.
-            var w = WaitHandle.WaitAny(new[] { a.AsyncWaitHandle, token.WaitHandle });
-            if (w == 1)
+            var signalledIndex = WaitHandle.WaitAny(new[] { asyncResult.AsyncWaitHandle, token.WaitHandle });
+            if (signalledIndex == 1)
             {
                 request.Abort();
                 try
                 {
-                    action.EndInvoke(a)?.Close();
+                    action.EndInvoke(asyncResult)?.Close();
                 }
                 catch (WebException)
                 {
@@ -228,7 +228,7 @@ namespace Evtenia.CloudMigration.Cloud
                 }
                 return null;
             }
-            return (HttpWebResponse)action.EndInvoke(a);
+            return (HttpWebResponse)action.EndInvoke(asyncResult);
         }
 
         internal static string GetResponseText(ISessionHandler session, HttpWebResponse responseBody, string mediaType)
