@@ -297,22 +297,18 @@ namespace Evtenia.CloudMigration.Cloud
             }
 
             var healthStatus = 0;
-            string endpointName = name;
-            string endpointDomain = domainName;
             var ipAddress = string.Empty;
             string macAddress = string.Empty;
             var os = string.Empty;
             var platformEnum = Common.PlatformGroup.Unknown;
             var release = string.Empty;
-            string evteniaId = machineId;
-            string endpointCloudId = cloudId;
             var lastReportedAt = DateTime.MinValue;
             var status = string.Empty;
 
-            return new Endpoint(healthStatus, endpointName, endpointDomain,
+            return new Endpoint(healthStatus, name, domainName,
                                         ipAddress, macAddress, os,
-                                        platformEnum, release, evteniaId,
-                                        endpointCloudId, lastReportedAt,
+                                        platformEnum, release, machineId,
+                                        cloudId, lastReportedAt,
                                         status, lastSuccessfulUpdate,
                                         lastRegisteredAt);
         }
