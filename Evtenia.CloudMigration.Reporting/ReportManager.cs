@@ -108,26 +108,26 @@ namespace Evtenia.CloudMigration.Reporting
                     // While no first report has been sent, the collector is told to treat
                     // everything as unsent; the sent and previous sets change only when it returns
                     // true.
-                    if (collector.GetMigrationFailures(PreviousSerializableData.MigrationFailures, !FirstReportSent, out var previousSentMigrationFailures, out var currentUnsentMigrationFailures))
+                    if (collector.GetMigrationFailures(PreviousSerializableData.MigrationFailures, !FirstReportSent, out var currentMigrationFailures, out var sendMigrationFailures))
                     {
-                        SentSerializableData.MigrationFailures = currentUnsentMigrationFailures;  // new SerializableData
-                        PreviousSerializableData.MigrationFailures = previousSentMigrationFailures; // Previous SerializableData
+                        SentSerializableData.MigrationFailures = sendMigrationFailures;  // new SerializableData
+                        PreviousSerializableData.MigrationFailures = currentMigrationFailures; // Previous SerializableData
                     }
 
                     break;
                 case FeedbackEvent.BlockedEndpointsStatus:
-                    if (collector.GetBlockedReasonCodes(PreviousSerializableData.BlockedReasons, !FirstReportSent, out var previousBlockedReasons, out var currentblockedReasons))
+                    if (collector.GetBlockedReasonCodes(PreviousSerializableData.BlockedReasons, !FirstReportSent, out var currentBlockedReasons, out var sendBlockedReasons))
                     {
-                        SentSerializableData.BlockedReasons = currentblockedReasons;  // new SerializableData
-                        PreviousSerializableData.BlockedReasons = previousBlockedReasons; // Previous SerializableData
+                        SentSerializableData.BlockedReasons = sendBlockedReasons;  // new SerializableData
+                        PreviousSerializableData.BlockedReasons = currentBlockedReasons; // Previous SerializableData
                     }
 
                     break;
                 case FeedbackEvent.OperatingSystemStatus:
-                    if (collector.GetOsCodes(PreviousSerializableData.OperatingSystems, !FirstReportSent, out var oldOsCodes, out var newOsCodes))
+                    if (collector.GetOsCodes(PreviousSerializableData.OperatingSystems, !FirstReportSent, out var currentOsCodes, out var sendOsCodes))
                     {
-                        SentSerializableData.OperatingSystems = newOsCodes;
-                        PreviousSerializableData.OperatingSystems = oldOsCodes;
+                        SentSerializableData.OperatingSystems = sendOsCodes;
+                        PreviousSerializableData.OperatingSystems = currentOsCodes;
                     }
 
                     break;
@@ -370,9 +370,9 @@ namespace Evtenia.CloudMigration.Reporting
 
             foreach (var blockedReason in SentSerializableData.BlockedReasons)
             {
-                var tcBlockedReason = new Tuple<string, ComputerTotal>(blockedReason.Key, blockedReason.Value);
+                var blockedReasonTotals = new Tuple<string, ComputerTotal>(blockedReason.Key, blockedReason.Value);
 
-                blockedReasonList.Add(new BlockedReasonMessageCreator(tcBlockedReason));
+                blockedReasonList.Add(new BlockedReasonMessageCreator(blockedReasonTotals));
             }
 
             return blockedReasonList;

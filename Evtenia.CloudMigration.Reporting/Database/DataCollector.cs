@@ -174,10 +174,10 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 if(IsDormantEp(endpoint)) continue;
 
                 // split error codes
-                var mustSplitErrorCodes = endpoint.Sec.MigrationErrors.Split(',');
+                var errorCodeTokens = endpoint.Sec.MigrationErrors.Split(',');
                 // Blank tokens and repeated codes are dropped, so an empty error string, "A, ,B"
                 // or "A,B,A" gives no codes or just "A" and "B".
-                var uniqueErrorCodes = mustSplitErrorCodes.Cast<string>()
+                var uniqueErrorCodes = errorCodeTokens.Cast<string>()
                     .Select((string token) => token.Trim())
                     .Where(trimmed => !string.IsNullOrEmpty(trimmed))
                     .Distinct()
@@ -213,7 +213,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
         }
 
         public bool GetBlockedReasonCodes(
-            IDictionary<string, ComputerTotal> previousFailures,
+            IDictionary<string, ComputerTotal> previousBlockingReasons,
             bool isFirstTime,
             out IDictionary<string, ComputerTotal> currentBlockingReasons,
             out IDictionary<string, ComputerTotal> sendBlockingReasons)
@@ -243,7 +243,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
                     {
                         // Only blocking severities count, matched by their enum name text as
                         // produced by the "G" format.
-                        var getTheCriticalRemediations =
+                        var blockingRuleSetIds =
                             endpoint.RuleDescriptionAndRemediations.ToList().Where(
                                     (remediation) =>
                                         remediation.RuleSeverity == RuleSeverity.Unfixable.ToString("G") ||
@@ -254,26 +254,26 @@ namespace Evtenia.CloudMigration.Reporting.Database
                         // to be safe.
 
                         var duplicateChecker = new HashSet<string>();
-                        foreach (string remediation in getTheCriticalRemediations)
+                        foreach (string ruleSetId in blockingRuleSetIds)
                         {
-                            duplicateChecker.Add(remediation);
+                            duplicateChecker.Add(ruleSetId);
                         }
 
                         // Counted after de-duplication, so the same rule listed twice still counts
                         // as a single occurrence.
                         bool computerHasMultipleCriticalRemediations = duplicateChecker.Count() > 1;
 
-                        foreach (string remediation in duplicateChecker)
+                        foreach (string ruleSetId in duplicateChecker)
                         {
-                            if (!currentBlockingReasons.Keys.Contains(remediation))
+                            if (!currentBlockingReasons.Keys.Contains(ruleSetId))
                             {
-                                currentBlockingReasons.Add(remediation, new ComputerTotal());
+                                currentBlockingReasons.Add(ruleSetId, new ComputerTotal());
                             }
 
                             if (computerHasMultipleCriticalRemediations)
-                                currentBlockingReasons[remediation].MultipleOccurrenceCount++;
+                                currentBlockingReasons[ruleSetId].MultipleOccurrenceCount++;
                             else
-                                currentBlockingReasons[remediation].SingleOccurrenceCount++;
+                                currentBlockingReasons[ruleSetId].SingleOccurrenceCount++;
                         }
 
                     }
@@ -284,9 +284,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
 
             Logger.Debug("Getting blocked from migration codes finished.");
 
-            // The first argument is the previous blocking reasons snapshot, despite its parameter
-            // name.
-            sendBlockingReasons = CombineDictionaries(previousFailures,currentBlockingReasons, isFirstTime);
+            sendBlockingReasons = CombineDictionaries(previousBlockingReasons,currentBlockingReasons, isFirstTime);
             return sendBlockingReasons != null;
         }
 
@@ -309,14 +307,14 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 return sendFailures;
             }
 
-            var previousExp = previous.Keys.Except(current.Keys).ToList();
+            var removedKeys = previous.Keys.Except(current.Keys).ToList();
             var intersect = previous.Keys.Intersect(current.Keys).ToList();
-            var currExp = current.Keys.Except(previous.Keys).ToList();
-            var sameFailures = new Dictionary<string, ComputerTotal>();
+            var addedKeys = current.Keys.Except(previous.Keys).ToList();
+            var changedFailures = new Dictionary<string, ComputerTotal>();
 
-            foreach (var f in previousExp)
+            foreach (var f in removedKeys)
             {
-                sameFailures.Add(f, new ComputerTotal());
+                changedFailures.Add(f, new ComputerTotal());
             }
 
             foreach (var f in intersect)
@@ -326,20 +324,20 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 bool hasChanged = !current[f].Equals(previous[f]);
                 if (hasChanged)
                 {
-                    sameFailures.Add(f, current[f]);
+                    changedFailures.Add(f, current[f]);
                 }
             }
 
-            foreach (var f in currExp)
+            foreach (var f in addedKeys)
             {
                 if (current[f].SingleOccurrenceCount > 0 ||
                     current[f].MultipleOccurrenceCount > 0)
                 {
-                    sameFailures.Add(f, current[f]);
+                    changedFailures.Add(f, current[f]);
                 }
             }
 
-            return sameFailures;
+            return changedFailures;
         }
 
         /// GetOsCodes default optional parameters
@@ -382,15 +380,15 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 return sendOsCodes;
             }
 
-            var previousExp = previous.Keys.Except(current.Keys).ToList();
+            var removedKeys = previous.Keys.Except(current.Keys).ToList();
             var intersect = previous.Keys.Intersect(current.Keys).ToList();
-            var currExp = current.Keys.Except(previous.Keys).ToList();
+            var addedKeys = current.Keys.Except(previous.Keys).ToList();
 
-            var sameOsCodes = new Dictionary<string, EndpointsStatusTotalForOS>();
+            var changedOsCodes = new Dictionary<string, EndpointsStatusTotalForOS>();
 
-            foreach (var f in previousExp)
+            foreach (var f in removedKeys)
             {
-                sameOsCodes.Add(f, new EndpointsStatusTotalForOS());
+                changedOsCodes.Add(f, new EndpointsStatusTotalForOS());
             }
 
             foreach (var f in intersect)
@@ -398,16 +396,16 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 bool hasChanged = !current[f].Equals(previous[f]);
                 if (hasChanged)
                 {
-                    sameOsCodes.Add(f, current[f]);
+                    changedOsCodes.Add(f, current[f]);
                 }
             }
 
-            foreach (var f in currExp)
+            foreach (var f in addedKeys)
             {
-                sameOsCodes.Add(f, current[f]);
+                changedOsCodes.Add(f, current[f]);
             }
 
-            return sameOsCodes;
+            return changedOsCodes;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
         /// blocking counts, using the same delta rules as the failures.
         /// </summary>
         bool GetBlockedReasonCodes(
-            IDictionary<string, ComputerTotal> previousFailures,
+            IDictionary<string, ComputerTotal> previousBlockingReasons,
             bool isFirstTime,
             out IDictionary<string, ComputerTotal> currentBlockingReasons,
             out IDictionary<string, ComputerTotal> sendBlockingReasons);

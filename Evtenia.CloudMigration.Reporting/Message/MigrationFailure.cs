@@ -10,7 +10,7 @@ namespace Evtenia.CloudMigration.Reporting.Message
         private const string EndpointBootstrapper = "ebs";
 
         private const int PendingTimeoutInt = 3;
-        private const int _LegacyTimeout = 4;
+        private const int LegacyTimeoutInt = 4;
         private const int EvteniaCentralInt = 5;
         private const int EvteniaCentralIntCritical = 6;
         private const int MigrationStateOnlineTimeout = 7;
@@ -30,7 +30,7 @@ namespace Evtenia.CloudMigration.Reporting.Message
         /// is "cmt9".
         /// </summary>
         internal static readonly string PendingTimeout = $"{CloudMigrationTool}{PendingTimeoutInt}";
-        internal static readonly string LegacyTimeout = $"{CloudMigrationTool}{_LegacyTimeout}";
+        internal static readonly string LegacyTimeout = $"{CloudMigrationTool}{LegacyTimeoutInt}";
         internal static readonly string EvteniaCentral = $"{CloudMigrationTool}{EvteniaCentralInt}";
         internal static readonly string EvteniaCentralCritical = $"{CloudMigrationTool}{EvteniaCentralIntCritical}";
         internal static readonly string OnlineTimeout = $"{CloudMigrationTool}{MigrationStateOnlineTimeout}";
