@@ -177,7 +177,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
                 var errorCodeTokens = endpoint.Sec.MigrationErrors.Split(',');
                 // Blank tokens and repeated codes are dropped, so an empty error string, "A, ,B"
                 // or "A,B,A" gives no codes or just "A" and "B".
-                var uniqueErrorCodes = errorCodeTokens.Cast<string>()
+                var uniqueErrorCodes = errorCodeTokens
                     .Select((string token) => token.Trim())
                     .Where(trimmed => !string.IsNullOrEmpty(trimmed))
                     .Distinct()
@@ -301,10 +301,8 @@ namespace Evtenia.CloudMigration.Reporting.Database
         {
             if (isFirstTime || previous == null)
             {
-                var sendFailures = current.Where(d => d.Value.MultipleOccurrenceCount > 0 || d.Value.SingleOccurrenceCount > 0)
+                return current.Where(d => d.Value.MultipleOccurrenceCount > 0 || d.Value.SingleOccurrenceCount > 0)
                     .ToDictionary(dict => dict.Key, dict => dict.Value);
-
-                return sendFailures;
             }
 
             var removedKeys = previous.Keys.Except(current.Keys).ToList();
@@ -374,10 +372,8 @@ namespace Evtenia.CloudMigration.Reporting.Database
         {
             if (isFirstTime || previous == null)
             {
-                var sendOsCodes = current.Where(d => d.Value.TotalCount > 0 || d.Value.MigratedCount > 0 || d.Value.ReadyCount > 0)
+                return current.Where(d => d.Value.TotalCount > 0 || d.Value.MigratedCount > 0 || d.Value.ReadyCount > 0)
                     .ToDictionary(dict => dict.Key, dict => dict.Value);
-
-                return sendOsCodes;
             }
 
             var removedKeys = previous.Keys.Except(current.Keys).ToList();

@@ -36,9 +36,7 @@ namespace Evtenia.CloudMigration.Reporting.Database
             // ReadObject throw.
             using (var xmlData = new MemoryStream(Encoding.UTF8.GetBytes(xmlString)))
             {
-                var deserializedData = (SerializableData)serializer.ReadObject(xmlData);
-
-                return deserializedData;
+                return (SerializableData)serializer.ReadObject(xmlData);
             }
         }
 

@@ -18,15 +18,13 @@ namespace Evtenia.CloudMigration.Reporting.Message
             string oldCloudIdSha = dataCollection.OldCloudId == "notAvailable" ? "notAvailable" : HashHelper.Sha256AsString(dataCollection.OldCloudId);
             string newCloudIdSha = HashHelper.Sha256AsString(dataCollection.NewCloudId);
 
-            var message = "/" +
+            return "/" +
                           StartTag +
                           "/" +
                           oldCloudIdSha +
                           "/" +
                           newCloudIdSha +
                           "/";
-
-            return message;
         }
     }
 }

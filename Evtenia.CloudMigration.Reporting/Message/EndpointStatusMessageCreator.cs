@@ -13,7 +13,7 @@ namespace Evtenia.CloudMigration.Reporting.Message
 
         public string CreateMessage(DataCollection dataCollection)
         {
-            var message = Slash +
+            return Slash +
                           StartTag +
                           Slash +
                           dataCollection.DataFeedVersion +
@@ -42,8 +42,6 @@ namespace Evtenia.CloudMigration.Reporting.Message
                           Slash +
                           dataCollection.DeletedMigratedWithErrComputers +
                           Slash;
-            
-            return message;
         }
     }
 }

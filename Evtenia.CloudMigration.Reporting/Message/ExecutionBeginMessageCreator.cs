@@ -16,7 +16,7 @@ namespace Evtenia.CloudMigration.Reporting.Message
             // hashed.
             string oldCloudIdSha = dataCollection.OldCloudId == "notAvailable" ? "notAvailable" : HashHelper.Sha256AsString(dataCollection.OldCloudId);
 
-            string message = "/" +
+            return "/" +
                            StartTag +
                            "/" +
                            dataCollection.ToolVersion +
@@ -25,8 +25,6 @@ namespace Evtenia.CloudMigration.Reporting.Message
                            "/" +
                            oldCloudIdSha +
                            "/";
-            
-            return message;
         }
     }
 }

@@ -17,13 +17,11 @@ namespace Evtenia.CloudMigration.Reporting.Message
 
         public string CreateMessage(DataCollection dataCollection)
         {
-            var message = "/" +
+            return "/" +
                           StartTag +
                           "/" +
                           (submittedMessages + 1) +
                           "/";
-            
-            return message;
         }
     }
 }

@@ -36,8 +36,7 @@ namespace Evtenia.CloudMigration.Reporting.Message
             var urlList = messageList.Select(message => feedbackDomainUrlBegin + message + FeedbackDomainUrlEnd).ToList();
 
             // The wrapper returns a single HTTP response code for the whole batch.
-            var response = this.httpClient.SubmitMessages(urlList, logFeedbackToFile);
-            return response;
+            return this.httpClient.SubmitMessages(urlList, logFeedbackToFile);
 
         }
     }
