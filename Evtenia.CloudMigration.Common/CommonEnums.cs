@@ -718,7 +718,7 @@ namespace Evtenia.CloudMigration.Common
         /// <summary>
         /// Revovation check chain exclude root
         /// </summary>
-        RecovationCheckChainExcludeRoot = 0x00000080,
+        RevocationCheckChainExcludeRoot = 0x00000080,
 
         /// <summary>
         /// Safer

@@ -16,7 +16,7 @@ namespace Evtenia.CloudMigration.Common
         /// Returns a reference to the calling thread’s current Windows identity.
         /// </summary>
         /// <returns>current Windows identity.</returns>
-        private WindowsIdentity userIdentity
+        private WindowsIdentity CurrentUserIdentity
         {
             // SecurityException is turned into null, and every caller treats null as "no user" and
             // returns empty results.
@@ -42,9 +42,9 @@ namespace Evtenia.CloudMigration.Common
         public IEnumerable<string> GetCurrentUserAndMembership()
         {
             var currentUserCombinedDetails = new List<string>();
-            // Each access to userIdentity calls WindowsIdentity.GetCurrent again, so the helpers
+            // CurrentUserIdentity calls WindowsIdentity.GetCurrent on every read, so the helpers
             // below each get a fresh identity.
-            if (this.userIdentity == null)
+            if (this.CurrentUserIdentity == null)
             {
                 return currentUserCombinedDetails;
             }
@@ -83,7 +83,7 @@ namespace Evtenia.CloudMigration.Common
         private IEnumerable<string> GetCurrentUserGroups()
         {
             var currentUserGroups = new List<string>();
-            if (this.userIdentity == null)
+            if (this.CurrentUserIdentity == null)
             {
                 return currentUserGroups;
             }
@@ -91,7 +91,7 @@ namespace Evtenia.CloudMigration.Common
             try
             {
                 // A SID that maps to no account name, such as a deleted group, is left out.
-                currentUserGroups = this.userIdentity.Groups?.Translate(typeof(NTAccount), false).OfType<NTAccount>().Select(entity => entity.ToString()).ToList();
+                currentUserGroups = this.CurrentUserIdentity.Groups?.Translate(typeof(NTAccount), false).OfType<NTAccount>().Select(entity => entity.ToString()).ToList();
 
                 // Local machine and BUILTIN prefixes are dropped, so "PC1\Users" becomes "Users",
                 // while domain groups keep their "DOMAIN\" prefix.
@@ -124,12 +124,12 @@ namespace Evtenia.CloudMigration.Common
         /// <returns>string</returns>
         public string GetCurrentUsername()
         {
-            if (this.userIdentity == null)
+            if (this.CurrentUserIdentity == null)
             {
                 return string.Empty;
             }
 
-            var userName = this.userIdentity.Name;
+            var userName = this.CurrentUserIdentity.Name;
             // Uses the same prefix rule as the group names, so the user and group entries are
             // formatted alike.
             if (userName.StartsWith(Environment.MachineName + "\\", StringComparison.InvariantCultureIgnoreCase) || userName.StartsWith("BUILTIN\\", StringComparison.InvariantCultureIgnoreCase))
@@ -146,12 +146,12 @@ namespace Evtenia.CloudMigration.Common
         /// <returns>SID for the current user in string format if not found returns empty</returns>
         private string GetCurrentUserSID()
         {
-            if (this.userIdentity == null ||  this.userIdentity.User == null)
+            if (this.CurrentUserIdentity == null ||  this.CurrentUserIdentity.User == null)
             {
                 return string.Empty;
             }
 
-            return this.userIdentity.User.Value;
+            return this.CurrentUserIdentity.User.Value;
         }
 
         /// <summary>
@@ -161,14 +161,14 @@ namespace Evtenia.CloudMigration.Common
         private IEnumerable<string> GetCurrentUserGroupSIDs()
         {
             var currentUserGroups = new List<string>();
-            if (this.userIdentity == null)
+            if (this.CurrentUserIdentity == null)
             {
                 return currentUserGroups;
             }
 
             try
             {
-                currentUserGroups = this.userIdentity.Groups.Select(grp => grp.Value).ToList();
+                currentUserGroups = this.CurrentUserIdentity.Groups.Select(grp => grp.Value).ToList();
             }
             catch (ArgumentNullException e)
             {
