@@ -98,8 +98,8 @@ namespace Evtenia.CloudMigration.Common
         /// <summary>
         /// Check and update any "in-cloud" state endpoints based on given timeout in minutes.
         /// </summary>
-        /// <param name="criticalTimeoutInMiniutes">timeout in minutes to mark in-cloud so "migration timeout" </param>
-        void RefreshInCloudStates(int criticalTimeoutInMiniutes);
+        /// <param name="criticalTimeoutInMinutes">timeout in minutes to mark in-cloud so "migration timeout" </param>
+        void RefreshInCloudStates(int criticalTimeoutInMinutes);
 
         /// <summary>
         /// Update a set of endpoints migration status to In-Cloud.

@@ -182,9 +182,9 @@ namespace Evtenia.CloudMigration.Sec
             WithNewContext(secDataContext => secDataContext.RefreshPendingTimeoutStates(pendingTimeoutInMinutes, pendingTimeoutOfflineInMinutes));
         }
 
-        public void RefreshInCloudStates(int criticalTimeoutInMiniutes)
+        public void RefreshInCloudStates(int criticalTimeoutInMinutes)
         {
-            WithNewContext(secDataContext => secDataContext.RefreshInCloudStates(criticalTimeoutInMiniutes));
+            WithNewContext(secDataContext => secDataContext.RefreshInCloudStates(criticalTimeoutInMinutes));
         }
 
         /// <summary>
