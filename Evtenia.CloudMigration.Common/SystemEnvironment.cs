@@ -97,8 +97,7 @@ namespace Evtenia.CloudMigration.Common
                 }
                 // Only a DWORD of exactly 1 turns this on; a missing value, a string value or any
                 // other number reads as false.
-                bool result = ((key.GetValue(MtcIgnoreStartupChecksValueName) as int?) ?? 0) == 1;
-                return result;
+                return ((key.GetValue(MtcIgnoreStartupChecksValueName) as int?) ?? 0) == 1;
             }
         }
 
