@@ -40,16 +40,16 @@ namespace Evtenia.CloudMigration.Rules
             SecEndpoint endpoint,
             ICollection<RuleDescriptor> result)
         {
-            string minimmumSavVersion = criteria.GetRuleValue(RuleSet.UnsupportedSavVersions, (int)ruleToCheck);
+            string minimumSavVersion = criteria.GetRuleValue(RuleSet.UnsupportedSavVersions, (int)ruleToCheck);
             // With no rule for this platform, or no such rule set, there is no limit and nothing
             // is reported.
-            if (null == minimmumSavVersion)
+            if (null == minimumSavVersion)
             {
                 return;
             }
 
             string savVersion = endpoint.SavVersion;
-            if (!IsSavVersionOlderThan(minimmumSavVersion, savVersion))
+            if (!IsSavVersionOlderThan(minimumSavVersion, savVersion))
             {
                 return;
             }

@@ -51,12 +51,12 @@ namespace Evtenia.CloudMigration.Rules
             SecEndpoint endpoint,
             ICollection<RuleDescriptor> result)
         {
-            string savMaximumVersion = criteria.GetRuleValue(
+            string minimumSavVersion = criteria.GetRuleValue(
                 RuleSet.UnsupportedSavVersionsForRollback,
                 (int)ruleToCheck);
 
             // No rule for this platform means no rollback constraint applies.
-            if (null == savMaximumVersion)
+            if (null == minimumSavVersion)
             {
                 return;
             }
@@ -65,7 +65,7 @@ namespace Evtenia.CloudMigration.Rules
 
             // Passing means at or above the rule value, e.g. 10.3 passes against 10.2.16 and 10.2
             // fails.
-            if (IsMinimumSavVersion(savMaximumVersion, savVersion))
+            if (IsMinimumSavVersion(minimumSavVersion, savVersion))
             {
                 // compliant
                 return;

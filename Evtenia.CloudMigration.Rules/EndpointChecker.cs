@@ -144,15 +144,15 @@ namespace Evtenia.CloudMigration.Rules
         {
             // Unlike the rule-set lookup below, a missing rule set or rule throws
             // KeyNotFoundException here instead of returning empty text.
-            CloudReadinessCriteriaRuleSet rule = this.criteria.GetRuleSetById(ruleSetId);
-            if (null == rule)
+            CloudReadinessCriteriaRuleSet ruleSet = this.criteria.GetRuleSetById(ruleSetId);
+            if (null == ruleSet)
             {
                 throw new KeyNotFoundException(
                     string.Format(CultureInfo.InvariantCulture, "Rule set not found: {0}", ruleSetId));
             }
 
-            CloudReadinessCriteriaRuleSetRule value = rule.GetRuleByEnumValue(ruleId);
-            if (null == value)
+            CloudReadinessCriteriaRuleSetRule rule = ruleSet.GetRuleByEnumValue(ruleId);
+            if (null == rule)
             {
                 throw new KeyNotFoundException(
                     string.Format(
@@ -165,18 +165,18 @@ namespace Evtenia.CloudMigration.Rules
             // Falls back through language, English and rule-set text as in GetRuleLocalisedText,
             // so missing text gives an empty string.
             string ruleDescription = CloudReadinessCriteria.GetRuleLocalisedText(
+                ruleSet,
                 rule,
-                value,
                 "Description",
                 languageCode);
             string ruleRemediation = CloudReadinessCriteria.GetRuleLocalisedText(
+                ruleSet,
                 rule,
-                value,
                 "Remedy",
                 languageCode);
 
             // The severity comes from the caller, not from the rule in the criteria.
-            return new RuleTextResource((int)ruleSetId, rule.Name, value.Name, ruleDescription, ruleRemediation, ruleSeverity);
+            return new RuleTextResource((int)ruleSetId, ruleSet.Name, rule.Name, ruleDescription, ruleRemediation, ruleSeverity);
         }
         
         /// <summary>
@@ -196,15 +196,15 @@ namespace Evtenia.CloudMigration.Rules
         /// </returns>
         public RuleTextResource GetRuleDescriptionAndRemediation(RuleSet ruleSetId, int ruleId, string languageCode)
         {
-            CloudReadinessCriteriaRuleSet rule = this.criteria.GetRuleSetById(ruleSetId);
-            if (null == rule)
+            CloudReadinessCriteriaRuleSet ruleSet = this.criteria.GetRuleSetById(ruleSetId);
+            if (null == ruleSet)
             {
                 throw new KeyNotFoundException(
                     string.Format(CultureInfo.InvariantCulture, "Rule set not found: {0}", ruleSetId));
             }
 
-            CloudReadinessCriteriaRuleSetRule value = rule.GetRuleByEnumValue(ruleId);
-            if (null == value)
+            CloudReadinessCriteriaRuleSetRule rule = ruleSet.GetRuleByEnumValue(ruleId);
+            if (null == rule)
             {
                 throw new KeyNotFoundException(
                     string.Format(
@@ -215,18 +215,18 @@ namespace Evtenia.CloudMigration.Rules
             }
 
             string ruleDescription = CloudReadinessCriteria.GetRuleLocalisedText(
+                ruleSet,
                 rule,
-                value,
                 "Description",
                 languageCode);
             string ruleRemediation = CloudReadinessCriteria.GetRuleLocalisedText(
+                ruleSet,
                 rule,
-                value,
                 "Remedy",
                 languageCode);
 
             // Same lookup as the overload above but the result carries no severity.
-            return new RuleTextResource((int)ruleSetId, rule.Name, value.Name, ruleDescription, ruleRemediation);
+            return new RuleTextResource((int)ruleSetId, ruleSet.Name, rule.Name, ruleDescription, ruleRemediation);
         }
 
         /// <summary>

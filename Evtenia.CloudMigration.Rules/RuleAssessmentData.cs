@@ -78,9 +78,9 @@ namespace Evtenia.CloudMigration.Rules
         {
             using (SHA1 sha = SHA1Managed.Create())
             {
-                byte[] mMessageBytes = Encoding.ASCII.GetBytes(text);
+                byte[] messageBytes = Encoding.ASCII.GetBytes(text);
 
-                return Convert.ToBase64String(sha.ComputeHash(mMessageBytes));
+                return Convert.ToBase64String(sha.ComputeHash(messageBytes));
             }
         }
 

@@ -20,14 +20,14 @@ namespace Evtenia.CloudMigration.Rules
                                                role,
                                                matchingRuleSet = criteria.GetRuleSetById(RuleSet.UnsupportedServerRoles)
                                            }).
-                            Select(r => new
+                            Select(roleWithRuleSet => new
                                         {
-                                            r,
-                                            matchingRule = criteria.GetRule(RuleSet.UnsupportedServerRoles, (int) r.role)
+                                            roleWithRuleSet,
+                                            matchingRule = criteria.GetRule(RuleSet.UnsupportedServerRoles, (int) roleWithRuleSet.role)
                                         }).
-                            Where(r => r.r.matchingRuleSet != null && r.matchingRule != null).
+                            Where(r => r.roleWithRuleSet.matchingRuleSet != null && r.matchingRule != null).
                             Select(r => new RuleDescriptor(RuleSet.UnsupportedServerRoles,
-                                                           r.r.matchingRuleSet.Name,
+                                                           r.roleWithRuleSet.matchingRuleSet.Name,
                                                            r.matchingRule.EnumValue,
                                                            r.matchingRule.Name,
                                                            r.matchingRule.Severity.ToSeverityEnum())).
