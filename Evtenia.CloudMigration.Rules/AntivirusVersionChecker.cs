@@ -25,7 +25,7 @@ namespace Evtenia.CloudMigration.Rules
             }
 
             // Endpoint's platform code
-            var platformCode = (endpoint.PlatformCode == 0) ? MtcUtility.GuessPlatform(endpoint.SavLine) : endpoint.PlatformCode;
+            var platformCode = (endpoint.PlatformCode == (int)PlatformGroup.Unknown) ? MtcUtility.GuessPlatform(endpoint.SavLine) : endpoint.PlatformCode;
 
             // The platform code is used directly as the rule's enum value within the
             // minimum-version rule set.

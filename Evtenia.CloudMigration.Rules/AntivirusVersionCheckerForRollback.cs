@@ -30,7 +30,7 @@ namespace Evtenia.CloudMigration.Rules
             // Endpoint's platform code
             var platformCode = endpoint.PlatformCode;
 
-            if (0 == platformCode)
+            if ((int)PlatformGroup.Unknown == platformCode)
             {
                 // Back-level endpoints don't report the PlatformCode feature
                 // (whilst being migrated back-level endpoints will have zero value)

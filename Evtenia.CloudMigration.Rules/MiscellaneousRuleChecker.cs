@@ -12,7 +12,7 @@ namespace Evtenia.CloudMigration.Rules
         public IList<RuleDescriptor> Check(CloudReadinessCriteria criteria, SecEndpoint endpoint)
         {
             var ruleSet = criteria.GetRuleSetById(RuleSet.MiscellaneousRules);
-            var rule = criteria.GetRule(RuleSet.MiscellaneousRules, 1);
+            var rule = criteria.GetRule(RuleSet.MiscellaneousRules, (int)MiscellaneousRule.AdministratorExclusion);
             
             var miscellaneousErrors = new List<RuleDescriptor>();
             if (ruleSet != null && rule != null)

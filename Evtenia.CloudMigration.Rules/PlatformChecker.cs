@@ -18,7 +18,7 @@ namespace Evtenia.CloudMigration.Rules
             // and sends the endpoint to the OS check.
             int platformCode = MtcUtility.GuessPlatform(endpoint.SavLine);
             var platformRule = criteria.GetRule(RuleSet.UnsupportedPlatforms, platformCode);
-            if (platformRuleset != null && platformRule != null && platformCode != 0)
+            if (platformRuleset != null && platformRule != null && platformCode != (int)PlatformGroup.Unknown)
             {
                 errors.Add(new RuleDescriptor(RuleSet.UnsupportedPlatforms, platformRuleset.Name, platformRule.EnumValue, platformRule.Name, platformRule.Severity.ToSeverityEnum()));
             }

@@ -67,7 +67,7 @@ namespace Evtenia.CloudMigration.Rules
 
             // The XML is checked against the schema loaded from resources before it is turned into
             // criteria, so content that fails the schema throws here.
-            return ParseHelpers.ParseXml<CloudReadinessCriteria>(xml, "http://www.evtenia.com/xml/opm/mtc.xsd", xsd);
+            return ParseHelpers.ParseXml<CloudReadinessCriteria>(xml, EndpointChecker.CriteriaSchemaNamespace, xsd);
         }
 
         /// <summary>
