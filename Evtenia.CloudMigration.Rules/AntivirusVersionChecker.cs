@@ -48,8 +48,7 @@ namespace Evtenia.CloudMigration.Rules
                 return;
             }
 
-            string savVersion = endpoint.SavVersion;
-            if (!IsSavVersionOlderThan(minimumSavVersion, savVersion))
+            if (!IsSavVersionOlderThan(minimumSavVersion, endpoint.SavVersion))
             {
                 return;
             }

@@ -38,9 +38,7 @@ namespace Evtenia.CloudMigration.Rules
             }
 
             // The platform code doubles as the rule enum value in the rollback rule set.
-            var ruleCode = (SavVersionRule)platformCode;
-
-            CheckVersionRule(criteria, ruleCode, endpoint, result);
+            CheckVersionRule(criteria, (SavVersionRule)platformCode, endpoint, result);
 
             return result;
         }
@@ -61,11 +59,9 @@ namespace Evtenia.CloudMigration.Rules
                 return;
             }
 
-            string savVersion = endpoint.SavVersion;
-
             // Passing means at or above the rule value, e.g. 10.3 passes against 10.2.16 and 10.2
             // fails.
-            if (IsMinimumSavVersion(minimumSavVersion, savVersion))
+            if (IsMinimumSavVersion(minimumSavVersion, endpoint.SavVersion))
             {
                 // compliant
                 return;
@@ -77,7 +73,7 @@ namespace Evtenia.CloudMigration.Rules
             // The byte cast truncates platform codes above 255 before the int lookup.
             CloudReadinessCriteriaRuleSetRule savVersionRule = criteria.GetRule(
                 RuleSet.UnsupportedSavVersionsForRollback,
-                (byte)(int)ruleToCheck);
+                (byte)ruleToCheck);
 
             result.Add(
                 new RuleDescriptor(

@@ -93,11 +93,10 @@ namespace Evtenia.CloudMigration.Rules
             try
             {
                 CloudReadinessCriteria criteria = Parse(resourceLoader, rulesXml);
-                string version = criteria.criteriaVersion;
 
                 // The version stored with the rules is read from the parsed content, not supplied
                 // by the caller.
-                return new PersistedContents(rulesXml, version, Checksum(rulesXml));
+                return new PersistedContents(rulesXml, criteria.criteriaVersion, Checksum(rulesXml));
             }
             catch (Exception e)
             {
