@@ -110,8 +110,8 @@ namespace Evtenia.CloudMigration.Coordinator
                 throw new ArgumentNullException(nameof(bootstrapperStorage));
             }
 
-            var channelPath = bootstrapperStorage.GetBootstrapperPath(Platform.Windows);
-            if (!File.Exists(channelPath))
+            var bootstrapperPath = bootstrapperStorage.GetBootstrapperPath(Platform.Windows);
+            if (!File.Exists(bootstrapperPath))
             {
                 Logger.Error("Bootstrapper location is invalid or file does not exist.");
                 throw new CidOperationException("Failed to copy the bootstrapper");
@@ -119,7 +119,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             // The integrity check can be bypassed only by the caller's flag. Existence of the file
             // is always required.
-            if (!skipBootstrapperCheck && !bootstrapperStorage.VerifyBootstrapperIntegrity(Platform.Windows, channelPath))
+            if (!skipBootstrapperCheck && !bootstrapperStorage.VerifyBootstrapperIntegrity(Platform.Windows, bootstrapperPath))
             {
                 Logger.Error("Failed to verify the integrity of the bootstrapper.");
                 throw new CidOperationException("Failed to copy the bootstrapper");
@@ -133,7 +133,7 @@ namespace Evtenia.CloudMigration.Coordinator
             {
                 try
                 {
-                    File.Copy(channelPath, destination, true);
+                    File.Copy(bootstrapperPath, destination, true);
                     return;
                 }
                 catch (Exception ex)
@@ -293,7 +293,7 @@ namespace Evtenia.CloudMigration.Coordinator
             var args = new StringBuilder(parameters);
             args.Append(Logger.IsDebugEnabled ? " -debug" : string.Empty);
 
-            var maxAttempts = MaxAttemptsToRunMigrationAgent;
+            var remainingAttempts = MaxAttemptsToRunMigrationAgent;
             var processExitCode = 0;
             // The signature is checked once before any attempt. A failure returns a distinct error
             // code without ever starting the process.
@@ -306,7 +306,7 @@ namespace Evtenia.CloudMigration.Coordinator
             // Runs the agent at most MaxAttemptsToRunMigrationAgent times and only retries on a
             // non-success exit code. An exception while starting or waiting returns UnknownError
             // at once.
-            while (maxAttempts > 0)
+            while (remainingAttempts > 0)
             {
                 using (var process = new Process())
                 {
@@ -320,7 +320,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
                     // Converts the remaining count into a 1-based attempt number. For example, 2
                     // remaining gives attempt 1.
-                    Logger.DebugFormat("Running migration agent, attempt {0}...", MaxAttemptsToRunMigrationAgent + 1 - maxAttempts);
+                    Logger.DebugFormat("Running migration agent, attempt {0}...", MaxAttemptsToRunMigrationAgent + 1 - remainingAttempts);
                     try
                     {
                         process.Start();
@@ -341,7 +341,7 @@ namespace Evtenia.CloudMigration.Coordinator
                     Logger.ErrorFormat($"Failed to run migration agent, process exit code: {process.ExitCode} ({(MigrationAgentError)process.ExitCode})");
                 }
 
-                maxAttempts--;
+                remainingAttempts--;
                 // The process pause reuses the database retry interval setting.
                 Thread.Sleep(configOptions.DatabaseCallRetryIntervalInMilliseconds);
             }
@@ -475,9 +475,8 @@ namespace Evtenia.CloudMigration.Coordinator
                     Directory.CreateDirectory(packageLocation);
                 }
 
-                // The list is built with the job id as the rollout number. The variable holds the
-                // full file lines, not a count.
-                var migrationFileCount = GenerateMigrationList(migrationList, id);
+                // The list is built with the job id as the rollout number.
+                var migrationFileLines = GenerateMigrationList(migrationList, id);
 
                 // Hashes the source bootstrapper before it is copied. The copy at the next steps
                 // must be byte-identical for the checksum to hold.
@@ -488,7 +487,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 // Hashes the list text as File.WriteAllLines will write it: lines joined by
                 // newlines plus a trailing newline. If the write format changes, this string must
                 // change with it.
-                checksumList.Add(HashHelper.CalculateSha1AsString(string.Join(Environment.NewLine, migrationFileCount) + Environment.NewLine));
+                checksumList.Add(HashHelper.CalculateSha1AsString(string.Join(Environment.NewLine, migrationFileLines) + Environment.NewLine));
 
                 CreateCloudInstallerInPackage(builder);
                 // Reads the launcher back from the share, so it must come after
@@ -496,7 +495,7 @@ namespace Evtenia.CloudMigration.Coordinator
                 // throw FileNotFoundException.
                 checksumList.Add(CalculateFileChecksum(runCloudInstallerFilePath));
 
-                UpdateEndpointMigrationList(migrationFileCount);
+                UpdateEndpointMigrationList(migrationFileLines);
                 CopyCloudBootstrapperToPackage(bootstrapperStorage, configOptions.IgnoreBootstrapperChecksum);
                 UpdateSavCfg();
 
@@ -545,10 +544,10 @@ namespace Evtenia.CloudMigration.Coordinator
 
         private bool VerifyMigrationAgentSignature(string migrationAgentLocation)
         {
-            var useRuntimeOptions = !configOptions.IgnoreMigrationAgentSignatureCheck;
+            var checkSignature = !configOptions.IgnoreMigrationAgentSignatureCheck;
             // Passes when checking is switched off by configuration, or when the Authenticode
             // check of the agent that RunMigrationAgent is about to start succeeds.
-            if (!useRuntimeOptions || AuthenticodeTools.IsTrusted(migrationAgentLocation, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableMigrationAgentCertificatePartialNameCheck, false))
+            if (!checkSignature || AuthenticodeTools.IsTrusted(migrationAgentLocation, configOptions.MigrationAgentCertificatePartialName, !configOptions.DisableMigrationAgentCertificatePartialNameCheck, false))
             {
                 return true;
             }

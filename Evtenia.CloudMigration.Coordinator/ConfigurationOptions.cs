@@ -127,7 +127,7 @@ namespace Evtenia.CloudMigration.Coordinator
             bool ignoreMigrationAgentSignatureCheck = DefaultIgnoreMigrationAgentSignatureCheck,
             bool enforceHttpsCheck = DefaultEnforceHttpsCheck,
             int dormantThresholdDays = DefaultDormantThresholdDays,
-            int defaultPendingPackageTimeoutHours = DefaultPendingPackageTimeoutHours,
+            int pendingPackageTimeoutHours = DefaultPendingPackageTimeoutHours,
             int agentStatusRefreshIntervalSeconds = DefaultAgentStatusRefreshIntervalInSeconds,
             int sessionTimeoutMinutes = DefaultSessionTimeoutMinutes,
             string feedbackUrl = DefaultFeedbackUrl
@@ -188,7 +188,7 @@ namespace Evtenia.CloudMigration.Coordinator
             FeedbackUrl = feedbackUrl;
 
             DormantThresholdDays = dormantThresholdDays;
-            PendingPackageTimeoutHours = defaultPendingPackageTimeoutHours;
+            PendingPackageTimeoutHours = pendingPackageTimeoutHours;
 
             AgentStatusRefreshIntervalInSeconds = agentStatusRefreshIntervalSeconds;
             

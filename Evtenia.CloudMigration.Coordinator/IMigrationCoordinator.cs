@@ -102,7 +102,7 @@ namespace Evtenia.CloudMigration.Coordinator
         /// When all other methods are executed asynchronously, this Cancellation Token Source can be used to cancel all
         /// currently running operations that were started with its token.
         /// </summary>
-        CancellationTokenSource Token { get; }
+        CancellationTokenSource TokenSource { get; }
 
         /// <summary>
         /// The base path to which all other endpoints are one level below.

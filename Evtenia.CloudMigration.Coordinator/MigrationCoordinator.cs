@@ -184,7 +184,7 @@ namespace Evtenia.CloudMigration.Coordinator
         /// <summary>
         /// Exposes the source itself, so callers can cancel all of the coordinator's work.
         /// </summary>
-        public CancellationTokenSource Token => tokenSource;
+        public CancellationTokenSource TokenSource => tokenSource;
 
         public SessionState CloudSessionState
         {
@@ -588,11 +588,11 @@ namespace Evtenia.CloudMigration.Coordinator
 
             Logger.Debug("Resetting the selected flag in those endpoints that were found to be no longer " +
                          "migrateable or already migrating...");
-            foreach (int ominousEndpoint in invalidEndpointsToMigrate)
+            foreach (int invalidEndpointId in invalidEndpointsToMigrate)
             {
-                if (viewableEndpoints.ContainsKey(ominousEndpoint))
+                if (viewableEndpoints.ContainsKey(invalidEndpointId))
                 {
-                    viewableEndpoints[ominousEndpoint].Migrate = false;
+                    viewableEndpoints[invalidEndpointId].Migrate = false;
                 }
             }
             RaiseEndpointStatusChangeEvent(invalidEndpointsToMigrate.ToList());

@@ -355,7 +355,7 @@ namespace Evtenia.CloudMigration.Gui
                 // Exit is held for two seconds on the UI thread before the coordinator's token is
                 // cancelled.
                 Thread.Sleep(2000);
-                MigrationCoordinator.Token.Cancel();
+                MigrationCoordinator.TokenSource.Cancel();
             }
 
             Logger.Debug("Application is exiting...");
