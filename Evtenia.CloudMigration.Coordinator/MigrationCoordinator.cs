@@ -829,7 +829,7 @@ namespace Evtenia.CloudMigration.Coordinator
             {
                 cidUpdater.CleanUpCidLocations();
                 cidUpdater.CleanUpPackageLocation();
-                secDataProvider.SetMigrationAgentStatus(9999, 0);
+                secDataProvider.SetMigrationAgentStatus((int)MigrationAgentError.NotRun, 0);
             }
             catch (Exception e)
             {
@@ -1003,7 +1003,7 @@ namespace Evtenia.CloudMigration.Coordinator
 
             // An interval of zero turns off periodic full fetches. The first fetch of a session is
             // still a full one.
-            bool fullUpdateDisabled = cloudEndpointsFullUpdateInterval == new TimeSpan(0, 0, 0);
+            bool fullUpdateDisabled = cloudEndpointsFullUpdateInterval == TimeSpan.Zero;
             // With an interval of 1440 minutes, a full fetch becomes due once the last successful
             // one is more than a day old.
             bool fullUpdateDue = lastCloudEndpointsFullUpdateTime + cloudEndpointsFullUpdateInterval < DateTime.UtcNow;
@@ -1655,7 +1655,7 @@ namespace Evtenia.CloudMigration.Coordinator
             {
                 ISessionHandler sessionHandler = cloudAccessor.SessionHandler;
                 UriBuilder uriBuilder = new UriBuilder(sessionHandler.CloudServerAddress);
-                uriBuilder.Path += "api/features/available";
+                uriBuilder.Path += ApiParts.CentralHubFeaturesAvailable;
                 Uri uri = uriBuilder.Uri;
                 System.Collections.Specialized.NameValueCollection headers = null;
                 System.Net.CookieCollection cookieCollection = null;
