@@ -67,7 +67,7 @@ namespace Evtenia.CloudMigration.Coordinator
         public DateTime? GetBootstrapperTimestamp(Platform platform)
         {
             var path = GetBootstrapperPath(platform);
-            return path == null ? (DateTime?) null : GetTimestampFromFilePath(path);
+            return path == null ? null : GetTimestampFromFilePath(path);
         }
 
         /// <summary>
