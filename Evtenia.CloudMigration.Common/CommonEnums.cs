@@ -716,7 +716,7 @@ namespace Evtenia.CloudMigration.Common
         RevocationCheckChain = 0x00000040,
 
         /// <summary>
-        /// Revovation check chain exclude root
+        /// Revocation check chain exclude root
         /// </summary>
         RevocationCheckChainExcludeRoot = 0x00000080,
 
